@@ -1,0 +1,399 @@
+using System;
+using FenraRia.UI.ProgramSchedule;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Shapes;
+using FenraRia.UI;
+using System.IO;
+using Microsoft.Win32;
+using System.Windows.Resources;
+using ZennoLix.Mgr.Library;
+using System.Windows.Media.Animation;
+using System.Windows.Media.Imaging;
+using ZennoLix.Panda;
+using System.Reflection;
+using System.Threading;
+using System.Media;
+using System.Xml;
+using System.Security.Principal;
+
+//Avoid duplication of system's Timer and ZennoLix.Mgr.Library.NetTools.
+using Timer = System.Timers.Timer;
+using NetTools = ZennoLix.Mgr.Library.NetTools;
+
+namespace FenraRia
+{
+    class CommonAPI
+    {
+        /// <summary>
+        /// Decoded icon frames keyed by full manifest resource name. Entries are only ever added,
+        /// and always under c_BmpsrcMapLock.
+        /// </summary>
+        static Dictionary<String, BitmapSource> c_BmpsrcMap = new Dictionary<string, BitmapSource>();
+        static Object c_BmpsrcMapLock = new Object();
+
+        public static UI.ProgramSchedule.ProgramType GetProgramType(String type)
+        {
+            // Matching ignores case. "timeslot" maps to Schedule.
+            switch (type.ToLowerInvariant())
+            {
+                case "timeslot":
+                    return UI.ProgramSchedule.ProgramType.Schedule;
+                case "looping":
+                    return UI.ProgramSchedule.ProgramType.Looping;
+                default:
+                    return UI.ProgramSchedule.ProgramType.Unknown;
+            }
+        }
+        /// <summary>
+        /// Keeps the first 20 characters of the directory, then "...\" and the file name. Example:
+        /// "C:\Users\someone\Documents\media\clip.mp4" gives "C:\Users\someone\Doc...\clip.mp4".
+        /// Short directories return the input unchanged. An empty string returns empty.
+        /// </summary>
+        public static string SimplePath(string filename)
+        {
+            if (filename == "")
+            {
+                return "";
+            }
+            string strpath = System.IO.Path.GetDirectoryName(filename);
+            string strInsertChar = "...\\";
+            string strResult;
+            if (strpath.Length > 20)
+            {
+                strResult = strpath.Substring(0, 20) + strInsertChar + System.IO.Path.GetFileName(filename);
+            }
+            else
+            {
+                strResult = filename;
+            }
+            return strResult;
+        }
+        /// <summary>
+        /// Skips the first character (the '#') and reads hex pairs. Example: "#FF102030" gives
+        /// {0xFF, 0x10, 0x20, 0x30}. An odd digit count or a non-hex pair throws.
+        /// </summary>
+        public static byte[] GetArgb(string color)
+        {
+            byte[] data;
+            List<byte> dig = new List<byte>();
+            for (int i = 1; i < color.Length; i = i + 2)
+            {
+                byte value = 0;
+                value = Convert.ToByte(color.Substring(i, 2), 16);
+                dig.Add(value);
+            }
+            data = dig.ToArray();
+            return data;
+        }
+        /// <summary>
+        /// Filter entries are ';'-separated patterns like "*.mp4". Dropping the first character
+        /// gives ".mp4" to compare with the file's extension, case ignored. Empty entries from a
+        /// trailing ';' are skipped. Any exception returns an empty list, so one bad path drops
+        /// every file.
+        /// </summary>
+        public static List<MediaItem> GetFilenamefromBrowser(string[] files, string MEDIA_FILTER)
+        {
+            try
+            {
+                List<MediaItem> globalFiles = new List<MediaItem>();
+                List<MediaItem> globalInvaliedFiles = new List<MediaItem>();
+                string[] allowedExtensions = MEDIA_FILTER.Split(';');
+                foreach (string extension in files)
+                {
+                    bool isAllowed = false;
+                    string check = System.IO.Path.GetFullPath(extension);
+                    foreach (string ext in allowedExtensions)
+                    {
+                        if (ext != "" && System.IO.Path.GetExtension(check).ToLower() == ext.Substring(1).ToLower())
+                        {
+                            isAllowed = true;
+                        }
+                    }
+                    if (isAllowed)
+                    {
+                        globalFiles.Add(new MediaItem("Default", 1, check));
+                    }
+                    else
+                    {
+                        globalInvaliedFiles.Add(new MediaItem("Default", 1, check));
+                    }
+                }
+                return globalFiles;
+            }
+            catch
+            {
+                return new List<MediaItem>();
+            }
+        }
+        public static List<Timezone> GetAllTimezone()
+        {
+            List<Timezone> list = new List<Timezone>();
+            Assembly asm = Assembly.GetExecutingAssembly();
+            string xml = "FenraRia.UI.Utilities.Timezone.TimezoneUS.xml";
+            // Only zh-CN gets the Chinese list. Every other language gets the US one.
+            if (ManagerService.Settings.LastUserLanguage == "zh-CN")
+            {
+                xml = "FenraRia.UI.Utilities.Timezone.TimezoneZhCN.xml";
+            }
+            Stream _Xmlstream = asm.GetManifestResourceStream(xml);
+            XmlDocument doc = new XmlDocument();
+            doc.Load(_Xmlstream);
+            XmlNamespaceManager ns = new XmlNamespaceManager(doc.NameTable);
+            string adns = "urn:schemas-britedex-org:fenraria-conf-1-0";
+            // The elements are in this namespace, so the XPath needs the "ad" prefix to match.
+            ns.AddNamespace("ad", adns);
+            XmlNode lib = doc.SelectSingleNode("//ad:SELECT", ns);
+            foreach (XmlNode n in lib)
+            {
+                // Every child of SELECT must carry id and value attributes, or this throws.
+                Timezone newtimezone = new Timezone(n.Attributes["id"].Value, n.Attributes["value"].Value, n.InnerText);
+                list.Add(newtimezone);
+            }
+            return list;
+        }
+        /// <summary>
+        /// Looks first in the cache, then in the entry assembly's resources, for a name ending
+        /// "player.&lt;type&gt;.png" (enum name, case ignored). If neither has it, falls back to
+        /// the cached unknown.png, then the resource unknown.png, then an empty BitmapImage.
+        /// </summary>
+        public static BitmapSource ModelIcon(ZennoLix.Panda.DeviceType type)
+        {
+            string defaultkey = string.Empty;
+            string found = string.Empty;
+
+            foreach (string name in c_BmpsrcMap.Keys)
+            {
+                // An unknown.png name is only recorded, not returned, so a real match later in the
+                // loop still wins.
+                if (name.Contains("unknown.png"))
+                {
+                    found = name;
+                }
+                else if (name.EndsWith("player." + type + ".png", StringComparison.OrdinalIgnoreCase))
+                {
+                    return c_BmpsrcMap[name];
+                }
+            }
+
+            var assembly = Assembly.GetEntryAssembly();
+            foreach (string name in assembly.GetManifestResourceNames())
+            {
+                if (name.Contains("unknown.png"))
+                {
+                    defaultkey = name;
+                }
+                else if (name.EndsWith("player." + type + ".png", StringComparison.OrdinalIgnoreCase))
+                {
+                    return _assembly_png(name);
+                }
+            }
+
+            // A cached fallback is preferred to decoding the resource again.
+            if (found.Length > 0)
+            {
+                return c_BmpsrcMap[found];
+            }
+
+            if (defaultkey.Length > 0)
+            {
+                return _assembly_png(defaultkey);
+            }
+
+            return new BitmapImage();
+        }
+
+        /// <summary>
+        /// Decodes a PNG resource and caches only its first frame. A name already present is not
+        /// added twice, so concurrent callers cannot hit a duplicate-key exception.
+        /// </summary>
+        private static BitmapSource _assembly_png(string name)
+        {
+            PngBitmapDecoder decoder;
+            using (var stream = Assembly.GetEntryAssembly().GetManifestResourceStream(name))
+            {
+                decoder = new PngBitmapDecoder(stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+            }
+
+            foreach (var frame in decoder.Frames)
+            {
+                lock (c_BmpsrcMapLock)
+                {
+                    if (!c_BmpsrcMap.ContainsKey(name))
+                    {
+                        c_BmpsrcMap.Add(name, frame);
+                    }
+                }
+
+                return frame;
+            }
+
+            return new BitmapImage();
+        }
+
+        /// <summary>
+        /// Draws the layout at one tenth size, e.g. 1920x1080 gives a 192x108 canvas (integer
+        /// division). Pass -1 highlights nothing and writes LayoutIcon.png. Pass i paints the
+        /// region whose index is i yellow and writes RegionIcon&lt;i&gt;.png.
+        /// </summary>
+        public static void CreateLayoutRegionIcons(Layout SelectedLayout, System.Drawing.Size size)
+        {
+            Canvas canvas = new Canvas();
+            canvas.Height = size.Height / 10;
+            canvas.Width = size.Width / 10;
+            // The same canvas is reused, so each pass adds its rectangles on top of the previous
+            // pass's.
+            for (int i = -1; i < SelectedLayout.RegionCount; i++)
+            {
+                foreach (Region region in SelectedLayout.RegionList)
+                {
+                    Rectangle displayRegion = new Rectangle();
+
+                    displayRegion.Height = canvas.Height * region.HeightRatio;
+                    displayRegion.Width = canvas.Width * region.WidthRatio;
+
+                    if (SelectedLayout.IndexOf(region) == i)
+                        displayRegion.Fill = System.Windows.Media.Brushes.Yellow;
+                    else
+                        displayRegion.Fill = System.Windows.Media.Brushes.Silver;
+                    displayRegion.Stroke = System.Windows.Media.Brushes.Gray;
+
+                    displayRegion.StrokeThickness = 3;
+                    // Start_X/Start_Y and the ratios are fractions of the canvas, so positions
+                    // scale with it.
+                    Canvas.SetLeft(displayRegion, canvas.Width * region.Start_X);
+                    Canvas.SetTop(displayRegion, canvas.Height * region.Start_Y);
+
+                    canvas.Children.Add(displayRegion);
+                }
+                string full = string.Empty;
+                if (i < 0)
+                {
+                    full = ManagerService.Settings.ProgramDir + @"\..\..\AppData\images\MultiZone\LayoutIcon.png";
+                }
+                else
+                {
+                    // Invariant culture keeps the file index as plain digits.
+                    full = ManagerService.Settings.ProgramDir + @"\..\..\AppData\images\MultiZone\RegionIcon" + i.ToString(System.Globalization.CultureInfo.InvariantCulture) + ".png";
+                }
+                SaveCanvas(canvas, 96, full);
+            }
+        }
+
+        static void SaveCanvas(Canvas canvas, int dpi, string filename)
+        {
+            // The canvas is not in a visual tree, so it must be measured and arranged here or it
+            // renders empty.
+            var size = new Size(canvas.Width, canvas.Height);
+            canvas.Measure(size);
+            canvas.Arrange(new Rect(size));
+
+            // Sizes are truncated to whole pixels.
+            var rtb = new RenderTargetBitmap(
+                (int)canvas.Width, //width 
+                (int)canvas.Height, //height 
+                dpi, //dpi x 
+                dpi, //dpi y 
+                System.Windows.Media.PixelFormats.Pbgra32 // pixelformat 
+                );
+            rtb.Render(canvas);
+
+            SaveRTBAsPNG(rtb, filename);
+
+        }
+        static void SaveRTBAsPNG(RenderTargetBitmap bmp, string filename)
+        {
+            var enc = new System.Windows.Media.Imaging.PngBitmapEncoder();
+            enc.Frames.Add(BitmapFrame.Create(bmp));
+            if (File.Exists(filename))
+                File.Delete(filename);
+            using (var stm = File.Create(filename))
+            {
+                enc.Save(stm);
+            }
+        }
+        public static string GetWeekday(String InternalWeekday)
+        {
+            switch (InternalWeekday)
+            {
+                case "SUN":
+                    return Application.Current.FindResource("Header.Sun") as string;
+                case "MON":
+                    return Application.Current.FindResource("Header.Mon") as string;
+                case "TUE":
+                    return Application.Current.FindResource("Header.Tue") as string;
+                case "WED":
+                    return Application.Current.FindResource("Header.Wed") as string;
+                case "THU":
+                    return Application.Current.FindResource("Header.Thu") as string;
+                case "FRI":
+                    return Application.Current.FindResource("Header.Fri") as string;
+                case "SAT":
+                    return Application.Current.FindResource("Header.Sat") as string;
+                // Unrecognised codes show as Sunday.
+                default:
+                    return Application.Current.FindResource("Header.Sun") as string;
+            }
+        }
+        /// <summary>
+        /// Compares against the current language's resources. Any unmatched text, including
+        /// Sunday's own name, returns "SUN".
+        /// </summary>
+        public static String GetInternalWeekday(String Weekday)
+        {
+            if (Weekday.Equals(Application.Current.FindResource("Header.Mon")))
+            {
+                return "MON";
+            }
+            else if (Weekday.Equals(Application.Current.FindResource("Header.Tue")))
+            {
+                return "TUE";
+            }
+            else if (Weekday.Equals(Application.Current.FindResource("Header.Wed")))
+            {
+                return "WED";
+            }
+            else if (Weekday.Equals(Application.Current.FindResource("Header.Thu")))
+            {
+                return "THU";
+            }
+            else if (Weekday.Equals(Application.Current.FindResource("Header.Fri")))
+            {
+                return "FRI";
+            }
+            else if (Weekday.Equals(Application.Current.FindResource("Header.Sat")))
+            {
+                return "SAT";
+            }
+            else
+            {
+                return "SUN";
+            }
+        }
+        /// <summary>
+        /// Returns true only for digits, the semicolon key, Shift and the listed editing and arrow
+        /// keys.
+        /// </summary>
+        public static bool VerifyKey(System.Windows.Input.KeyEventArgs e)
+        {
+            if (
+                (e.Key >= System.Windows.Input.Key.D0 && e.Key <= System.Windows.Input.Key.D9) ||
+                (e.Key >= System.Windows.Input.Key.NumPad0 && e.Key <= System.Windows.Input.Key.NumPad9) ||
+                e.Key == System.Windows.Input.Key.OemSemicolon ||
+                e.Key == System.Windows.Input.Key.Back ||
+                e.Key == System.Windows.Input.Key.Home ||
+                e.Key == System.Windows.Input.Key.End ||
+                e.Key == System.Windows.Input.Key.Insert ||
+                e.Key == System.Windows.Input.Key.Delete ||
+                e.Key == System.Windows.Input.Key.RightShift ||
+                e.Key == System.Windows.Input.Key.LeftShift ||
+                e.Key == System.Windows.Input.Key.Left ||
+                e.Key == System.Windows.Input.Key.Right)
+            {
+                return true;
+            }
+            return false;
+        }
+    }
+}

@@ -1,0 +1,28 @@
+namespace FenraRia.Translator
+{
+    /// <summary>
+    /// Enumeration of media type
+    /// </summary>
+    enum T_MediaType
+    {
+        /// <summary>
+        /// Numbering starts at 1, so the default value 0 names no media type.
+        /// </summary>
+        T_IMAGE = 1,
+        T_TEXT,
+        T_TEXTSTREAM,
+        T_VIDEO,
+        T_AUDIO,
+        T_REF
+    }
+
+    /// <summary>
+    /// Enumeration of tag container type
+    /// </summary>
+    enum T_TimeContainerType
+    {
+        T_SEQ = 1,
+        T_PAR,
+        T_EXCL
+    }
+}

@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+
+namespace ZennoLix.FenraRia.DeviceControlDriver
+{
+    /// <summary>
+    /// This is the base for per-model local exporters. Callers set Device, MediaType, MediaRoot and
+    /// TemporaryFolder, plus a password where the model uses one, before requesting lists. Copy
+    /// lists map a source path to a destination path.
+    /// </summary>
+    public abstract class LocalExport
+    {
+        public abstract FenraRia.DeviceType Device { get; set; }
+
+        public abstract ExportMedia MediaType { get; set; }
+
+        public abstract string TemporaryFolder { get; set; }
+
+        public abstract string MediaRoot { get; set; }
+        public abstract string MediaPath { get; }
+
+        public abstract string Password { get; set; }
+        public abstract bool NullPassword { get; set; }
+
+        public abstract bool GetDeleteList(Dictionary<string, FileType> DeleteList);
+
+        public abstract bool GetExportList(FenraRia.Engine.Schedule ScheduleObject, Dictionary<string, string> CopyList);
+
+        public abstract bool GetExportFirmwareList(string FilePath, Dictionary<string, string> CopyList);
+
+        public abstract bool GetExportConfigList(DeviceConfiguration Config);
+
+    }
+}

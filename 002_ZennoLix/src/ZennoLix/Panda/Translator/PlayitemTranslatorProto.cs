@@ -1,0 +1,25 @@
+using System.Management;
+using System.Windows;
+using System.IO.Packaging;
+using W3C.Smil;
+using System.Xml.Serialization;
+using System.Web.Services;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+
+namespace ZennoLix.Panda.Translator
+{
+    /// <summary>
+    /// Members take the numbers 0 and 1 from their order, so Cache is the default.
+    /// </summary>
+    public enum CacheControl { Cache, NoCache }
+
+    public interface ITranslator
+    {
+        /// <summary>
+        /// The translated schedule is returned through the out parameter and orig is passed in;
+        /// every implementation must assign trans before it returns.
+        /// </summary>
+        void Transtate(ZennoLix.Panda.Task.Schedule orig, out ZennoLix.Panda.Task.Schedule trans, TranslationArgu e);
+    }
+}
