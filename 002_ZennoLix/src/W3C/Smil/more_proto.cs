@@ -86,6 +86,8 @@ namespace ZennoLix.Panda.Task
         GpioLoop,
         GpioOnceUndefine,
         AudienceLoop,
+        Single,
+        Interactive,
     }
 }
 namespace ZennoLix.Panda
@@ -106,6 +108,40 @@ namespace ZennoLix.Panda
         Audio    = 6,
         VideoInput  = 7,
         Widget   = 8,
+    }
+}
+namespace ZennoLix.Panda
+{
+    /// <summary>
+    /// What starts a playlist of a timeslot: Auto plays it in the loop; an ExternalGpio or Hgpio
+    /// bit names the button, Audience the audience sensor. Each is a bit of its own.
+    /// </summary>
+    [Flags]
+    public enum ChannelBeginType
+    {
+        Auto           = 0x000000,
+
+        ExternalGpio1  = 0x000001,
+        ExternalGpio2  = 0x000002,
+        ExternalGpio3  = 0x000004,
+        ExternalGpio4  = 0x000008,
+        ExternalGpio5  = 0x000010,
+        ExternalGpio6  = 0x000020,
+        ExternalGpio7  = 0x000040,
+        ExternalGpio8  = 0x000080,
+        ExternalGpio9  = 0x000100,
+        ExternalGpio10 = 0x000200,
+        ExternalGpio11 = 0x000400,
+        ExternalGpio12 = 0x000800,
+        Hgpio1         = 0x001000,
+        Hgpio2         = 0x002000,
+        Hgpio3         = 0x004000,
+        Hgpio4         = 0x008000,
+        Hgpio5         = 0x010000,
+        Hgpio6         = 0x020000,
+        Audience       = 0x040000,
+        LDF            = 0x080000,
+        Unknown        = 0x100000,
     }
 }
 namespace ZennoLix.Panda.Task

@@ -6,6 +6,11 @@ using System.Threading;
 
 namespace ZennoLix.Net
 {
+    /// <summary>
+    /// Asked while a transfer runs; true stops it.
+    /// </summary>
+    public delegate bool CheckAbortDelegate();
+
     public class Http
     {
         const int g_BufferWriteTimeout = 10000;

@@ -5,10 +5,11 @@ namespace ZennoLix.Panda
 {
     /// <summary>
     /// Each model is a single bit, so a set of models combines with bitwise OR; Unknown is 0x0001
-    /// rather than zero, so a test with HasFlag(Unknown) is not true for every value.
+    /// rather than zero, so a test with HasFlag(Unknown) is not true for every value. The bits
+    /// outrun an int, so the values are long.
     /// </summary>
     [Flags]
-    public enum DeviceType
+    public enum DeviceType : long
     {
         Unknown  = 0x0001,
 
@@ -31,6 +32,19 @@ namespace ZennoLix.Panda
         XDS1068  = 0x20000,
         XDK0760  = 0x40000,
         XDK1140  = 0x80000,
+        XDS_2062      = 0x100000,
+        NMP_300       = 0x200000,
+        NMP_1000      = 0x400000,
+        MR_1900       = 0x800000,
+        Cabby         = 0x1000000,
+        Adpack080     = 0x2000000,
+        BRITEDEX      = 0x4000000,
+        BritedexFHD   = 0x8000000,
+        BL200U        = 0x10000000,
+        AD310         = 0x20000000,
+        TORSAZO_SM500 = 0x40000000,
+        MPB200        = 0x80000000,
+        XPR_100       = 0x100000000,
     }
 
     /// <summary>

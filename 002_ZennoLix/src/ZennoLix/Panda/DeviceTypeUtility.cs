@@ -3,15 +3,14 @@ using System;
 namespace ZennoLix.Panda
 {
     
-    public class DeviceTypeUtility
+    public static class DeviceTypeUtility
     {
-        private DeviceTypeUtility() { }
 
         /// <summary>
         /// Any type not listed here, including Unknown, maps to Unknown. A new model must be added
         /// here, or ApiOfType will also return Unknown for it.
         /// </summary>
-        public static DeviceHardwareFamily FamilyOfType(DeviceType type)
+        public static DeviceHardwareFamily FamilyOfType(this DeviceType type)
         {
             switch (type)
             {
@@ -66,7 +65,7 @@ namespace ZennoLix.Panda
         /// The protocol is chosen by hardware family, never by model, so every model in a family
         /// speaks the same API.
         /// </summary>
-        public static DeviceApi ApiOfType(DeviceType type)
+        public static DeviceApi ApiOfType(this DeviceType type)
         {
             var family = FamilyOfType(type);
             switch (family)

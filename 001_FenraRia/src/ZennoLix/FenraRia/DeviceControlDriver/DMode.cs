@@ -32,15 +32,6 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
     }
 
     /// <summary>
-    /// The file type 
-    /// </summary>
-    public enum FileType
-    {
-        File,
-        Directory
-    };
-
-    /// <summary>
     /// The state of device
     /// </summary>
     public enum State
@@ -60,13 +51,4 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
         Storage         = 1,
         Common          = 2,
     };
-
-    internal enum ReleaseQuality
-    {
-        Alpha = 0x00,
-        Beta = 0x01,
-        ReleaseCandidate = 0x02,
-        Release = 0x03,
-        Hotfix = 0x04
-    }
 }

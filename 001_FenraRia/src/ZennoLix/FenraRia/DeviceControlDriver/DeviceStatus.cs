@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using ZennoLix.Device;
 
 namespace ZennoLix.FenraRia.DeviceControlDriver {
 	public class DeviceStorage {

@@ -262,7 +262,7 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
                 for (int object_pos = 0; object_pos < report.player[player_pos].contentDirectory.objectInfo.GetLength(0); object_pos++)
                 {
                     DeviceFile file = new DeviceFile();
-                    Object objectInfo = report.player[player_pos].contentDirectory.objectInfo[object_pos];
+                    ObjectInfo objectInfo = report.player[player_pos].contentDirectory.objectInfo[object_pos];
 
                     string sResourceUri = objectInfo.resourceURI;
                     string sId = objectInfo.id;

@@ -64,6 +64,11 @@ namespace ZennoLix.Panda.Task
             m_File = new System.IO.FileInfo(filePathName);
         }
 
+        public void SetMetaValue(string name, string value)
+        {
+            m_Meta[name] = value;
+        }
+
         /// <summary>
         /// Returns the live dictionary, so callers' changes persist.
         /// </summary>

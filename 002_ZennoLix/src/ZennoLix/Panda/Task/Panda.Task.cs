@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using AD.Shell;
 
 namespace ZennoLix.Panda.Task
 {

@@ -14,6 +14,17 @@ namespace ZennoLix.Panda.Translator
     /// </summary>
     public enum CacheControl { Cache, NoCache }
 
+    /// <summary>
+    /// What a translator is given besides the schedule: its own Arguments, the folder it writes
+    /// new content into, and the hardware family the result is for.
+    /// </summary>
+    public class TranslationArgu : System.EventArgs
+    {
+        public object[] Arguments { get; set; }
+        public System.IO.DirectoryInfo OutputDirectory { get; set; }
+        public DeviceHardwareFamily Family { get; set; }
+    }
+
     public interface ITranslator
     {
         /// <summary>

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace FenraRia.Engine
+namespace ZennoLix.Panda.Task
 {
     public class PlaylistPool
     {
@@ -172,15 +172,16 @@ namespace FenraRia.Engine
                     return null;
                 foreach (var itr in playitem.GetMetas())
                     newPlayitem.SetMetaValue(itr.Key,itr.Value);
+                newPlayitem.Duration = playitem.Duration;
                 switch (playitem.Type)
                 {
                     case PlayitemType.Image:
                         ((ImagePlayitem)newPlayitem).DisplayMode = ((ImagePlayitem)playitem).DisplayMode;
-                        ((ImagePlayitem)newPlayitem).Duration = ((ImagePlayitem)playitem).Duration;
+                        ((ImagePlayitem)newPlayitem).Transition.Type = ((ImagePlayitem)playitem).Transition.Type;
+                        ((ImagePlayitem)newPlayitem).Transition.ParamInt = ((ImagePlayitem)playitem).Transition.ParamInt;
                         break;
                     case PlayitemType.Video:
                         ((VideoPlayitem)newPlayitem).DisplayMode = ((VideoPlayitem)playitem).DisplayMode;
-                        ((VideoPlayitem)newPlayitem).Duration = ((VideoPlayitem)playitem).Duration;
                         break;
                     case PlayitemType.PPT:
                         ((PPTPlayitem)newPlayitem).DisplayMode = ((PPTPlayitem)playitem).DisplayMode;
@@ -205,6 +206,7 @@ namespace FenraRia.Engine
                     return null;
                 foreach (var itr in playitem.GetMetas())
                     newPlayitem.SetMetaValue(itr.Key, itr.Value);
+                newPlayitem.Duration = playitem.Duration;
                 switch (playitem.Type)
                 {
                     case PlayitemType.Text:
@@ -217,6 +219,10 @@ namespace FenraRia.Engine
                         break;
                     case PlayitemType.Internal:
                         ((InternalPlayitem)newPlayitem).InternalPlayitemType = ((InternalPlayitem)playitem).InternalPlayitemType;
+                        ((InternalPlayitem)newPlayitem).TypeId = ((InternalPlayitem)playitem).TypeId;
+                        break;
+                    case PlayitemType.VideoInput:
+                        ((VideoInputPlayitem)newPlayitem).DisplayMode = ((VideoInputPlayitem)playitem).DisplayMode;
                         break;
                 }
                 return newPlayitem;
@@ -233,29 +239,40 @@ namespace FenraRia.Engine
             string ext = System.IO.Path.GetExtension(path).ToLower();
             if (ext.Length > 0)
             {
-                // The first matching filter wins, checked in the order video, image, text, PPT.
-                if (VideoPlayitem.OpenFileFilter(DeviceType.XMP).Contains(ext))
+                // The first matching filter wins, checked in the order video, image, text, PPT,
+                // audio, widget.
+                if (_filter_has(VideoPlayitem.OpenFileFilter, ext))
                 {
                     newPlayitem = new VideoPlayitem(this);
                     ((VideoPlayitem)newPlayitem).Content = this.Owner.Owner.ContentInfo.AddContent(path);
                 }
 
 
-                else if (ImagePlayitem.OpenFileFilter(DeviceType.XMP).Contains(ext))
+                else if (_filter_has(ImagePlayitem.OpenFileFilter, ext))
                 {
                     newPlayitem = new ImagePlayitem(this);
                     ((ImagePlayitem)newPlayitem).Content = this.Owner.Owner.ContentInfo.AddContent(path);
                 }
 
-                else if (TextPlayitem.OpenFileFilter(DeviceType.XMP).Contains(ext))
+                else if (_filter_has(TextPlayitem.OpenFileFilter, ext))
                 {
                     newPlayitem = new TextPlayitem(this);
                     ((TextPlayitem)newPlayitem).Content = this.Owner.Owner.ContentInfo.AddContent(path);
                 }
-                else if (PPTPlayitem.OpenFileFilter(true).Contains(ext))
+                else if (_filter_has(PPTPlayitem.OpenFileFilter(true), ext))
                 {
                     newPlayitem = new PPTPlayitem(this);
                     ((PPTPlayitem)newPlayitem).Content = this.Owner.Owner.ContentInfo.AddContent(path);
+                }
+                else if (_filter_has(AudioPlayitem.OpenFileFilter, ext))
+                {
+                    newPlayitem = new AudioPlayitem(this);
+                    ((AudioPlayitem)newPlayitem).Content = this.Owner.Owner.ContentInfo.AddContent(path);
+                }
+                else if (_filter_has(WidgetPlayitem.OpenFileFilter, ext))
+                {
+                    newPlayitem = new WidgetPlayitem(this);
+                    ((WidgetPlayitem)newPlayitem).Content = this.Owner.Owner.ContentInfo.AddContent(path);
                 }
                 if (newPlayitem != null)
                     this.mPlayitems.Add(newPlayitem);
@@ -283,10 +300,28 @@ namespace FenraRia.Engine
                 case PlayitemType.Internal:
                     newPlayitem = new InternalPlayitem(this);
                     break;
+                case PlayitemType.Audio:
+                    newPlayitem = new AudioPlayitem(this);
+                    break;
+                case PlayitemType.VideoInput:
+                    newPlayitem = new VideoInputPlayitem(this);
+                    break;
+                case PlayitemType.Widget:
+                    newPlayitem = new WidgetPlayitem(this);
+                    break;
             }
             if (newPlayitem != null)
                 this.mPlayitems.Add(newPlayitem);
             return newPlayitem;
+        }
+
+        /// <summary>
+        /// Matches a whole pattern of a filter such as "*.mpg;*.mp4", so ".mp" is not taken for
+        /// ".mp4".
+        /// </summary>
+        private static bool _filter_has(string filter, string ext)
+        {
+            return Array.IndexOf(filter.Split(';'), "*" + ext) >= 0;
         }
 
         /// <summary>
@@ -336,182 +371,5 @@ namespace FenraRia.Engine
             mPlayitems.Insert(targetIndex, temp);
         }
         #endregion
-    }
-
-    public class Content
-    {
-        public string UUID { get { return this.m_GUID.ToString(); } }
-
-        private Guid m_GUID;
-        private System.IO.FileInfo m_File;
-        public string FilePath { get { return (m_File == null ? string.Empty : this.m_File.FullName); } }
-        /// <summary>
-        /// A missing file counts as size 0.
-        /// </summary>
-        public long FileSize { get { return (m_File == null || !this.m_File.Exists) ? 0 : this.m_File.Length; } }
-        public string FileName { get { return (m_File == null) ? string.Empty : this.m_File.Name; } }
-        /// <summary>
-        /// The first 8 characters of the GUID plus ".dsa". For example, GUID 3f2a9c1e-... gives
-        /// "3f2a9c1e.dsa".
-        /// </summary>
-        public string ShortFileName { get { return (m_File == null) ? string.Empty : this.m_GUID.ToString().Substring(0,8)+".dsa"; } }
-
-        private Dictionary<string, string> m_Meta = new Dictionary<string, string>();
-
-        public Content(string filePathName)
-        {
-            // FileInfo throws on an invalid path. AddContent catches this and returns null.
-            m_File = new System.IO.FileInfo(filePathName);
-            m_GUID = Guid.NewGuid();
-        }
-
-        public Content(string uuid, string filePathName)
-        {
-             // Throws on a malformed uuid. AddContent catches this and returns null.
-             m_GUID = new Guid(uuid);
-             m_File = new System.IO.FileInfo(filePathName);
-        }
-
-        public void SetMetaValue(string name, string value)
-        {
-            try { this.m_Meta[name] = value; }
-            catch { this.m_Meta.Add(name, value); }
-        }
-
-        public string GetMetaValue(string name)
-        {
-            try { return this.m_Meta[name]; }
-            catch { return string.Empty; }
-        }
-
-        public Dictionary<string, string> GetMetas()
-        {
-            return this.m_Meta;
-        }
-    }
-
-    public class ContentLibrary
-    {
-        #region Public Properties
-        private Schedule m_Owner;
-        public Schedule Owner { get { return m_Owner; } }
-
-        #endregion
-        #region Private Members
-
-        /// <summary>
-        /// Keyed by file name only, not full path, so two files with the same name in different
-        /// folders cannot both be held.
-        /// </summary>
-        private Dictionary<string, Content> m_ContentMap = new Dictionary<string, Content>();
- 
-        #endregion
-
-        #region Public Methods
-
-        public ContentLibrary(Schedule owner)
-        {
-            m_Owner = owner;
-        }
-
-        public Dictionary<string, Content> GetAllContents()
-        {
-            return m_ContentMap;
-        }
-
-        /// <summary>
-        /// The same path returns the existing instance, so items share one Content. The same name
-        /// with a different path returns null.
-        /// </summary>
-        public Content AddContent(string contentPathName)
-        {
-            try
-            {
-                Content addContent = new Content(contentPathName);
-                if (m_ContentMap.ContainsKey(addContent.FileName))
-                    if (m_ContentMap[addContent.FileName].FilePath == addContent.FilePath)
-                        return m_ContentMap[addContent.FileName];
-                    else
-                        return null;
-                m_ContentMap.Add(addContent.FileName, addContent);
-                return addContent;
-            }
-            catch
-            {
-                return null;
-            }
-        }
-
-        public Content AddContent(string uuid, string contentPathName)
-        {
-            try
-            {
-                Content addContent = new Content(uuid, contentPathName);
-                if (m_ContentMap.ContainsKey(addContent.FileName))
-                    if (m_ContentMap[addContent.FileName].FilePath == addContent.FilePath)
-                        return m_ContentMap[addContent.FileName];
-                    else
-                        return null;
-                m_ContentMap.Add(addContent.FileName, addContent);
-                return addContent;
-            }
-            catch
-            {
-                return null;
-            }
-        }
-
-        /// <summary>
-        /// Matches UUID or full path first, then falls back to the file-name key.
-        /// </summary>
-        public Content GetContent(string uuid_or_src)
-        {
-            foreach (var itr in m_ContentMap)
-            {
-                if (itr.Value.UUID == uuid_or_src)
-                    return itr.Value;
-                if (itr.Value.FilePath == uuid_or_src)
-                    return itr.Value;
-            }
-            if (m_ContentMap.ContainsKey(uuid_or_src))
-                return m_ContentMap[uuid_or_src];
-            return null;
-        }
-
-        /// <summary>
-        /// Sizes are read from disk at call time. Each map entry is counted once, and a missing
-        /// file adds 0.
-        /// </summary>
-        public long GetTotalSize()
-        {
-            long totalSize = 0;
-            foreach (var itr in m_ContentMap)
-                totalSize += itr.Value.FileSize;
-            return totalSize;
-        }
-
-        /// <summary>
-        /// Returns false while any item in any playlist refers to the same path.
-        /// </summary>
-        public bool RemoveContent(Content delContent)
-        {
-            foreach (Playlist playlist in m_Owner.PlaylistPool.PlaylistsCopy)
-            {
-                foreach (Playitem pi in playlist.PlayitemsCopy)
-                {
-                    if (pi.IsFilePlayitem)
-                    {
-                        FilePlayitem fpi = (FilePlayitem)pi;
-                        if (fpi.Content != null && fpi.Content.FilePath == delContent.FilePath)
-                            return false;
-                    }
-                }
-            }
-            try { this.m_ContentMap.Remove(delContent.FileName); }
-            catch { return false; }
-            return true;
-        }
-
-        #endregion 
     }
 }

@@ -1,4 +1,4 @@
-namespace FenraRia.Engine
+namespace ZennoLix.Panda.Task
 {
     using System;
     using System.Collections.Generic;
@@ -170,6 +170,8 @@ namespace FenraRia.Engine
         private TimeslotPool m_Owner;
         private Guid m_UUID = Guid.Empty;
         private bool[] m_WDays = new bool[] { true, true, true, true, true, true, true };
+        private TimeSlotMode m_Mode = TimeSlotMode.Loop;
+        private NeonLightingMode m_NeonLightingMode = NeonLightingMode.Blink;
 
         public TimeSlot(TimeslotPool owner, System.TimeSpan beginTime, System.TimeSpan endTime, string days, Layout layout)
         {
@@ -469,6 +471,56 @@ namespace FenraRia.Engine
             {
                 return this.m_UUID;
             }
+            internal set
+            {
+                this.m_UUID = value;
+            }
+        }
+
+        public TimeSlotMode Mode
+        {
+            get
+            {
+                return this.m_Mode;
+            }
+            set
+            {
+                this.m_Mode = value;
+            }
+        }
+
+        public NeonLightingMode NeonLightingMode
+        {
+            get
+            {
+                return this.m_NeonLightingMode;
+            }
+            set
+            {
+                this.m_NeonLightingMode = value;
+            }
+        }
+
+        /// <summary>
+        /// A screen-off slot is one whose playlists hold a VideOff item.
+        /// </summary>
+        public bool IsScreenOff
+        {
+            get
+            {
+                foreach (TimeslotChild child in this.m_TimeslotChildList.Values)
+                {
+                    foreach (Playitem item in child.Playlist.PlayitemsCopy)
+                    {
+                        InternalPlayitem intern = item as InternalPlayitem;
+                        if (intern != null && intern.InternalPlayitemType == InternalPlayitemType.VideOff)
+                        {
+                            return true;
+                        }
+                    }
+                }
+                return false;
+            }
         }
 
         [Obsolete("Implement in UI")]
@@ -488,6 +540,7 @@ namespace FenraRia.Engine
         private Guid m_RegionUUID = Guid.Empty;
         private TimeSlot m_Owner;
         private Guid m_UUID = Guid.Empty;
+        private ChannelBeginType m_BeginGpio = ChannelBeginType.Auto;
 
         public TimeslotChild(TimeSlot owner)
         {
@@ -561,6 +614,22 @@ namespace FenraRia.Engine
             get
             {
                 return this.m_UUID;
+            }
+        }
+
+        /// <summary>
+        /// What starts this child's playlist: Auto plays it in the loop, the others on a button
+        /// or on audience.
+        /// </summary>
+        public ChannelBeginType BeginGpio
+        {
+            get
+            {
+                return this.m_BeginGpio;
+            }
+            set
+            {
+                this.m_BeginGpio = value;
             }
         }
     }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace FenraRia.Engine
+namespace ZennoLix.Panda.Task
 {
 	/// <summary>
 	/// Layouts of one Schedule, keyed by UUID. Each UUID can be held at most once.
@@ -111,6 +111,16 @@ namespace FenraRia.Engine
 				}
 				m_Size = value;
 			}
+		}
+
+		/// <summary>
+		/// Degrees the player turns the screen; the size stays as the author sees it.
+		/// </summary>
+		private int m_ScreenRotation = 0;
+		public int ScreenRotation
+		{
+			get { return m_ScreenRotation; }
+			set { m_ScreenRotation = value; }
 		}
 
 		private Dictionary<Guid, Region> m_RegionMap = new Dictionary<Guid, Region>();
@@ -245,6 +255,16 @@ namespace FenraRia.Engine
 		{
 			get { return m_Size; }
 			set { m_Size = value; }
+		}
+
+		/// <summary>
+		/// Volume of the region's audio, from 0 (mute) to 1.0 (full).
+		/// </summary>
+		private double m_SoundLevel = 1.0;
+		public double SoundLevel
+		{
+			get { return m_SoundLevel; }
+			set { m_SoundLevel = value; }
 		}
 
 		private System.Drawing.Point m_Location = System.Drawing.Point.Empty;

@@ -1,10 +1,33 @@
 using System;
 using System.Text.RegularExpressions;
 
-namespace ZennoLix.FenraRia.DeviceControlDriver
+namespace ZennoLix.Device
 {
+    internal enum ReleaseQuality
+    {
+        Alpha = 0x00,
+        Beta = 0x01,
+        ReleaseCandidate = 0x02,
+        Release = 0x03,
+        Hotfix = 0x04
+    }
+
     public class DeviceVersion
     {
+        /// <summary>
+        /// The version of an empty string: every part 0, and not valid.
+        /// </summary>
+        public static readonly DeviceVersion Empty = new DeviceVersion("");
+
+        /// <summary>
+        /// Null when the text is not a version, e.g. "1.5.6.r6" parses and "abc" gives null.
+        /// </summary>
+        public static DeviceVersion Parse(string str)
+        {
+            DeviceVersion version = new DeviceVersion(str);
+            return version.isValid() ? version : null;
+        }
+
         private uint m_Major;
         private uint m_Minor;
         private uint m_Build;
@@ -20,6 +43,9 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
 
         public static bool operator ==(DeviceVersion v1, DeviceVersion v2)
         {
+            // Null equals only null, so "version == null" tests for a failed Parse.
+            if ((object)v1 == null || (object)v2 == null)
+                return (object)v1 == (object)v2;
             return v1.m_Major == v2.m_Major &&
                 v1.m_Minor == v2.m_Minor &&
                 v1.m_Build == v2.m_Build && 

@@ -5,8 +5,10 @@ using System.Windows;
 using System.Linq.Expressions;
 using System.Xml;
 using System.IO;
+using System.IO.Compression;
+using System.Globalization;
 
-namespace FenraRia.Engine
+namespace ZennoLix.Panda.Task
 {
     #region Schedule
     /// <summary>
@@ -15,6 +17,12 @@ namespace FenraRia.Engine
     /// </summary>
     public class Schedule
     {
+        /// <summary>
+        /// Plain is the XML text; Compressed is the same text in a gzip stream, as task files are
+        /// saved.
+        /// </summary>
+        public enum FormatType { Plain, Compressed }
+
         private Dictionary<String, String> m_Metas = new Dictionary<String, String>();
         public Schedule()
         {
@@ -33,6 +41,51 @@ namespace FenraRia.Engine
             m_LayoutPool = new LayoutPool(this);
 
 
+        }
+        /// <summary>
+        /// A deep copy made through the file format, so every id stays the same in the copy.
+        /// </summary>
+        public Schedule Clone()
+        {
+            string temp = Path.GetTempFileName();
+            try
+            {
+                Schedule clone = new Schedule();
+                if (!SaveFile(temp, -1) || !clone.LoadFile(temp))
+                    return null;
+                return clone;
+            }
+            finally
+            {
+                File.Delete(temp);
+            }
+        }
+        public bool SaveFile(string path, FormatType format)
+        {
+            if (format == FormatType.Plain)
+                return SaveFile(path, 2);
+
+            string temp = Path.GetTempFileName();
+            try
+            {
+                if (!SaveFile(temp, -1))
+                    return false;
+                using (FileStream plain = File.OpenRead(temp))
+                using (FileStream file = File.Create(path))
+                using (GZipStream zip = new GZipStream(file, CompressionMode.Compress))
+                {
+                    plain.CopyTo(zip);
+                }
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+            finally
+            {
+                File.Delete(temp);
+            }
         }
         #region External Properties
         public LayoutPool LayoutPool
@@ -137,6 +190,7 @@ namespace FenraRia.Engine
                 xml_file.WriteAttributeString(c_XmlStr_Id, layout.UUID.ToString());
                 xml_file.WriteAttributeString(c_XmlStr_Width, layout.Size.Width.ToString());
                 xml_file.WriteAttributeString(c_XmlStr_Height, layout.Size.Height.ToString());
+                xml_file.WriteAttributeString("screenRotation", layout.ScreenRotation.ToString());
                 foreach (Region region in layout.Regions)
                 {
                     xml_file.WriteStartElement(c_XmlStr_Region);
@@ -146,6 +200,7 @@ namespace FenraRia.Engine
                     xml_file.WriteAttributeString(c_XmlStr_Width, region.Size.Width.ToString());
                     xml_file.WriteAttributeString(c_XmlStr_Height, region.Size.Height.ToString());
                     xml_file.WriteAttributeString("z-index", region.ZIndex.ToString());
+                    xml_file.WriteAttributeString("soundLevel", region.SoundLevel.ToString(CultureInfo.InvariantCulture));
                     foreach (KeyValuePair<String, String> kvPair in region.Metas)
                     {
                         insert_xml_element_meta(xml_file, kvPair.Key, kvPair.Value);
@@ -205,6 +260,7 @@ namespace FenraRia.Engine
                             // case-sensitively, and any unknown name falls back to the default for
                             // that field.
                             xml_file.WriteAttributeString("displayMode", video.DisplayMode.ToString());
+                            insert_xml_element_metas(xml_file, playitem.GetMetas());
                             xml_file.WriteEndElement();
                             break;
                         case PlayitemType.Image:
@@ -217,6 +273,7 @@ namespace FenraRia.Engine
                             xml_file.WriteAttributeString("transition", image.Transition.Type.ToString());
                             if (image.Transition.ParamInt != ImageTransition.NullParamInt)
                                 xml_file.WriteAttributeString("transitionParamInt", image.Transition.ParamInt.ToString());
+                            insert_xml_element_metas(xml_file, playitem.GetMetas());
                             xml_file.WriteEndElement();
                             break;
                         case PlayitemType.Text:
@@ -249,6 +306,7 @@ namespace FenraRia.Engine
                             if (text.Duration != TextPlayitem.NullDuration
                                 && text.Duration < int.MaxValue)
                                 xml_file.WriteAttributeString(c_XmlStr_Duration, text.Duration.ToString());
+                            insert_xml_element_metas(xml_file, playitem.GetMetas());
                             xml_file.WriteEndElement();
                             break;
                         case PlayitemType.PPT:
@@ -258,12 +316,37 @@ namespace FenraRia.Engine
                             if (ppt.SlideClickDuration != PPTPlayitem.NullSlideClickDuration)
                                 xml_file.WriteAttributeString("slideClickDuration", ppt.SlideClickDuration.ToString());
                             xml_file.WriteAttributeString("displayMode", ppt.DisplayMode.ToString());
+                            insert_xml_element_metas(xml_file, playitem.GetMetas());
                             xml_file.WriteEndElement();
                             break;
                         case PlayitemType.Internal:
                             InternalPlayitem intern = playitem as InternalPlayitem;
                             xml_file.WriteStartElement("internal");
                             xml_file.WriteAttributeString("type", intern.InternalPlayitemType.ToString());
+                            if (intern.TypeId != Guid.Empty)
+                                xml_file.WriteAttributeString("typeId", intern.TypeId.ToString());
+                            if (intern.Duration != Playitem.NullDuration)
+                                xml_file.WriteAttributeString(c_XmlStr_Duration, intern.Duration.ToString());
+                            insert_xml_element_metas(xml_file, playitem.GetMetas());
+                            xml_file.WriteEndElement();
+                            break;
+                        case PlayitemType.Audio:
+                        case PlayitemType.Widget:
+                            FilePlayitem file = playitem as FilePlayitem;
+                            xml_file.WriteStartElement(playitem.Type == PlayitemType.Audio ? "audio" : "widget");
+                            xml_file.WriteAttributeString(c_XmlStr_Content, file.Content.UUID);
+                            if (file.Duration != Playitem.NullDuration)
+                                xml_file.WriteAttributeString(c_XmlStr_Duration, file.Duration.ToString());
+                            insert_xml_element_metas(xml_file, playitem.GetMetas());
+                            xml_file.WriteEndElement();
+                            break;
+                        case PlayitemType.VideoInput:
+                            VideoInputPlayitem input = playitem as VideoInputPlayitem;
+                            xml_file.WriteStartElement("videoInput");
+                            if (input.Duration != Playitem.NullDuration)
+                                xml_file.WriteAttributeString(c_XmlStr_Duration, input.Duration.ToString());
+                            xml_file.WriteAttributeString("displayMode", input.DisplayMode.ToString());
+                            insert_xml_element_metas(xml_file, playitem.GetMetas());
                             xml_file.WriteEndElement();
                             break;
                     }
@@ -301,6 +384,9 @@ namespace FenraRia.Engine
                 else
                     xml_file.WriteAttributeString("days", timeslot.BeginWeekday + "-" + timeslot.EndWeekday);
                 xml_file.WriteAttributeString(c_XmlStr_Layout, timeslot.Layout.UUID.ToString());
+                xml_file.WriteAttributeString(c_XmlStr_Id, timeslot.UUID.ToString());
+                xml_file.WriteAttributeString("mode", timeslot.Mode.ToString());
+                xml_file.WriteAttributeString("neonLightingMode", timeslot.NeonLightingMode.ToString());
                 foreach (KeyValuePair<String, String> kvPair in timeslot.Metas)
                 {
                     insert_xml_element_meta(xml_file, kvPair.Key, kvPair.Value);
@@ -310,6 +396,7 @@ namespace FenraRia.Engine
                     xml_file.WriteStartElement("play");
                     xml_file.WriteAttributeString(c_XmlStr_Playlist, timeslotChild.Playlist.UUID.ToString());
                     xml_file.WriteAttributeString("defaultRegion", timeslotChild.Region.UUID.ToString());
+                    xml_file.WriteAttributeString("beginGpio", timeslotChild.BeginGpio.ToString());
                     xml_file.WriteEndElement();
                 }
                 xml_file.WriteEndElement();
@@ -338,7 +425,19 @@ namespace FenraRia.Engine
                 Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Digital Signage");
             try
             {
-                xml_document.Load(path);
+                // A task file is the XML in a gzip stream; a template is the plain XML.
+                using (FileStream file = File.OpenRead(path))
+                {
+                    bool compressed = file.ReadByte() == 0x1F && file.ReadByte() == 0x8B;
+                    file.Position = 0;
+                    if (compressed)
+                    {
+                        using (GZipStream zip = new GZipStream(file, CompressionMode.Decompress))
+                            xml_document.Load(zip);
+                    }
+                    else
+                        xml_document.Load(file);
+                }
             }
             catch
             {
@@ -379,6 +478,7 @@ namespace FenraRia.Engine
                             int.Parse(_get_xnode_attribute(xml_layout, c_XmlStr_Width)),
                             int.Parse(_get_xnode_attribute(xml_layout, c_XmlStr_Height))
                             );
+                        layout.ScreenRotation = _get_xnode_int(xml_layout, "screenRotation", 0);
                         foreach (XmlNode xml_region in xml_layout)
                         {
                             if (xml_region.Name == c_XmlStr_Region)
@@ -396,7 +496,8 @@ namespace FenraRia.Engine
                                     int.Parse(width),
                                     int.Parse(height)
                                     );
-                                region.ZIndex = int.Parse(_get_xnode_attribute(xml_region, "z-index"));
+                                region.ZIndex = _get_xnode_int(xml_region, "z-index", 0);
+                                region.SoundLevel = _get_xnode_double(xml_region, "soundLevel", region.SoundLevel);
                                 foreach (XmlNode xml_meta in xml_region)
                                 {
                                     string name = _get_xnode_attribute(xml_meta, c_XmlStr_Name);
@@ -521,6 +622,7 @@ namespace FenraRia.Engine
                             video.DisplayMode = (DisplayMode)_get_xnode_enum(
                                 xml_node, "displayMode", typeof(DisplayMode), VideoPlayitem.DefaultDisplayMode
                                 );
+                            read_xml_element_metas(xml_node, video);
                         }
                     }
                     else if (xml_node.Name == "img")
@@ -540,6 +642,7 @@ namespace FenraRia.Engine
                                 );
                             image.Transition.ParamInt = _get_xnode_int(xml_node, "transitionParamInt",
                                 ImageTransition.NullParamInt);
+                            read_xml_element_metas(xml_node, image);
                         }
                     }
                     else if (xml_node.Name == "ppt")
@@ -551,6 +654,10 @@ namespace FenraRia.Engine
                             PPTPlayitem ppt = (PPTPlayitem)playlist.AddPlayitem(PlayitemType.PPT);
                             ppt.Content = content;
                             ppt.SlideClickDuration = _get_xnode_dur(xml_node, "slideClickDuration", PPTPlayitem.NullSlideClickDuration);
+                            ppt.DisplayMode = (DisplayMode)_get_xnode_enum(
+                                xml_node, "displayMode", typeof(DisplayMode), ppt.DisplayMode
+                                );
+                            read_xml_element_metas(xml_node, ppt);
                         }
                     }
                     else if (xml_node.Name == "text")
@@ -578,6 +685,7 @@ namespace FenraRia.Engine
                             xml_node, "speed", typeof(TextSpeed), TextPlayitem.DefaultSpeed
                             );
                         text.Duration = _get_xnode_dur(xml_node, c_XmlStr_Duration, TextPlayitem.NullDuration);
+                        read_xml_element_metas(xml_node, text);
                     }
                     else if (xml_node.Name == "internal")
                     {
@@ -585,6 +693,33 @@ namespace FenraRia.Engine
                         intern.InternalPlayitemType = (InternalPlayitemType)_get_xnode_enum(
                             xml_node, "type", typeof(InternalPlayitemType), InternalPlayitemType.VideOff
                         );
+                        string typeId = _get_xnode_attribute(xml_node, "typeId");
+                        if (typeId.Length > 0)
+                            intern.TypeId = new Guid(typeId);
+                        intern.Duration = _get_xnode_dur(xml_node, c_XmlStr_Duration, Playitem.NullDuration);
+                        read_xml_element_metas(xml_node, intern);
+                    }
+                    else if (xml_node.Name == "audio" || xml_node.Name == "widget")
+                    {
+                        string contentUUID = _get_xnode_attribute(xml_node, c_XmlStr_Content);
+                        Content content = m_ContentInfo.GetContent(contentUUID);
+                        if (content != null)
+                        {
+                            FilePlayitem file = (FilePlayitem)playlist.AddPlayitem(
+                                xml_node.Name == "audio" ? PlayitemType.Audio : PlayitemType.Widget);
+                            file.Content = content;
+                            file.Duration = _get_xnode_dur(xml_node, c_XmlStr_Duration, Playitem.NullDuration);
+                            read_xml_element_metas(xml_node, file);
+                        }
+                    }
+                    else if (xml_node.Name == "videoInput")
+                    {
+                        VideoInputPlayitem input = (VideoInputPlayitem)playlist.AddPlayitem(PlayitemType.VideoInput);
+                        input.Duration = _get_xnode_dur(xml_node, c_XmlStr_Duration, Playitem.NullDuration);
+                        input.DisplayMode = (DisplayMode)_get_xnode_enum(
+                            xml_node, "displayMode", typeof(DisplayMode), VideoInputPlayitem.DefaultDisplayMode
+                            );
+                        read_xml_element_metas(xml_node, input);
                     }
                 }
             }
@@ -607,6 +742,12 @@ namespace FenraRia.Engine
                 // Uppercasing lets lowercase day names in the file match.
                 TimeSlot timeslot = m_TimeslotPool.NewTimeslot(beginTime, endTime, days.ToUpper(),
                     m_LayoutPool.SelectLayout(new Guid(layout_id)));
+                string timeslot_id = _get_xnode_attribute(xml_timeslot, c_XmlStr_Id);
+                if (timeslot_id.Length > 0)
+                    timeslot.UUID = new Guid(timeslot_id);
+                timeslot.Mode = (TimeSlotMode)_get_xnode_enum(xml_timeslot, "mode", typeof(TimeSlotMode), TimeSlotMode.Loop);
+                timeslot.NeonLightingMode = (NeonLightingMode)_get_xnode_enum(
+                    xml_timeslot, "neonLightingMode", typeof(NeonLightingMode), NeonLightingMode.Blink);
                 foreach (XmlNode xml_timeslotChild in xml_timeslot)
                 {
                     if (xml_timeslotChild.Name == c_XmlStr_Meta)
@@ -632,7 +773,9 @@ namespace FenraRia.Engine
                             Region region = timeslot.Layout.SelectRegion(new Guid(_get_xnode_attribute(xml_timeslotChild, "defaultRegion")));
                             // The child copies the region's position and size at load time rather
                             // than keeping the region itself.
-                            timeslot.NewChild(playlist, region.Location.X, region.Location.Y, region.Size.Width, region.Size.Height);
+                            TimeslotChild child = timeslot.NewChild(playlist, region.Location.X, region.Location.Y, region.Size.Width, region.Size.Height);
+                            child.BeginGpio = (ChannelBeginType)_get_xnode_enum(
+                                xml_timeslotChild, "beginGpio", typeof(ChannelBeginType), ChannelBeginType.Auto);
                         }
                     }
                 }
@@ -641,6 +784,27 @@ namespace FenraRia.Engine
             return true;
         }
         // private region
+        private void insert_xml_element_metas(XmlTextWriter xml_writer, Dictionary<string, string> metas)
+        {
+            foreach (KeyValuePair<string, string> kvPair in metas)
+            {
+                insert_xml_element_meta(xml_writer, kvPair.Key, kvPair.Value);
+            }
+        }
+        private void read_xml_element_metas(XmlNode xnode, Playitem playitem)
+        {
+            foreach (XmlNode xml_meta in xnode)
+            {
+                if (xml_meta.Name == c_XmlStr_Meta)
+                {
+                    string name = _get_xnode_attribute(xml_meta, c_XmlStr_Name);
+                    if (name.Length > 0)
+                    {
+                        playitem.SetMetaValue(name, _get_xnode_attribute(xml_meta, c_XmlStr_Value));
+                    }
+                }
+            }
+        }
         private void insert_xml_element_meta(XmlTextWriter xml_writer, string name, string value)
         {
             xml_writer.WriteStartElement(c_XmlStr_Meta);
@@ -708,6 +872,15 @@ namespace FenraRia.Engine
             }
             catch {
                 return defaultInt;
+            }
+        }
+        private double _get_xnode_double(XmlNode xnode, string tag, double defaultDouble)
+        {
+            try {
+                return double.Parse(_get_xnode_attribute(xnode, tag), CultureInfo.InvariantCulture);
+            }
+            catch {
+                return defaultDouble;
             }
         }
         /// <summary>

@@ -1,4 +1,4 @@
-namespace FenraRia.Engine
+namespace ZennoLix.Panda.Task
 {
     /// <summary>
     /// Transition settings owned by one ImagePlayitem. A new instance starts as None with ParamInt
