@@ -12,6 +12,7 @@ namespace FenraRia
     using System.Windows.Media.Imaging;
     using ZennoLix.Panda;
     using ZennoLix.Panda.Controls;
+    using MessageBoxResult = System.Windows.MessageBoxResult;
     using ZennoLix.Panda.Preference;
     using ZennoLix.Panda.Task;
     using ZennoLix.Panda.UI;

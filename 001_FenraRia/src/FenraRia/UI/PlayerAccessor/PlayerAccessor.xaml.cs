@@ -10,6 +10,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using ZennoLix.Panda;
 using ZennoLix.Panda.Controls;
+using MessageBoxResult = System.Windows.MessageBoxResult;
 using ZennoLix.Device;
 using FenraRia.UI.PlayerAccessor.Control_Utility;
 

@@ -149,7 +149,7 @@ namespace FenraRia.UI.ProgramSchedule
                         // appearing. The widget is added whatever the answer.
                         if (ManagerService.WidgetProfile.YahooNews.Id == mi.Id &&
                             ManagerService.Settings.NotShowYahooNewsTermsConditions == false &&
-                            ZennoLix.Panda.Controls.MessageBoxResult.OK == ZennoLix.Panda.Controls.MessageBox.ShowDontAsk(
+                            ZennoLix.Panda.Controls.MessageBoxResult.OkDontAsk == ZennoLix.Panda.Controls.MessageBox.ShowDontAsk(
                                             Application.Current.FindResource("Text.YahooNewsWarning") as string
                                                     ))
                             ManagerService.Settings.NotShowYahooNewsTermsConditions = true;
@@ -360,7 +360,7 @@ namespace FenraRia.UI.ProgramSchedule
                                 var re = ZennoLix.Panda.Controls.MessageBox.ShowDontAsk(
                                     "SmartWidget " + Application.Current.FindResource("Text.SmartWidgetNotSupport") +
                                     Environment.NewLine + Environment.NewLine + sb.ToString());
-                                if (re == ZennoLix.Panda.Controls.MessageBoxResult.OK)
+                                if (re == ZennoLix.Panda.Controls.MessageBoxResult.OkDontAsk)
                                 {
                                     ManagerService.Settings.NotShowWidgetNotSupported = true;
                                 }
@@ -563,7 +563,7 @@ namespace FenraRia.UI.ProgramSchedule
                     break;
                 }
             }
-            m_EditorToolbar.AddDropDownButtonVisibility = data ? ControlVisibility.Visible : ControlVisibility.Hidden;
+            m_EditorToolbar.AddDropDownButtonVisibility = data ? ControlVisibility.Visible : ControlVisibility.Disabled;
         }
         #endregion
   
@@ -575,7 +575,7 @@ namespace FenraRia.UI.ProgramSchedule
         {
             if (this.m_PreviewControl == null)
             {
-                m_EditorToolbar.PlayButtonVisibility = ControlVisibility.Hidden;
+                m_EditorToolbar.PlayButtonVisibility = ControlVisibility.Disabled;
                 return;
             }
 
@@ -1017,7 +1017,7 @@ namespace FenraRia.UI.ProgramSchedule
         public void DisableVideoOffContrl()
         {
             _Grid_videoOff.Visibility = Visibility.Hidden;
-            m_EditorToolbar.PlayButtonVisibility = ControlVisibility.Hidden;
+            m_EditorToolbar.PlayButtonVisibility = ControlVisibility.Disabled;
         }
 
         #region mouse operation

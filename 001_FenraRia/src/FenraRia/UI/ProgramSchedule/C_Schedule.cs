@@ -656,8 +656,8 @@ namespace FenraRia.UI.ProgramSchedule
 
         public void DisableScheduleControlBtn()
         {
-            m_EditorToolbar.RemoveButtonVisibility = ZennoLix.Panda.Controls.ControlVisibility.Hidden;
-            m_EditorToolbar.OptionButtonVisibility = ZennoLix.Panda.Controls.ControlVisibility.Hidden;
+            m_EditorToolbar.RemoveButtonVisibility = ZennoLix.Panda.Controls.ControlVisibility.Disabled;
+            m_EditorToolbar.OptionButtonVisibility = ZennoLix.Panda.Controls.ControlVisibility.Disabled;
         }
 
         private UI_TimeSlot Get_UI_TimeSlot(TimeSlot ts)

@@ -12,6 +12,7 @@ using FenraRia.UI.Logger;
 
 using ZennoLix.Panda;
 using ZennoLix.Panda.Controls;
+using MessageBox = ZennoLix.Panda.Controls.MessageBox;
 using ZennoLix.Panda.PlayerSupport;
 using System.Windows.Threading;
 
@@ -103,8 +104,8 @@ namespace FenraRia.UI.PlayerAccessor.Control_Utility
         void bgw_WaitPlayer_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // Restores the Search and Add buttons hidden by ShowProgressbar.
-            m_EditorToolbar.SearchButtonVisibility = ControlVisibility.Show;
-            m_EditorToolbar.AddButtonVisibility = ControlVisibility.Show;
+            m_EditorToolbar.SearchButtonVisibility = ControlVisibility.Visible;
+            m_EditorToolbar.AddButtonVisibility = ControlVisibility.Visible;
             if (this.m_ProgressBarDialog != null)
             {
                 // 增加IP時結束進度條
@@ -464,18 +465,18 @@ namespace FenraRia.UI.PlayerAccessor.Control_Utility
             // Config button logic
             if (IsConfigSupported && has_selected_items && Flag_EnableButtons)
             {
-                m_EditorToolbar.OptionButtonVisibility = ControlVisibility.Show;
+                m_EditorToolbar.OptionButtonVisibility = ControlVisibility.Visible;
             }
             else if (IsConfigSupported)
             {
-                m_EditorToolbar.OptionButtonVisibility = ControlVisibility.Hidden;
+                m_EditorToolbar.OptionButtonVisibility = ControlVisibility.Disabled;
             }
             else
             {
                 m_EditorToolbar.OptionButtonVisibility = ControlVisibility.Collapsed;
             }
             // Remove button logic
-            m_EditorToolbar.RemoveButtonVisibility=(has_selected_items && Flag_EnableButtons) ? ControlVisibility.Show : ControlVisibility.Hidden;
+            m_EditorToolbar.RemoveButtonVisibility=(has_selected_items && Flag_EnableButtons) ? ControlVisibility.Visible : ControlVisibility.Disabled;
             // Change/Replay button logic
             switch (CurrentWorkingMode)
             {
@@ -651,8 +652,8 @@ namespace FenraRia.UI.PlayerAccessor.Control_Utility
             this.m_ProgressBarDialog.Closing += new CancelEventHandler(m_ProgressBarDialog_Closing);
             this.m_ProgressBarDialog.IsProgressBarIndeterminate = true;
 
-            m_EditorToolbar.SearchButtonVisibility = ControlVisibility.Hidden;
-            m_EditorToolbar.AddButtonVisibility = ControlVisibility.Hidden;
+            m_EditorToolbar.SearchButtonVisibility = ControlVisibility.Disabled;
+            m_EditorToolbar.AddButtonVisibility = ControlVisibility.Disabled;
            
             // Add runs one IP at a time and checks for cancellation between them, so it gets a log
             // and a Cancel button. Detect is a single AutoDetect call that cannot be interrupted,
