@@ -140,8 +140,6 @@ namespace ZennoLix.Panda
         Hgpio5         = 0x010000,
         Hgpio6         = 0x020000,
         Audience       = 0x040000,
-        LDF            = 0x080000,
-        Unknown        = 0x100000,
     }
 }
 namespace ZennoLix.Panda.Task

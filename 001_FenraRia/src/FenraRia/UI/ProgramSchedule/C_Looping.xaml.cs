@@ -313,7 +313,7 @@ namespace FenraRia.UI.ProgramSchedule
             {
                 case GpioMode.OnceThenBack:
                 case GpioMode.OnceThenBackNonInterrupt:
-                    if (myPlaylistContainer.SelectedChannelBeginType == ChannelBeginType.Default &&
+                    if (myPlaylistContainer.SelectedChannelBeginType == ChannelBeginType.Auto &&
                         ProfileAdapter.GetScheduleProfile(m_SelectedModel).Interactive.BreakVideo == false)
                     {
 
@@ -839,6 +839,95 @@ namespace FenraRia.UI.ProgramSchedule
             update();
             return true;
         }
+        /// <summary>
+        /// The counterpart of LoadTimeslot: the slot's children are replaced by one child per
+        /// playlist of the container, on the selected layout at the category's size, with the
+        /// region flags, volume, trigger and items the editor holds. Returns the slot it was given.
+        /// </summary>
+        public ZennoLix.Panda.Task.TimeSlot SaveTimeslot(ZennoLix.Panda.Task.TimeSlot timeslot)
+        {
+            timeslot.RemoveAllChild();
+            System.Drawing.Size size = SelectedCategoryInfo.Size;
+            timeslot.Layout.Size = size;
+            timeslot.Layout.ScreenRotation = SelectedCategoryInfo.ScreenRotation;
+            timeslot.Mode = Layout.ConvertToTimeslotMode(myPlaylistContainer.SelectedGpioMode, myPlaylistContainer.SelectedAudienceMode);
+            timeslot.NeonLightingMode = chkNeonLightAlwaysOn.IsChecked == true ? NeonLightingMode.AlwaysOn : NeonLightingMode.Blink;
+
+            foreach (UIPlaylist uiplaylist in myPlaylistContainer.MyPlaylist)
+            {
+                Region region = uiplaylist.Region;
+                TimeslotChild child = timeslot.NewChild(Convert.ToInt32(region.Start_X * size.Width), Convert.ToInt32(region.Start_Y * size.Height),
+                    Convert.ToInt32(region.WidthRatio * size.Width), Convert.ToInt32(region.HeightRatio * size.Height));
+                child.BeginGpio = Layout.GpioBeginTypeToTask(uiplaylist.ChannelBeginType);
+                child.Region.ZIndex = region.Z_index;
+                child.Region.SoundLevel = ctlVolume.Value / 100.0;
+                if (region.ContentSupported.Image)
+                    child.Region.SetMetaValue("_imageSupport", "yes");
+                if (region.ContentSupported.Text)
+                    child.Region.SetMetaValue("_textSupport", "yes");
+                if (region.ContentSupported.Video)
+                    child.Region.SetMetaValue("_videoSupport", "yes");
+                if (region.ContentSupported.Audio)
+                    child.Region.SetMetaValue("_audioSupport", "yes");
+                if (region.ContentSupported.Widget)
+                    child.Region.SetMetaValue("_widgetSupport", "yes");
+
+                foreach (MediaItem item in uiplaylist)
+                    _save_playitem(child.Playlist, item);
+            }
+            return timeslot;
+        }
+
+        /// <summary>
+        /// "Default" is the null duration; any other text is whole seconds.
+        /// </summary>
+        private void _save_playitem(Playlist playlist, MediaItem item)
+        {
+            Playitem playitem;
+            switch (item.Type)
+            {
+                case MediaItem.MediaType.VideoInput:
+                    playitem = playlist.AddPlayitem(PlayitemType.VideoInput);
+                    ((VideoInputPlayitem)playitem).DisplayMode = GetEngineDisplayMode(item.Fitting);
+                    break;
+                case MediaItem.MediaType.BuiltinWidget:
+                    playitem = playlist.AddPlayitem(PlayitemType.Internal);
+                    ((InternalPlayitem)playitem).InternalPlayitemType = InternalPlayitemType.Widget;
+                    ((InternalPlayitem)playitem).TypeId = item.WidgetBuiltinId;
+                    break;
+                default:
+                    playitem = playlist.AddPlayitem(item.Filename);
+                    break;
+            }
+            if (playitem == null)
+                return;
+
+            playitem.Duration = item.Duration == AMStringTable.DEFAULT_DURATION ? Playitem.NullDuration : Convert.ToInt32(item.Duration);
+            foreach (var preference in item.WidgetPreference)
+                playitem.SetMetaValue(preference.Key, preference.Value);
+
+            switch (playitem.Type)
+            {
+                case PlayitemType.Video:
+                    ((VideoPlayitem)playitem).DisplayMode = GetEngineDisplayMode(item.Fitting);
+                    break;
+                case PlayitemType.Image:
+                    ((ImagePlayitem)playitem).DisplayMode = GetEngineDisplayMode(item.Fitting);
+                    ((ImagePlayitem)playitem).Transition.Type = GetEngineTransition(item.Transition);
+                    break;
+                case PlayitemType.PPT:
+                    ((PPTPlayitem)playitem).DisplayMode = GetEngineDisplayMode(item.Fitting);
+                    ((PPTPlayitem)playitem).SlideClickDuration = playitem.Duration;
+                    break;
+                case PlayitemType.Text:
+                    ((TextPlayitem)playitem).Effect = GetEngineTextEffect(item.TextEffect);
+                    ((TextPlayitem)playitem).Speed = GetEngineTextSpeed(item.TxtSpeed);
+                    ((TextPlayitem)playitem).Foreground = item.TextFgColor;
+                    ((TextPlayitem)playitem).Background = item.TextBgColor;
+                    break;
+            }
+        }
+
         public bool IsVideoOffTimeSlot(ZennoLix.Panda.Task.TimeSlot slot)
         {
             foreach (var child in slot.ChildsCopy)
@@ -848,7 +937,7 @@ namespace FenraRia.UI.ProgramSchedule
                     if (item.Type == PlayitemType.Internal)
                     {
                         var iPlayitem = (item as InternalPlayitem);
-                        if (iPlayitem.InternalPlayitemType == InternalPlayitemType.VideoOff)
+                        if (iPlayitem.InternalPlayitemType == InternalPlayitemType.VideOff)
                         {
                             return true;
                         }
@@ -928,10 +1017,10 @@ namespace FenraRia.UI.ProgramSchedule
         {
             switch (type)
             {
-                case MediaItem.FittingType.FitInRegion: return DisplayMode.FitInRegion;
-                case MediaItem.FittingType.TrimToRegion: return DisplayMode.TrimToRegion;
-                case MediaItem.FittingType.FillRegion: return DisplayMode.FillRegion;
-                default: return DisplayMode.FitInRegion;
+                case MediaItem.FittingType.FitInRegion: return DisplayMode.Meet;
+                case MediaItem.FittingType.TrimToRegion: return DisplayMode.Slice;
+                case MediaItem.FittingType.FillRegion: return DisplayMode.Fill;
+                default: return DisplayMode.Meet;
             }
         }
         private TransitionType GetEngineTransition(MediaItem.TransitionType type)
@@ -941,7 +1030,7 @@ namespace FenraRia.UI.ProgramSchedule
                 case MediaItem.TransitionType.None: return TransitionType.None;
                 case MediaItem.TransitionType.FadeIn: return TransitionType.FadeIn;
                 case MediaItem.TransitionType.BarWipeLeftToRight: return TransitionType.BarWipeLeftToRight;
-                case MediaItem.TransitionType.BarWipeTopToBottom: return TransitionType.BarWipeTopToBottom;
+                case MediaItem.TransitionType.BarWipeTopToBottom: return TransitionType.BarWipeTopToButtom;
                 case MediaItem.TransitionType.BarWipeRightToLeft: return TransitionType.BarWipeRightToLeft;
                 case MediaItem.TransitionType.BarWipeBottomToTop: return TransitionType.BarWipeBottomToTop;
                 default: return TransitionType.None;
@@ -952,9 +1041,9 @@ namespace FenraRia.UI.ProgramSchedule
             switch (effect)
             {
                 case MediaItem.TextEffectType.Crawl: return ZennoLix.Panda.Task.TextEffect.Crawl;
-                case MediaItem.TextEffectType.NoneEffect: return ZennoLix.Panda.Task.TextEffect.NoneEffect;
-                case MediaItem.TextEffectType.ScrollUp: return ZennoLix.Panda.Task.TextEffect.ScrollUp;
-                default: return ZennoLix.Panda.Task.TextEffect.NoneEffect;
+                case MediaItem.TextEffectType.NoneEffect: return ZennoLix.Panda.Task.TextEffect.None;
+                case MediaItem.TextEffectType.ScrollUp: return ZennoLix.Panda.Task.TextEffect.Scroll;
+                default: return ZennoLix.Panda.Task.TextEffect.None;
             }
         }
 
@@ -962,9 +1051,9 @@ namespace FenraRia.UI.ProgramSchedule
         {
             switch (type)
             {
-                case DisplayMode.FitInRegion: return MediaItem.FittingType.FitInRegion;
-                case DisplayMode.TrimToRegion: return MediaItem.FittingType.TrimToRegion;
-                case DisplayMode.FillRegion: return MediaItem.FittingType.FillRegion;
+                case DisplayMode.Meet: return MediaItem.FittingType.FitInRegion;
+                case DisplayMode.Slice: return MediaItem.FittingType.TrimToRegion;
+                case DisplayMode.Fill: return MediaItem.FittingType.FillRegion;
                 default: return MediaItem.FittingType.FitInRegion;
             }
         }
@@ -975,7 +1064,7 @@ namespace FenraRia.UI.ProgramSchedule
                 case TransitionType.None: return MediaItem.TransitionType.None;
                 case TransitionType.FadeIn: return MediaItem.TransitionType.FadeIn;
                 case TransitionType.BarWipeLeftToRight: return MediaItem.TransitionType.BarWipeLeftToRight;
-                case TransitionType.BarWipeTopToBottom: return MediaItem.TransitionType.BarWipeTopToBottom;
+                case TransitionType.BarWipeTopToButtom: return MediaItem.TransitionType.BarWipeTopToBottom;
                 default: return MediaItem.TransitionType.None;
             }
         }
@@ -984,8 +1073,8 @@ namespace FenraRia.UI.ProgramSchedule
             switch (effect)
             {
                 case ZennoLix.Panda.Task.TextEffect.Crawl: return MediaItem.TextEffectType.Crawl;
-                case ZennoLix.Panda.Task.TextEffect.NoneEffect: return MediaItem.TextEffectType.NoneEffect;
-                case ZennoLix.Panda.Task.TextEffect.ScrollUp: return MediaItem.TextEffectType.ScrollUp;
+                case ZennoLix.Panda.Task.TextEffect.None: return MediaItem.TextEffectType.NoneEffect;
+                case ZennoLix.Panda.Task.TextEffect.Scroll: return MediaItem.TextEffectType.ScrollUp;
                 default: return MediaItem.TextEffectType.NoneEffect;
             }
         }

@@ -247,8 +247,8 @@ namespace FenraRia.UI.ProgramSchedule
             }
 
             TimeslotChild off_child = ts.NewChild();
-            Playitem off_playitem = off_child.Playlist.AddPlayitem(PlayitemType.InternalPlayitem);
-            ((InternalPlayitem)off_playitem).InternalPlayitemType = InternalPlayitemType.V90;
+            Playitem off_playitem = off_child.Playlist.AddPlayitem(PlayitemType.Internal);
+            ((InternalPlayitem)off_playitem).InternalPlayitemType = InternalPlayitemType.VideOff;
         }
 
         #region About File

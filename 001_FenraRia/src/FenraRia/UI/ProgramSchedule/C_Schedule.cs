@@ -630,7 +630,7 @@ namespace FenraRia.UI.ProgramSchedule
 
             TimeslotChild child = NewTimeslot.NewChild();
             InternalPlayitem p = new InternalPlayitem(child.Playlist);
-            p.InternalPlayitemType = InternalPlayitemType.VideoOut;
+            p.InternalPlayitemType = InternalPlayitemType.VideOff;
             child.Playlist.AddPlayitem(p);
 
             //black background

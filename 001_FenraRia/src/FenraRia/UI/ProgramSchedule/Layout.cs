@@ -54,26 +54,26 @@ namespace FenraRia.UI.ProgramSchedule
             retval.Sort();
             switch (slot.Mode)
             {
-                case ZennoLix.Panda.Task.TimeSlotMode.HgpioOnceThenBack:
+                case ZennoLix.Panda.Task.TimeSlotMode.GpioOnceInterruptible:
                     retval.GpioMode = GpioMode.OnceThenBack;
                     break;
-                case ZennoLix.Panda.Task.TimeSlotMode.HgpioOnceThenBackNoninterrupt:
+                case ZennoLix.Panda.Task.TimeSlotMode.GpioOnceNoneInterruptible:
                     retval.GpioMode = GpioMode.OnceThenBackNonInterrupt;
                     break;
                 // Audience variants set both modes, so the audience trigger gets its own playlists
                 // as well as the buttons.
-                case ZennoLix.Panda.Task.TimeSlotMode.HgpioOnceThenBackAudience:
+                case ZennoLix.Panda.Task.TimeSlotMode.GpioOnceInterruptibleTriggerWhenAudience:
                     retval.GpioMode = GpioMode.OnceThenBackTriggerWhenAudience;
                     retval.Audience = GpioMode.LoopAndBreak;
                     break;
-                case ZennoLix.Panda.Task.TimeSlotMode.HgpioOnceThenBackAudienceNoninterrupt:
+                case ZennoLix.Panda.Task.TimeSlotMode.GpioOnceNoneInterruptibleTriggerWhenAudience:
                     retval.GpioMode = GpioMode.OnceThenBackNonInterruptTriggerWhenAudience;
                     retval.Audience = GpioMode.LoopAndBreak;
                     break;
-                case ZennoLix.Panda.Task.TimeSlotMode.HgpioLoopAndBreak:
+                case ZennoLix.Panda.Task.TimeSlotMode.GpioLoop:
                     retval.GpioMode = GpioMode.LoopAndBreak;
                     break;
-                case ZennoLix.Panda.Task.TimeSlotMode.AudienceLoopAndBreak:
+                case ZennoLix.Panda.Task.TimeSlotMode.AudienceLoop:
                     retval.Audience = GpioMode.LoopAndBreak;
                     break;
                 // Unlisted modes leave both GpioMode and Audience at None.
@@ -82,6 +82,45 @@ namespace FenraRia.UI.ProgramSchedule
             }
 
             return retval;
+        }
+
+        /// <summary>
+        /// The counterpart of ConvertFromTimeslot: the editor's button and audience modes give the
+        /// slot's mode. Both None give Loop.
+        /// </summary>
+        public static ZennoLix.Panda.Task.TimeSlotMode ConvertToTimeslotMode(GpioMode gpioMode, GpioMode audience)
+        {
+            switch (gpioMode)
+            {
+                case GpioMode.OnceThenBack:
+                    return ZennoLix.Panda.Task.TimeSlotMode.GpioOnceInterruptible;
+                case GpioMode.OnceThenBackNonInterrupt:
+                    return ZennoLix.Panda.Task.TimeSlotMode.GpioOnceNoneInterruptible;
+                case GpioMode.OnceThenBackTriggerWhenAudience:
+                    return ZennoLix.Panda.Task.TimeSlotMode.GpioOnceInterruptibleTriggerWhenAudience;
+                case GpioMode.OnceThenBackNonInterruptTriggerWhenAudience:
+                    return ZennoLix.Panda.Task.TimeSlotMode.GpioOnceNoneInterruptibleTriggerWhenAudience;
+                case GpioMode.LoopAndBreak:
+                    return ZennoLix.Panda.Task.TimeSlotMode.GpioLoop;
+                default:
+                    return audience == GpioMode.LoopAndBreak ? ZennoLix.Panda.Task.TimeSlotMode.AudienceLoop : ZennoLix.Panda.Task.TimeSlotMode.Loop;
+            }
+        }
+
+        /// <summary>
+        /// The counterpart of the mapping in PlaylistContainer.LoadTimeslot: buttons 1 to 6 are
+        /// saved as Hgpio1 to Hgpio6; every other trigger is saved as it stands.
+        /// </summary>
+        public static ZennoLix.Panda.ChannelBeginType GpioBeginTypeToTask(ZennoLix.Panda.ChannelBeginType beginType)
+        {
+            ZennoLix.Panda.ChannelBeginType[] hgpio = new ZennoLix.Panda.ChannelBeginType[] {
+                    ZennoLix.Panda.ChannelBeginType.Hgpio1, ZennoLix.Panda.ChannelBeginType.Hgpio2, ZennoLix.Panda.ChannelBeginType.Hgpio3,
+                    ZennoLix.Panda.ChannelBeginType.Hgpio4, ZennoLix.Panda.ChannelBeginType.Hgpio5, ZennoLix.Panda.ChannelBeginType.Hgpio6
+                };
+            int idx = Array.IndexOf(gpioArray, beginType);
+            if (1 <= idx && idx <= hgpio.Length)
+                return hgpio[idx - 1];
+            return beginType;
         }
 
         public static ZennoLix.Panda.ChannelBeginType IndexToGpioBeginType(int idx)
@@ -385,13 +424,13 @@ namespace FenraRia.UI.ProgramSchedule
         {
             switch (type)
             {
-                case ZennoLix.Panda.Task.DisplayMode.DisplayMulpleRegion:
+                case ZennoLix.Panda.Task.DisplayMode.Slice:
                     return MediaItem.FittingType.TrimToRegion;
                 // Unknown display modes fall through to FitInRegion.
                 default:
-                case ZennoLix.Panda.Task.DisplayMode.DisplayNoTrim:
+                case ZennoLix.Panda.Task.DisplayMode.Meet:
                     return MediaItem.FittingType.FitInRegion;
-                case ZennoLix.Panda.Task.DisplayMode.DisplayOneRegion:
+                case ZennoLix.Panda.Task.DisplayMode.Fill:
                     return MediaItem.FittingType.FillRegion;
             }
         }
@@ -400,11 +439,11 @@ namespace FenraRia.UI.ProgramSchedule
         {
             switch (type)
             {
-                case ZennoLix.Panda.Task.TransitionType.TransitionFadeIn:
+                case ZennoLix.Panda.Task.TransitionType.FadeIn:
                     return MediaItem.TransitionType.FadeIn;
-                case ZennoLix.Panda.Task.TransitionType.TransitionBarWipeLeftToRight:
+                case ZennoLix.Panda.Task.TransitionType.BarWipeLeftToRight:
                     return MediaItem.TransitionType.BarWipeLeftToRight;
-                case ZennoLix.Panda.Task.TransitionType.TransitionBarWipeTopToBottom:
+                case ZennoLix.Panda.Task.TransitionType.BarWipeTopToButtom:
                     return MediaItem.TransitionType.BarWipeTopToBottom;
                 default:
                     return MediaItem.TransitionType.None;
@@ -417,7 +456,7 @@ namespace FenraRia.UI.ProgramSchedule
             {
                 case ZennoLix.Panda.Task.TextEffect.Crawl:
                     return MediaItem.TextEffectType.Crawl;
-                case ZennoLix.Panda.Task.TextEffect.ScrollUp:
+                case ZennoLix.Panda.Task.TextEffect.Scroll:
                     return MediaItem.TextEffectType.ScrollUp;
                 default:
                     return MediaItem.TextEffectType.NoneEffect;

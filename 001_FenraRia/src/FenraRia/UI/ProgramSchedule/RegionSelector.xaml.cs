@@ -147,7 +147,7 @@ namespace FenraRia.UI.ProgramSchedule
             m_ButtonRegionMap.Clear();
             m_ButtonGpioMap.Clear();
             m_SelectedRegion = null;
-            m_SelectedChannelBeginType = ChannelBeginType.Unknown;
+            m_SelectedChannelBeginType = ChannelBeginType.Auto;
 
             //decorate the selected image
             m_SelectedLayout = m_IconLayoutMap[image];
@@ -193,7 +193,7 @@ namespace FenraRia.UI.ProgramSchedule
             if (m_IconLayoutMap[image].Audience == GpioMode.LoopAndBreak)
             {
                 // A layout whose Audience is LoopAndBreak gets one extra button, mapped to
-                // ChannelBeginType.LDF instead of a region.
+                // ChannelBeginType.Audience instead of a region.
                 Image content = new Image();
                 content.Source = ImageResource.ButtonAudience;
                 ToggleButton button = new ToggleButton();
@@ -207,7 +207,7 @@ namespace FenraRia.UI.ProgramSchedule
                 button.Name = "btnAudience";
 
                 RadioButtonGroup.Add(button);
-                m_ButtonGpioMap.Add(button, ChannelBeginType.LDF);
+                m_ButtonGpioMap.Add(button, ChannelBeginType.Audience);
                 m_ButtonCollapsed = false;
             }
             // The four OnceThenBack modes add one small button per input, numbered 1 to GpioCount.
@@ -275,7 +275,7 @@ namespace FenraRia.UI.ProgramSchedule
         /// <summary>
         /// Handles a region button, an input button, or a screen click whose OriginalSource is the
         /// Region; any other sender is ignored. An input button keeps the current region and sets
-        /// the begin type. A region resets the begin type to Unknown.
+        /// the begin type. A region resets the begin type to Auto.
         /// </summary>
         private void _region_change(object sender, RoutedEventArgs e)
         {
@@ -290,13 +290,13 @@ namespace FenraRia.UI.ProgramSchedule
                 else if (m_ButtonRegionMap.ContainsKey(button))
                 {
                     m_SelectedRegion = m_ButtonRegionMap[button];
-                    m_SelectedChannelBeginType = ChannelBeginType.Unknown;
+                    m_SelectedChannelBeginType = ChannelBeginType.Auto;
                 }
             }
             else if (screen != null)     //Responding to screen clicking
             {
                 m_SelectedRegion = e.OriginalSource as Region;
-                m_SelectedChannelBeginType = ChannelBeginType.Unknown;
+                m_SelectedChannelBeginType = ChannelBeginType.Auto;
             }
             else
                 return;
@@ -307,7 +307,7 @@ namespace FenraRia.UI.ProgramSchedule
             Screen.HighlightRegion = m_SelectedRegion;
 
             //update ToggleButton selection because maybe triggered by the screen clicking
-            if (m_SelectedChannelBeginType == ChannelBeginType.Unknown)
+            if (m_SelectedChannelBeginType == ChannelBeginType.Auto)
             {
                 // A screen click checks no button itself, so the button for the selected region is
                 // checked here.
@@ -389,7 +389,7 @@ namespace FenraRia.UI.ProgramSchedule
                 m_ButtonGpioMap.Clear();
                 m_SelectedLayout = null;
                 m_SelectedRegion = null;
-                m_SelectedChannelBeginType = ChannelBeginType.Unknown;
+                m_SelectedChannelBeginType = ChannelBeginType.Auto;
                 ScrollLayoutList.Children.Clear();
                 tagWidget.Visibility = Visibility.Hidden;
 

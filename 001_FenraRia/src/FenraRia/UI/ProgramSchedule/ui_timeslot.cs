@@ -103,12 +103,12 @@ namespace FenraRia.UI.ProgramSchedule
                             filepaths.Add(fpi.Content.FilePath);
                             switch (pi.Type)
                             {
-                                case PlayitemType.AUDIO: num_audio++; break;
-                                case PlayitemType.IMAGE: num_img++; break;
-                                case PlayitemType.VIDEO: num_video++; break;
-                                case PlayitemType.POWERPOINT: num_pp++; break;
-                                case PlayitemType.TICKER: num_ticker++; break;
-                                case PlayitemType.WIDGET: num_widget++; break;
+                                case PlayitemType.Audio: num_audio++; break;
+                                case PlayitemType.Image: num_img++; break;
+                                case PlayitemType.Video: num_video++; break;
+                                case PlayitemType.PPT: num_pp++; break;
+                                case PlayitemType.Text: num_ticker++; break;
+                                case PlayitemType.Widget: num_widget++; break;
                                 // Other types still have their path recorded, so a later item with
                                 // the same path is skipped.
                                 default: break;
@@ -119,7 +119,7 @@ namespace FenraRia.UI.ProgramSchedule
             }
 
             this.txtContent.Text =
-                (num_audio > 0 ? num_audio.ToString() + Application.Current.FindResource("Header.Content.Audio") + ", " : string.Empty) +
+                (num_audio > 0 ? num_audio.ToString() + " " + Application.Current.FindResource("Header.Content.Audio") + ", " : string.Empty) +
                 (num_img > 0 ? num_img.ToString() + " " + Application.Current.FindResource("Header.Content.Image") + ", " : string.Empty) +
                 (num_video > 0 ? num_video.ToString() + " " + Application.Current.FindResource("Header.Content.Video") + ", " : string.Empty) +
                 (num_pp > 0 ? num_pp.ToString() + " " + Application.Current.FindResource("Header.Content.PowerPoint") + ", " : string.Empty) +
