@@ -299,18 +299,18 @@ using System.Linq;
         {
             switch (ManagerService.Settings.LastUserTaskFrom)
             {
-                case AMSettings.LastUserTaskFromType.RecentTask:
+                case AMSettings.LastUserTaskFromType.Recent:
                     string[] recent_tasks = ManagerService.Recent.GetTaskFiles();
                     if (recent_tasks.Length > 0 && this._open_task(recent_tasks[0]))
                         return;
                     break;
-                case AMSettings.LastUserTaskFromType.UnsaveTask:
+                case AMSettings.LastUserTaskFromType.Unsaved:
                     if (ManagerService.Settings.UnsavedTask.Exists && this._open_unsave_task())
                         return;
                     break;
             }
 
-            ManagerService.Settings.LastUserTaskFrom = AMSettings.LastUserTaskFromType.DefaultTask;
+            ManagerService.Settings.LastUserTaskFrom = AMSettings.LastUserTaskFromType.Unknown;
             this.SelectScheduleType(ProgramType.Looping);
         }
 
@@ -1015,8 +1015,8 @@ using System.Linq;
             // when the user answers No.
             switch (ManagerService.Settings.LastUserTaskFrom)
             {
-                case AMSettings.LastUserTaskFromType.DefaultTask:
-                case AMSettings.LastUserTaskFromType.UnsaveTask:
+                case AMSettings.LastUserTaskFromType.Unknown:
+                case AMSettings.LastUserTaskFromType.Unsaved:
                     this._save_unsave_task();
                     if (this._show_discard_dialog_then_save(FileDiscardOperation.Close) == false)
                     {
@@ -1025,7 +1025,7 @@ using System.Linq;
                         return;
                     }
                     break;
-                case AMSettings.LastUserTaskFromType.RecentTask:
+                case AMSettings.LastUserTaskFromType.Recent:
                     if (this._show_discard_dialog_then_save(FileDiscardOperation.Close) == false)
                     {
                         e.Cancel = true;
@@ -1126,7 +1126,7 @@ using System.Linq;
             this._new_task();
             // Marking the new task as unsaved makes Window_Closing and Export write it to the
             // unsaved-task file.
-            ManagerService.Settings.LastUserTaskFrom = AMSettings.LastUserTaskFromType.UnsaveTask;
+            ManagerService.Settings.LastUserTaskFrom = AMSettings.LastUserTaskFromType.Unsaved;
         }
 
         private void mnuOpen_Click(object sender, RoutedEventArgs e)
@@ -1158,7 +1158,7 @@ using System.Linq;
                 if (dlg.ShowDialog() != System.Windows.Forms.DialogResult.OK) return;
                 this._open_task(dlg.FileName);
             }
-            ManagerService.Settings.LastUserTaskFrom = AMSettings.LastUserTaskFromType.RecentTask;
+            ManagerService.Settings.LastUserTaskFrom = AMSettings.LastUserTaskFromType.Recent;
             ManagerService.Settings.UnsavedTask.Delete();
         }
 
@@ -1172,14 +1172,14 @@ using System.Linq;
             // the menu.
             int index = int.Parse(item.Name.Replace("mnuRecentItem", string.Empty));
             this._open_task(ManagerService.Recent.GetTaskFiles()[index]);
-            ManagerService.Settings.LastUserTaskFrom = AMSettings.LastUserTaskFromType.RecentTask;
+            ManagerService.Settings.LastUserTaskFrom = AMSettings.LastUserTaskFromType.Recent;
             ManagerService.Settings.UnsavedTask.Delete();
         }
 
         private void mnuSave_Click(object sender, RoutedEventArgs e)
         {
             this._save_task(null);
-            ManagerService.Settings.LastUserTaskFrom = AMSettings.LastUserTaskFromType.RecentTask;
+            ManagerService.Settings.LastUserTaskFrom = AMSettings.LastUserTaskFromType.Recent;
             ManagerService.Settings.UnsavedTask.Delete();
         }
 
@@ -1211,16 +1211,16 @@ using System.Linq;
 
             switch (ManagerService.Settings.LastUserTaskFrom)
             {
-                case AMSettings.LastUserTaskFromType.DefaultTask:
-                case AMSettings.LastUserTaskFromType.UnsaveTask:
+                case AMSettings.LastUserTaskFromType.Unknown:
+                case AMSettings.LastUserTaskFromType.Unsaved:
                     this._save_unsave_task();
                     // After exporting a default task it becomes UnsaveTask, so the next start
                     // reopens it from the unsaved-task file.
-                    ManagerService.Settings.LastUserTaskFrom = AMSettings.LastUserTaskFromType.UnsaveTask;
+                    ManagerService.Settings.LastUserTaskFrom = AMSettings.LastUserTaskFromType.Unsaved;
                     break;
                 // A task opened or saved as a file is not written here; only default and unsaved
                 // tasks go to the unsaved-task file.
-                case AMSettings.LastUserTaskFromType.RecentTask:
+                case AMSettings.LastUserTaskFromType.Recent:
                     break;
             }
 

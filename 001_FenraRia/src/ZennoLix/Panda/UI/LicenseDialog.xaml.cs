@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using ZennoLix.Panda.License;
 using System.Windows.Documents;
 using System.Diagnostics;
 
