@@ -8,7 +8,6 @@ using FenraRia.UI;
 using System.IO;
 using Microsoft.Win32;
 using System.Windows.Resources;
-using ZennoLix.Mgr.Library;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using ZennoLix.Panda;
@@ -18,9 +17,8 @@ using System.Media;
 using System.Xml;
 using System.Security.Principal;
 
-//Avoid duplication of system's Timer and ZennoLix.Mgr.Library.NetTools.
+//Avoid duplication of system's Timer.
 using Timer = System.Timers.Timer;
-using NetTools = ZennoLix.Mgr.Library.NetTools;
 
 namespace FenraRia
 {

@@ -7,7 +7,7 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
 using FenraRia.UI.PlayerAccessor.Control_Utility;
-using FenraRia.UI.PlayerAccessor.Utility;
+using FenraRia.UI.PlayerAccessor.Utilities;
 using ZennoLix.Device;
 using ZennoLix.Utility;
 using System.Drawing;

@@ -6,7 +6,6 @@ using FenraRia.UI.ProgramSchedule;
 using ZennoLix.Panda;
 using System.Collections.Generic;
 using ZennoLix.Panda.Task;
-using ZennoLix.Panda.Manager;
 
 namespace FenraRia.UI
 {

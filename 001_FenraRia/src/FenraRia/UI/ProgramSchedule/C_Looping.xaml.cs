@@ -18,7 +18,6 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Diagnostics;
 using FenraRia.UI.ProgramSchedule.Utilities;
-using ZennoLix.Panda.Commands;
 using ZennoLix.Panda.UI;
 using UserControl = System.Windows.Controls.UserControl;
 

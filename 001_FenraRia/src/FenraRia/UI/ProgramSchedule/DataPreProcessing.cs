@@ -3,7 +3,6 @@ namespace FenraRia.UI.ProgramSchedule
     using ZennoLix.Device;
     using ZennoLix.Panda;
     using ZennoLix.Panda.Configuration;
-    using ZennoLix.Panda.Service;
     using ZennoLix.Panda.Task;
     using ZennoLix.Panda.Translator;
     using System;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Windows.Control_Utility.DragDrop;
 using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Input;

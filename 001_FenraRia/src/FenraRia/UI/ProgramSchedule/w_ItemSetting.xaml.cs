@@ -8,8 +8,6 @@ namespace FenraRia.UI.ProgramSchedule
     using System.Windows.Input;
 
     using ZennoLix.Panda;
-    using ZennoLix.Panda.Messages;
-    using ZennoLix.Panda.UpdateChecker;
     using ZennoLix.Panda.Controls;
     using ZennoLix.Panda.Preference;
 

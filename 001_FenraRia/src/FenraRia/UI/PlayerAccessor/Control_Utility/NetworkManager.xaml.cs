@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using FenraRia.UI.PlayerAccessor.ConfigSettings;
-using FenraRia.UI.Logger;
 
 using ZennoLix.Panda;
 using ZennoLix.Panda.Controls;

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Security.Cryptography;
 using ZennoLix.Device;
 using System.Windows.Threading;
-using ZennoLix.Media;
 using System.Windows;
 
 
