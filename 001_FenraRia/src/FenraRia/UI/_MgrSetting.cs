@@ -128,12 +128,12 @@ namespace FenraRia.UI
             // Options not read here stay false, for example audio fitting, video transition and
             // every widget option.
             this.Video.DurationSupported = prof.Content.Video.GetOption(ContentOption.Duration);
-            this.Video.FittingSupported = prof.Content.Video.GetOption(ContentOption.Fitting);
+            this.Video.FittingSupported = prof.Content.Video.GetOption(ContentOption.Fit);
 
             //Image
             this.Image.Supported = prof.Content.Image.Supported;
             this.Image.DurationSupported = prof.Content.Image.GetOption(ContentOption.Duration);
-            this.Image.FittingSupported = prof.Content.Image.GetOption(ContentOption.Fitting);
+            this.Image.FittingSupported = prof.Content.Image.GetOption(ContentOption.Fit);
             this.Image.TransitionSupported = prof.Content.Image.GetOption(ContentOption.Transition);
  
             //Audio
@@ -142,12 +142,12 @@ namespace FenraRia.UI
 
             //Text
             this.Text.Supported = prof.Content.Text.Supported;
-            this.Text.EffectSupported = prof.Content.Text.GetOption(ContentOption.Effect);
+            this.Text.EffectSupported = prof.Content.Text.GetOption(ContentOption.TextEffect);
             this.Text.TextToWidget = prof.Content.Text.GetOption(ContentOption.TextToWidget);
 
             //VideoInput
             this.VideoInput.Supported = prof.Content.VideoInput.Supported;
-            this.VideoInput.FittingSupported = prof.Content.VideoInput.GetOption(ContentOption.Fitting);
+            this.VideoInput.FittingSupported = prof.Content.VideoInput.GetOption(ContentOption.Fit);
 
             this.Widget.Supported = prof.Content.Widget.Supported;
         }

@@ -72,7 +72,11 @@ namespace W3C.Smil {
 }
 namespace ZennoLix.Panda.Configuration
 {
-    public enum ContentOption { Duration, Fit, TextEffect, Transition, TextToWidget }
+    /// <summary>
+    /// Part_background: the model's text items are transcoded before export, for the widget's
+    /// radius and background (see DataPreProcessing.Transcoding).
+    /// </summary>
+    public enum ContentOption { Duration, Fit, TextEffect, Transition, TextToWidget, Part_background }
 }
 namespace ZennoLix.Panda.Task
 {
