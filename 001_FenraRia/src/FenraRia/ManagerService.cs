@@ -31,11 +31,11 @@ namespace FenraRia
 
         public static void Start()
         {
-            ProductProfile = new ProductProfile();
+            PlayerProfilePool = new PlayerProfilePool();
+            ProductProfile = new ProductProfile(PlayerProfilePool);
             Settings = new AMSettings(ProductCode, ProductProfile);
             Directory.CreateDirectory(Settings.DataDir);
-            PlayerProfilePool = new PlayerProfilePool();
-            WidgetProfile = new WidgetProfile();
+            WidgetProfile = new WidgetProfile(Settings.InternalContentDir);
             Recent = new Recent(Path.Combine(Settings.DataDir, "recent"), Settings.MaxRecentTask, Settings.MaxRecentMediaInXml);
             RecycleBin = new RecycleBin(Path.Combine(Settings.TempDir, "recycle"));
             TranslatorManager = new TranslatorManager();
