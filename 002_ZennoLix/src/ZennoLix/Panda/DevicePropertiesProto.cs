@@ -62,6 +62,10 @@ namespace ZennoLix.Panda
         SK8855    = 0x0010,
         SMP864X   = 0x0020,
         AML8726M3 = 0x0040,
+        Android   = 0x0080,
+        BL200W    = 0x0100,
+        SNAIL1    = 0x0200,
+        SNAP1     = 0x0400,
     }
 
     /// <summary>
@@ -75,5 +79,6 @@ namespace ZennoLix.Panda
         LanModeApi = 0x0002,
         Adapi10    = 0x0004,
         Adapi20    = 0x0008,
+        Mace       = 0x0010,
     }
 }

@@ -363,10 +363,10 @@ namespace FenraRia.UI.PlayerAccessor
             {
                 // Only these APIs have a folder to remove. For any other API DeletePath stays
                 // empty and only the progress step is taken.
-                if (api == DeviceApi.SNAIL1 || api == DeviceApi.SNAP1)
+                if (api == DeviceApi.Adapi10 || api == DeviceApi.Adapi20)
                     DeletePath = Path.Combine(usbMessStoragePath, "SMIL");
 
-                if (api == DeviceApi.DEVASH)
+                if (api == DeviceApi.LanModeApi)
                 {
                     string SyncPath = Path.Combine(usbMessStoragePath, "Sync");
                     DeletePath = Path.Combine(SyncPath, "media");

@@ -277,7 +277,7 @@ namespace FenraRia.UI.ProgramSchedule
             bool bloadCateSucceeded = false;
             if (loadSchedule.LayoutPool.Layouts.Count > 0)
             {
-                foreach (Layout layout in loadSchedule.LayoutPool.Layouts)
+                foreach (ZennoLix.Panda.Task.Layout layout in loadSchedule.LayoutPool.Layouts)
                 {
                     if (_update_layout_category(layout.Size, layout.ScreenRotation))
                     {

@@ -79,7 +79,7 @@ namespace FenraRia.UI.ProgramSchedule
             }
 
             //Widget radius and background.
-            TextConvent textConvent = transcoding_profile.Content.Text.GetOption(ContentOption.Part_background) ? TextConvent.TextTranscoding : TextConvent.NoConvent;
+            TextConvent textConvent = transcoding_profile.Content.Text.GetOption(ContentOption.Part_background) ? TextConvent.Image : TextConvent.Widget;
 
             // The reference is stored before the translation runs. The property getter is what
             // hands out copies.
@@ -160,20 +160,20 @@ namespace FenraRia.UI.ProgramSchedule
             string TempFolder = ManagerService.Settings.TempDir;
             
             // NMP
-            if (ZennoLix.Panda.DeviceTypeUtility.FamilyOfType(DeviceType) == ZennoLix.Panda.DeviceHardwareFamily.NMP)
+            if (ZennoLix.Panda.DeviceTypeUtility.FamilyOfType(DeviceType) == ZennoLix.Panda.DeviceHardwareFamily.ES6425)
             {
                 Gen_NMP_Playlist(TempFolder, scheduleTranslator, ProgramType);
             }
 
             // HMP
-            else if (ZennoLix.Panda.DeviceTypeUtility.FamilyOfType(DeviceType) == ZennoLix.Panda.DeviceHardwareFamily.HMP)
+            else if (ZennoLix.Panda.DeviceTypeUtility.FamilyOfType(DeviceType) == ZennoLix.Panda.DeviceHardwareFamily.SMP862X)
             {
                 Gen_HMP_Playlist(TempFolder, scheduleTranslator, ProgramType);
             }
 
             // XMP
-            else if (ZennoLix.Panda.DeviceTypeUtility.ApiOfType(DeviceType) == ZennoLix.Panda.DeviceApi.XMP ||
-                     ZennoLix.Panda.DeviceTypeUtility.ApiOfType(DeviceType) == ZennoLix.Panda.DeviceApi.FMP)
+            else if (ZennoLix.Panda.DeviceTypeUtility.ApiOfType(DeviceType) == ZennoLix.Panda.DeviceApi.Adapi10 ||
+                     ZennoLix.Panda.DeviceTypeUtility.ApiOfType(DeviceType) == ZennoLix.Panda.DeviceApi.Adapi20)
             {
                 Dictionary<string, Module> device_settings = null;
                 // If no module group is named "smil", device_settings stays null and every
@@ -223,7 +223,7 @@ namespace FenraRia.UI.ProgramSchedule
                         UUID = ManagerService.Recent.GetDeviceFileUUID(content.FilePath);
                     }
                     string fileName;
-                    if (DeviceTypeUtility.FamilyOfType(DeviceType) == ZennoLix.Panda.DeviceHardwareFamily.NMP)
+                    if (DeviceTypeUtility.FamilyOfType(DeviceType) == ZennoLix.Panda.DeviceHardwareFamily.ES6425)
                     {
                         fileName = content.ShortFileName;
                     }

@@ -269,7 +269,7 @@ namespace FenraRia.UI.ProgramSchedule
 
                     // Loaded from the app-wide settings, not from the item, so all built-in
                     // widgets share one value.
-                    if (ManagerService.Settings.TextDirection == AMSettings.TextDirectionType.LTR) {
+                    if (ManagerService.Settings.TextDirection == AMSettings.TextDirectionType.LeftToRight) {
                         rdoBidiLtr.IsChecked = true;
                     }
                     else {
@@ -886,7 +886,7 @@ namespace FenraRia.UI.ProgramSchedule
         #region common setting
             // Text direction and time format are app-wide settings rather than item values, and
             // they are written on every successful save.
-            ManagerService.Settings.TextDirection = rdoBidiRtl.IsChecked == true ? AMSettings.TextDirectionType.RTL : AMSettings.TextDirectionType.LTR;
+            ManagerService.Settings.TextDirection = rdoBidiRtl.IsChecked == true ? AMSettings.TextDirectionType.RightToLeft : AMSettings.TextDirectionType.LeftToRight;
             ManagerService.Settings.TimeFormat = chk24HourClock.IsChecked == true ? AMSettings.TimeFormatType.Hour24 : AMSettings.TimeFormatType.Hour12;
         #endregion
 

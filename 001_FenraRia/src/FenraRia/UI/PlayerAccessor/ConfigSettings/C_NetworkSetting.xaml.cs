@@ -124,7 +124,7 @@ namespace FenraRia.UI.PlayerAccessor.ConfigSettings
             {
                 if (true == rdoDhcp.IsChecked)
                 {
-                    return IpAddress.Dhcp;
+                    return IpAddress.DHCP;
                 }
                 else if (true == rdoStatic.IsChecked)
                 {

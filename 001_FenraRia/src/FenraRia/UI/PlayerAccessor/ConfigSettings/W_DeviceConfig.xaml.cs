@@ -260,14 +260,14 @@ namespace FenraRia.UI.PlayerAccessor.ConfigSettings
             Dictionary<String, String> NetworkSetting = new Dictionary<String, String>();
 
             // A mode other than DHCP or StaticIP sends no network settings.
-            if (m_NetworkSettings.IP_assignMode == PlayerSetting.IpAddress.DHCP)
+            if (m_NetworkSettings.IP_assignMode == ZennoLix.Panda.PlayerSetting.IpAddress.DHCP)
             {
                 if (IsSettingUpdated("yes", "dhcp"))
                     NetworkSetting.Add("dhcp", "yes"); // switching from "static_ip": to "dhcp":
                 if (IsSettingUpdated(m_NetworkSettings.DHCP_Class, "dhcp_class"))
                     NetworkSetting.Add("dhcp_class", m_NetworkSettings.DHCP_Class);
             }
-            else if (m_NetworkSettings.IP_assignMode == PlayerSetting.IpAddress.StaticIP)
+            else if (m_NetworkSettings.IP_assignMode == ZennoLix.Panda.PlayerSetting.IpAddress.Static)
             {
                 if (IsSettingUpdated("no", "dhcp"))
                     NetworkSetting.Add("dhcp", "no");

@@ -28,11 +28,11 @@ namespace FenraRia.UI.PlayerAccessor.Control_Utility
 		{
 			Dictionary<string, string> CopyList = new Dictionary<string, string>();
 
-			if (player.FamilyOfType() == DeviceHardwareFamily.XMP)
+			if (player.FamilyOfType() == DeviceHardwareFamily.SMP862X)
 			{
 				TemporaryFile ConfigFile = ManagerService.RecycleBin.AutoCreateTempFile("hmp.export.conf");
 
-				using (FileStream stream = File.Create(ConfigFile.FullName))
+				using (FileStream stream = System.IO.File.Create(ConfigFile.FullName))
 				{
 					using (StreamWriter writer = new StreamWriter(stream, System.Text.Encoding.ASCII))
 					{
@@ -42,7 +42,7 @@ namespace FenraRia.UI.PlayerAccessor.Control_Utility
 				}
 				CopyList.Add(ConfigFile.FullName, Path.Combine(usbMessStoragePath, "HMP.conf"));
 			}
-			else if (player.ApiOfType() == DeviceApi.Adapi)
+			else if (player.ApiOfType() == DeviceApi.Adapi20)
 			{
 				TemporaryFile ConfigXmlFile = ManagerService.RecycleBin.AutoCreateTempFile("export.config.xml");
 				ConfigXml xml = new ConfigXml();
@@ -54,17 +54,17 @@ namespace FenraRia.UI.PlayerAccessor.Control_Utility
 			//Sync
 			switch (player.ApiOfType())
 			{
-				case DeviceApi.Panda:
+				case DeviceApi.LanModeApi:
 					// XPD on a CF card takes content at the card root; every other Panda case goes
 					// under Sync.
-					if (!((player.FamilyOfType() == DeviceHardwareFamily.XPD) && isCF))
+					if (!((player.FamilyOfType() == DeviceHardwareFamily.ES6425) && isCF))
 					{
 						usbMessStoragePath = Path.Combine(usbMessStoragePath, "Sync");
 					}
 					break;
 
-				case DeviceApi.Adapi:
-				case DeviceApi.Xmp:
+				case DeviceApi.Adapi20:
+				case DeviceApi.Adapi10:
 					usbMessStoragePath = Path.Combine(usbMessStoragePath, "SMIL");
 					break;
 
@@ -93,7 +93,7 @@ namespace FenraRia.UI.PlayerAccessor.Control_Utility
 
 			// CF is handled only for the XPD family. Any other CF case falls through to the empty
 			// map.
-			if (mode == AccessMode.CF && type.FamilyOfType() == DeviceHardwareFamily.XPD)
+			if (mode == AccessMode.CF && type.FamilyOfType() == DeviceHardwareFamily.ES6425)
 			{
 				return CF_Upgrade(DestinationPath, FirmwarePath);
 			}
@@ -150,8 +150,8 @@ namespace FenraRia.UI.PlayerAccessor.Control_Utility
 
 			switch (type.ApiOfType())
 			{
-				case DeviceApi.Adapi:
-				case DeviceApi.Xmp:
+				case DeviceApi.Adapi20:
+				case DeviceApi.Adapi10:
 					// The Adapi and Xmp APIs get the package file alone, without a config file.
 					CopyList.Add(FirmwarePath, Path.Combine(DestinationPath, Path.GetFileName(FirmwarePath)));
 					break;
@@ -160,14 +160,14 @@ namespace FenraRia.UI.PlayerAccessor.Control_Utility
 					switch (type.FamilyOfType())
 					{
 						// XPD adds no entries, so a USB upgrade for XPD returns an empty map.
-						case DeviceHardwareFamily.XPD:
+						case DeviceHardwareFamily.ES6425:
 							//XPD use XENV auto executor not write config file
 							break;
 
-						case DeviceHardwareFamily.XMP:
+						case DeviceHardwareFamily.SMP862X:
 							TemporaryFile ConfigFile = ManagerService.RecycleBin.AutoCreateTempFile("hmp.upgrade.conf");
 
-							using (FileStream stream = File.Create(ConfigFile.FullName))
+							using (FileStream stream = System.IO.File.Create(ConfigFile.FullName))
 							{
 								using (StreamWriter writer = new StreamWriter(stream, System.Text.Encoding.ASCII))
 								{
@@ -194,11 +194,11 @@ namespace FenraRia.UI.PlayerAccessor.Control_Utility
 		{
 			switch (api)
 			{
-				case DeviceApi.Adapi:
-				case DeviceApi.Xmp:
+				case DeviceApi.Adapi20:
+				case DeviceApi.Adapi10:
 					return Get_XMP_Deletefiles(TargetFolder).ToArray();
 
-				case DeviceApi.Panda:
+				case DeviceApi.LanModeApi:
 					return Get_Common_Deletefiles(TargetFolder).ToArray();
 
 				default:
@@ -217,13 +217,13 @@ namespace FenraRia.UI.PlayerAccessor.Control_Utility
 			// not listed always count as clean. GetFiles throws if TargetFolder does not exist.
 			switch (type.ApiOfType())
 			{
-				case DeviceApi.Adapi:
-				case DeviceApi.Xmp:
+				case DeviceApi.Adapi20:
+				case DeviceApi.Adapi10:
 					if ((Directory.Exists(Path.Combine(TargetFolder, "SMIL"))) ||
 						(Get_XMP_Deletefiles(TargetFolder).Count > 0)) { return false; }
 					break;
 
-				case DeviceApi.Panda:
+				case DeviceApi.LanModeApi:
 					if ((Directory.Exists(Path.Combine(TargetFolder, "Sync/media"))) ||
 						(Get_Common_Deletefiles(TargetFolder).Count > 0)) { return false; }
 					break;

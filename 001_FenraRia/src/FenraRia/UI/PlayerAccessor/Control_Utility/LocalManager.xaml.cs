@@ -161,17 +161,17 @@ namespace FenraRia.UI.PlayerAccessor.Control_Utility
                 this.tb_Export_step1.Text = "1.   " + Application.Current.FindResource("Text.Export.Usb.Fat32");
 
                 // NMP USB
-                if (DeviceTypeUtility.FamilyOfType(type) == DeviceHardwareFamily.NMP)
+                if (DeviceTypeUtility.FamilyOfType(type) == DeviceHardwareFamily.ES6425)
                 {
                     this.tb_Export_step2.Visibility = Visibility.Visible;
                     this.tb_Export_step2.Text = "2.   " + Application.Current.FindResource("Text.Export.Usb.Nmp");
                 }
-                else if (DeviceTypeUtility.FamilyOfType(type) == DeviceHardwareFamily.HMP)
+                else if (DeviceTypeUtility.FamilyOfType(type) == DeviceHardwareFamily.SMP862X)
                 { 
                     this.tb_Export_step2.Visibility = Visibility.Visible;
                     this.tb_Export_step2.Text = "2.   " + Application.Current.FindResource("Text.Export.Usb.Hmp");
                 }
-                else if (DeviceTypeUtility.ApiOfType(type) == DeviceApi.XMP1 || DeviceTypeUtility.ApiOfType(type) == DeviceApi.XMP2)
+                else if (DeviceTypeUtility.ApiOfType(type) == DeviceApi.Adapi10 || DeviceTypeUtility.ApiOfType(type) == DeviceApi.Adapi20)
                 {
                     this.tb_Export_step2.Visibility = Visibility.Visible;
                     this.tb_Export_step2.Text = "2.   " + Application.Current.FindResource("Text.Export.Usb.Xmp");
@@ -183,7 +183,7 @@ namespace FenraRia.UI.PlayerAccessor.Control_Utility
                 this.tb_Export_step1.Text = "1.   " + Application.Current.FindResource("Text.Export.Cf.Fat32");
 
                 // NMP CF
-                if (DeviceTypeUtility.FamilyOfType(type) == DeviceHardwareFamily.NMP)
+                if (DeviceTypeUtility.FamilyOfType(type) == DeviceHardwareFamily.ES6425)
                 {
                     this.tb_Export_step2.Visibility = Visibility.Visible;
                     this.tb_Export_step2.Text = "2.   " + Application.Current.FindResource("Text.Export.Cf.Nmp");
@@ -207,43 +207,52 @@ namespace FenraRia.UI.PlayerAccessor.Control_Utility
             // from an earlier call in place.
             switch (family)
             {
-                case DeviceHardwareFamily.NMP:
+                case DeviceHardwareFamily.ES6425:
                     {
                         if (A_Mode == AccessMode.CF) SetNmpCfUpgradeInstructions();
                     }
                     break;
-                case DeviceHardwareFamily.HMP:
+                case DeviceHardwareFamily.SMP862X:
                     {
                         if (A_Mode == AccessMode.USB) SetHmpUsbUpgradeInstructions();
                     }
                     break;
-                case DeviceHardwareFamily.XMP:
-                case DeviceHardwareFamily.XMP2:
+                case DeviceHardwareFamily.SMP863X:
+                case DeviceHardwareFamily.SMP864X:
                     {
                         if (A_Mode == AccessMode.USB) SetXmpUsbUpgradeInstructions();
                     }
                     break;
-                case DeviceHardwareFamily.XDS:
+                case DeviceHardwareFamily.SK8855:
                     {
                         if (A_Mode == AccessMode.USB) SetXDSUsbUpgradeInstructions();
                     }
                     break;
-                case DeviceHardwareFamily.XDS2:
+                case DeviceHardwareFamily.AML8726M3:
                     {
                         if (A_Mode == AccessMode.USB)
                         {
                             DeviceType x = type;
-                            // Only XMP_2200, XDS_1062 and XDS_2062 have XDS2 instructions; other
-                            // XDS2 types keep the previous content.
+                            // Only XMP2200, XDS1062 and XDS_2062 have instructions of their own in this
+                            // family; other types keep the previous content.
                             switch (x)
                             {
-                                case DeviceType.XMP_2200: SetXmp2200UsbUpgradeInstructions(); break;
-                                case DeviceType.XDS_1062: case DeviceType.XDS_2062: SetXDS1062UsbUpgradeInstructions(); break;
+                                case DeviceType.XMP2200: SetXmp2200UsbUpgradeInstructions(); break;
+                                case DeviceType.XDS1062: case DeviceType.XDS_2062: SetXDS1062UsbUpgradeInstructions(); break;
                             }
                         }
                     }
                     break;
             }
+        }
+
+        /// <summary>
+        /// Configuration has no instructions of its own: both instruction panels are hidden.
+        /// </summary>
+        private void Update_Config(DeviceType type, AccessMode A_Mode)
+        {
+            this.gr_Upgrade_Instructions.Visibility = Visibility.Hidden;
+            this.sp_ExportInstructions.Visibility = Visibility.Hidden;
         }
 
         /// <summary>

@@ -5,8 +5,6 @@ using System.Windows.Controls;
 
 namespace FenraRia.UI.PlayerAccessor.Control_Utility {
 
-    public delegate void ModelPreviewChangedEventHandler(object sender, ModelPreviewChangedEventArgs e);
-
     public class ModelPreviewChangedEventArgs : EventArgs {
         public ZennoLix.Panda.DeviceType Type = ZennoLix.Panda.DeviceType.Unknown;
 

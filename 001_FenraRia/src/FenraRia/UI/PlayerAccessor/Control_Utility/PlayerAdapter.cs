@@ -48,7 +48,7 @@ namespace FenraRia.UI.PlayerAccessor.Control_Utility
         public static Guid[] Configure(NetworkActionEventArgs.ActionMode Action, Guid[] Guids, Dictionary<string, string> ConfigDatas)
         {
             List<Guid> FailJobList = new List<Guid>();
-            if (Action == NetworkActionEventArgs.ActionMode.新增工作)
+            if (Action == NetworkActionEventArgs.ActionMode.Start)
             {
                 foreach (Guid player_uuid in Guids)
                 {
@@ -71,7 +71,7 @@ namespace FenraRia.UI.PlayerAccessor.Control_Utility
         public static Guid[] Upgrade(NetworkActionEventArgs.ActionMode Action, Guid[] Guids, string FirmwarePath)
         {
             List<Guid> FailJobList = new List<Guid>();
-            if (Action == NetworkActionEventArgs.ActionMode.新增工作)
+            if (Action == NetworkActionEventArgs.ActionMode.Start)
             {
                 foreach (Guid player_uuid in Guids)
                 {

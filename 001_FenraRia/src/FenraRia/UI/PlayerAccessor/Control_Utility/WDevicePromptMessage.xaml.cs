@@ -105,14 +105,14 @@ namespace FenraRia.UI.PlayerAccessor.Control_Utility
             {
                 switch (DeviceStatus.OnlineState)
                 {
-                    case ZennoLix.Panda.OnlineState.Online1:
-                    case ZennoLix.Panda.OnlineState.Online2:
+                    case ZennoLix.Panda.OnlineState.Online:
+                    case ZennoLix.Panda.OnlineState.Idle:
                         // Returns the image's relative URI as text, not the BitmapImage itself.
                         return ZennoLix.Panda.UI.ImageResource.GreenLed.UriSource.ToString();
                     case ZennoLix.Panda.OnlineState.InvalidPassword:
                         return ZennoLix.Panda.UI.ImageResource.InvalidPassword.UriSource.ToString();
                     // Unavailable and any unlisted state fall back to the red LED.
-                    case ZennoLix.Panda.OnlineState.Unavailable:
+                    case ZennoLix.Panda.OnlineState.Missing:
                     default:
                         return ZennoLix.Panda.UI.ImageResource.RedLed.UriSource.ToString();
                 }
@@ -159,8 +159,8 @@ namespace FenraRia.UI.PlayerAccessor.Control_Utility
                 // text.
                 switch (DeviceStatus.OnlineState)
                 {
-                    case ZennoLix.Panda.OnlineState.Online1:
-                    case ZennoLix.Panda.OnlineState.Online2:
+                    case ZennoLix.Panda.OnlineState.Online:
+                    case ZennoLix.Panda.OnlineState.Idle:
                         return true;
                     default:
                         return false;
@@ -193,7 +193,7 @@ namespace FenraRia.UI.PlayerAccessor.Control_Utility
 
         public bool IsWorking
         {
-            get { return DeviceStatus.JobState == ZennoLix.Panda.JobState.Preparing || DeviceStatus.JobState == ZennoLix.Panda.JobState.Processing; }
+            get { return DeviceStatus.JobState == ZennoLix.Panda.JobState.Pending || DeviceStatus.JobState == ZennoLix.Panda.JobState.Executing; }
         }
 
         public double Progress
@@ -206,7 +206,7 @@ namespace FenraRia.UI.PlayerAccessor.Control_Utility
         /// <summary>
         /// Unlike IsWorking, this is true only for Processing, so Preparing shows no bar.
         /// </summary>
-        public bool bShowProgressBar { get { return DeviceStatus.JobState == ZennoLix.Panda.JobState.Processing; } }
+        public bool bShowProgressBar { get { return DeviceStatus.JobState == ZennoLix.Panda.JobState.Executing; } }
         bool bClearStatus = false;
         public bool ClearStatus
         {
@@ -230,10 +230,10 @@ namespace FenraRia.UI.PlayerAccessor.Control_Utility
             {
                 switch (DeviceStatus.OnlineState)
                 {
-                    case ZennoLix.Panda.OnlineState.Online1:
-                    case ZennoLix.Panda.OnlineState.Online2:
+                    case ZennoLix.Panda.OnlineState.Online:
+                    case ZennoLix.Panda.OnlineState.Idle:
                         return "On line";
-                    case ZennoLix.Panda.OnlineState.Unavailable:
+                    case ZennoLix.Panda.OnlineState.Missing:
                         return "Off line";
                     case ZennoLix.Panda.OnlineState.InvalidPassword:
                         return "InvalidPassword";
@@ -251,12 +251,12 @@ namespace FenraRia.UI.PlayerAccessor.Control_Utility
                 if (bClearStatus == true) return string.Empty;
                 switch (DeviceStatus.JobState)
                 {
-                    case ZennoLix.Panda.JobState.Ready: return string.Empty;
-                    case ZennoLix.Panda.JobState.Preparing: return "Preparing...";
-                    case ZennoLix.Panda.JobState.Processing: return "Processing...";
+                    case ZennoLix.Panda.JobState.None: return string.Empty;
+                    case ZennoLix.Panda.JobState.Pending: return "Preparing...";
+                    case ZennoLix.Panda.JobState.Executing: return "Processing...";
                     case ZennoLix.Panda.JobState.Completed: return "Completed.";
                     case ZennoLix.Panda.JobState.Failed: return "Failed.";
-                    case ZennoLix.Panda.JobState.Cancelled: return "Canceled.";
+                    case ZennoLix.Panda.JobState.Canceled: return "Canceled.";
                     default: return string.Empty;
                 }
             }
