@@ -12,5 +12,14 @@ namespace FenraRia.Properties {
                 return defaultInstance;
             }
         }
+        
+        /// <summary>
+        /// The program's folder, which holds AppData.
+        /// </summary>
+        public string RootDir {
+            get {
+                return global::System.AppDomain.CurrentDomain.BaseDirectory;
+            }
+        }
     }
 }
