@@ -587,7 +587,7 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
             {
                 UploadFiles.Clear();
 
-                FenraRia.Translator.T_XMLTranslator PlaylistFactory = new FenraRia.Translator.T_XMLTranslator(ScheduleObject);
+                ZennoLix.Panda.Translator.ScheduleTranslator PlaylistFactory = new ZennoLix.Panda.Translator.ScheduleTranslator(ScheduleObject);
                 PlaylistFactory.initilize_translator();
 
                 if (ScheduleObject.GetMetaValue("_shceduleMode").ToLower().Equals("looping"))

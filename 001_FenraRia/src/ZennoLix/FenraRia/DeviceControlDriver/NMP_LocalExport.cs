@@ -255,7 +255,7 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
                 //
                 // Create Play list
                 //
-                T_XMLTranslator Translator = new T_XMLTranslator(ScheduleObject);
+                ZennoLix.Panda.Translator.ScheduleTranslator Translator = new ZennoLix.Panda.Translator.ScheduleTranslator(ScheduleObject);
                 Translator.initilize_translator();
 
                 // Looping schedules copy the playlists directly; any other mode puts a

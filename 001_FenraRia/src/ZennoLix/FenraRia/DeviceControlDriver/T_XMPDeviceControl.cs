@@ -481,7 +481,7 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
                 Temporary = System.IO.Path.Combine(TemporaryFolder, System.Guid.NewGuid().ToString());
 
                 // Translate Smil
-                FenraRia.Translator.T_XMLTranslator oXMLTranslator = new FenraRia.Translator.T_XMLTranslator(ScheduleObject);
+                ZennoLix.Panda.Translator.ScheduleTranslator oXMLTranslator = new ZennoLix.Panda.Translator.ScheduleTranslator(ScheduleObject);
                 oXMLTranslator.initilize_translator();
                 oXMLTranslator.ExportSMIL(0, Temporary);
 

@@ -126,7 +126,7 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
                 // separate exports never share a temp file.
                 string sm_Index = Path.Combine(m_TemporaryFolder, Guid.NewGuid().ToString());
 
-                FenraRia.Translator.T_XMLTranslator m_Translator = new FenraRia.Translator.T_XMLTranslator(ScheduleObject);
+                ZennoLix.Panda.Translator.ScheduleTranslator m_Translator = new ZennoLix.Panda.Translator.ScheduleTranslator(ScheduleObject);
                 m_Translator.initilize_translator();
                 m_Translator.ExportSMIL(0, sm_Index);
                 CopyList.Add(sm_Index, Path.Combine(m_MediaPath, "index.smil"));

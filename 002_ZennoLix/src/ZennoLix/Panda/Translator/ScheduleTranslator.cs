@@ -1,16 +1,18 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using FenraRia.Engine;
+using ZennoLix.Panda.Task;
 using System.Xml;
+using System.Globalization;
+using ZennoLix.Device;
 
-namespace FenraRia.Translator
+namespace ZennoLix.Panda.Translator
 {
     /// <summary>
     /// Builds per-zone text playlists and a SMIL document from one Schedule. initilize_translator
     /// must run first so that m_aTimeSlots and m_aPlayTimes are filled.
     /// </summary>
-    class T_XMLTranslator
+    public class ScheduleTranslator
     {
         /// <summary>
         /// Only used halved or thirded to offset PL ids in GeneratePlaylist.
@@ -24,7 +26,14 @@ namespace FenraRia.Translator
         private List<T_PlayTime> m_aPlayTimes;
         private String[] m_aWeekDays;
 
-        public T_XMLTranslator(Schedule oSchedule)
+        /// <summary>
+        /// Given by the ExportSMIL overload with settings for the time it runs, null otherwise.
+        /// </summary>
+        private ScheduleTranslatorSettings m_oSettings;
+        private Configuration.WidgetProfile m_oWidgetProfile;
+        private Dictionary<string, DeviceFile> m_oDeviceFileMap;
+
+        public ScheduleTranslator(Schedule oSchedule)
         {
             m_oSchedule = oSchedule;
             m_aPlaylistbuffer = new List<T_PlayListContent>();
@@ -508,6 +517,7 @@ namespace FenraRia.Translator
 
             XmlElement region_Element = null;
             XmlElement priorityClass = null;
+            ScheduleTranslatorSettings oSettings = m_oSettings != null ? m_oSettings : new ScheduleTranslatorSettings();
 
             // Exact double comparison of the first layout's aspect. For example, 1920 / 1080 and
             // 16.0 / 9.0 round to the same double and match. Any other ratio, including a zero
@@ -530,6 +540,10 @@ namespace FenraRia.Translator
             m_SMILUtil.InitialSMILDoc();
             //Add Head Section
             head_Element = (XmlElement)m_SMILUtil.GetTagByName("head")[0];
+            if (!string.IsNullOrEmpty(oSettings.ApplicationMetadata))
+            {
+                m_SMILUtil.AddMeta(ref head_Element, "application", oSettings.ApplicationMetadata);
+            }
             //Add Layout
             layout_Element = (XmlElement)m_SMILUtil.AddLayout(ref head_Element);
             m_SMILUtil.AddRootLayout(ref layout_Element, "display:0", "", W.ToString(), H.ToString());
@@ -546,12 +560,12 @@ namespace FenraRia.Translator
                         "",
                         "",
                         "",
-                        (H * oRegion.YRatio).ToString(),
-                        (W * oRegion.XRatio).ToString(),
+                        (H * oRegion.YRatio).ToString(CultureInfo.InvariantCulture),
+                        (W * oRegion.XRatio).ToString(CultureInfo.InvariantCulture),
                         "",
                         "",
-                        (W * oRegion.WidthRatio).ToString(),
-                        (H * oRegion.HeightRatio).ToString(),
+                        (W * oRegion.WidthRatio).ToString(CultureInfo.InvariantCulture),
+                        (H * oRegion.HeightRatio).ToString(CultureInfo.InvariantCulture),
                         oRegion.ZIndex.ToString(),
                         "fill");
 
@@ -584,6 +598,9 @@ namespace FenraRia.Translator
                             // Skips the empty intervals produced by overlap trimming.
                             if (!(StartTimes[j] >= EndTimes[j]))
                             {
+                                // Taken before the clamp below, so a slot ending at 24:00:00 lasts
+                                // to the end of the day.
+                                dur = (EndTimes[j] - StartTimes[j]).ToString() + "s";
                                 // This writes into the T_Time stored in m_aPlayTimes, so a later
                                 // GeneratePlaylist on the same data sees 23:59:59 instead of
                                 // 24:00:00. dur is computed after this, so such a slot ends one
@@ -606,7 +623,6 @@ namespace FenraRia.Translator
                                                                                  + string.Format("{0:00}", StartTimes[j].m_iSecs) + "/" + "P1W"
                                                                                  + ")";
 
-                                dur = (EndTimes[j] - StartTimes[j]).ToString() + "s";
                                 // par_Element and seq_Element are reused as cursors. New slot
                                 // containers always hang off priorityClass, which still refers to
                                 // the excl's priority class.
@@ -615,74 +631,107 @@ namespace FenraRia.Translator
                                 m_SMILUtil.SetAttr(ref seq_Element, "dur", dur);
                                 par_Element = (XmlElement)m_SMILUtil.AddTimeContainer(ref seq_Element, T_TimeContainerType.T_PAR);
 
+                                // With PlayerRestartRegular the video zone plays once and the par
+                                // repeats, ending with it, so all zones start over together.
+                                TimeslotChild oVideoZone = oSettings.PlayerRestartRegular ? video_zone(oTP) : null;
+                                if (oVideoZone != null)
+                                {
+                                    m_SMILUtil.SetAttr(ref par_Element, "endsync", "first");
+                                    m_SMILUtil.SetAttr(ref par_Element, "repeatCount", "indefinite");
+                                }
+
                                 // Each zone is its own indefinitely repeating seq inside one par,
                                 // so all zones of a slot play side by side in their regions.
                                 foreach (TimeslotChild oZone in oTP.ChildsCopy)
                                 {
                                     seq_Element = (XmlElement)m_SMILUtil.AddTimeContainer(ref par_Element, T_TimeContainerType.T_SEQ);
-                                    m_SMILUtil.SetAttr(ref seq_Element, "repeatCount", "indefinite");
+                                    if (oZone != oVideoZone)
+                                        m_SMILUtil.SetAttr(ref seq_Element, "repeatCount", "indefinite");
                                     foreach (Playitem oCol in oZone.Playlist.PlayitemsCopy)
                                     {
                                         switch (oCol.Type)
                                         {
                                             case PlayitemType.Internal:
-                                                if (((FenraRia.Engine.InternalPlayitem)oCol).InternalPlayitemType == FenraRia.Engine.InternalPlayitemType.BlankScreen)
+                                                if (((Task.InternalPlayitem)oCol).InternalPlayitemType == Task.InternalPlayitemType.VideOff)
                                                 {
                                                     m_SMILUtil.AddMediaItem(ref seq_Element, "adapi:blankScreen", string.Empty, oZone.Region.UUID.ToString(), T_MediaType.T_REF);
                                                 }
+                                                else if (((Task.InternalPlayitem)oCol).InternalPlayitemType == Task.InternalPlayitemType.Widget)
+                                                {
+                                                    add_widget(m_SMILUtil, ref seq_Element, oCol, oZone.Region.UUID.ToString(), oSettings);
+                                                }
+                                                break;
+                                            case PlayitemType.Widget:
+                                                add_widget(m_SMILUtil, ref seq_Element, oCol, oZone.Region.UUID.ToString(), oSettings);
                                                 break;
                                             case PlayitemType.Video:
                                                 // The video dur is set only for a set duration below
                                                 // Int32.MaxValue. Otherwise it is left empty.
                                                 XmlElement x = (XmlElement)m_SMILUtil.AddMediaItem(ref seq_Element,
-                                                    "media/"
-                                                    + ((FenraRia.Engine.VideoPlayitem)oCol).Content.FileName,
-                                                    ((((FenraRia.Engine.VideoPlayitem)oCol).Duration != FenraRia.Engine.VideoPlayitem.NullDuration)
-                                                    && (((FenraRia.Engine.VideoPlayitem)oCol).Duration < Int32.MaxValue) ?
-                                                    ((FenraRia.Engine.VideoPlayitem)oCol).Duration.ToString() + "s" : string.Empty),
+                                                    media_src(
+                                                    ((Task.VideoPlayitem)oCol).Content),
+                                                    ((((Task.VideoPlayitem)oCol).Duration != Task.VideoPlayitem.NullDuration)
+                                                    && (((Task.VideoPlayitem)oCol).Duration < Int32.MaxValue) ?
+                                                    ((Task.VideoPlayitem)oCol).Duration.ToString() + "s" : string.Empty),
                                                     oZone.Region.UUID.ToString(),
                                                     T_MediaType.T_VIDEO);
 
                                                 // Display modes map to SMIL fit values: Fill to
                                                 // fill, LetterBox to meet, and Slice to slice.
-                                                if (((FenraRia.Engine.VideoPlayitem)oCol).DisplayMode == FenraRia.Engine.DisplayMode.Fill)
+                                                if (((Task.VideoPlayitem)oCol).DisplayMode == Task.DisplayMode.Fill)
                                                 {
                                                     m_SMILUtil.SetAttr(ref x, "fit", "fill");
                                                 }
-                                                else if (((FenraRia.Engine.VideoPlayitem)oCol).DisplayMode == FenraRia.Engine.DisplayMode.LetterBox)
+                                                else if (((Task.VideoPlayitem)oCol).DisplayMode == Task.DisplayMode.Meet)
                                                 {
                                                     m_SMILUtil.SetAttr(ref x, "fit", "meet");
                                                 }
-                                                else if (((FenraRia.Engine.VideoPlayitem)oCol).DisplayMode == FenraRia.Engine.DisplayMode.Slice)
+                                                else if (((Task.VideoPlayitem)oCol).DisplayMode == Task.DisplayMode.Slice)
                                                 {
                                                     m_SMILUtil.SetAttr(ref x, "fit", "slice");
                                                 }
-                                                m_SMILUtil.AddMediaItem(ref seq_Element, "", "0.01s", oZone.Region.UUID.ToString(), T_MediaType.T_IMAGE);
+                                                add_cache_control(m_SMILUtil, ref x, oSettings);
+                                                if (!oSettings.DriverV2Qt)
+                                                    m_SMILUtil.AddMediaItem(ref seq_Element, "", "0.01s", oZone.Region.UUID.ToString(), T_MediaType.T_IMAGE);
                                                 break;
                                             case PlayitemType.Image:
                                                 // By ternary precedence, a set image duration is
                                                 // written as a bare number (seconds in SMIL). Only
                                                 // the unset default carries a unit, "7s".
-                                                XmlElement y = (XmlElement)m_SMILUtil.AddMediaItem(ref seq_Element, "media/" + ((FenraRia.Engine.ImagePlayitem)oCol).Content.FileName,
-                                                    ((((FenraRia.Engine.ImagePlayitem)oCol).Duration != FenraRia.Engine.ImagePlayitem.NullDuration)
-                                                    && (((FenraRia.Engine.ImagePlayitem)oCol).Duration < Int32.MaxValue) ?
-                                                    ((FenraRia.Engine.ImagePlayitem)oCol).Duration.ToString() : 7.ToString() + "s"),
+                                                XmlElement y = (XmlElement)m_SMILUtil.AddMediaItem(ref seq_Element, media_src(((Task.ImagePlayitem)oCol).Content),
+                                                    ((((Task.ImagePlayitem)oCol).Duration != Task.ImagePlayitem.NullDuration)
+                                                    && (((Task.ImagePlayitem)oCol).Duration < Int32.MaxValue) ?
+                                                    ((Task.ImagePlayitem)oCol).Duration.ToString() : 7.ToString() + "s"),
                                                     oZone.Region.UUID.ToString(),
                                                     T_MediaType.T_IMAGE);
 
-                                                if (((FenraRia.Engine.ImagePlayitem)oCol).DisplayMode == FenraRia.Engine.DisplayMode.Fill)
+                                                if (((Task.ImagePlayitem)oCol).DisplayMode == Task.DisplayMode.Fill)
                                                 {
                                                     m_SMILUtil.SetAttr(ref y, "fit", "fill");
                                                 }
-                                                else if (((FenraRia.Engine.ImagePlayitem)oCol).DisplayMode == FenraRia.Engine.DisplayMode.LetterBox)
+                                                else if (((Task.ImagePlayitem)oCol).DisplayMode == Task.DisplayMode.Meet)
                                                 {
                                                     m_SMILUtil.SetAttr(ref y, "fit", "meet");
                                                 }
-                                                else if (((FenraRia.Engine.ImagePlayitem)oCol).DisplayMode == FenraRia.Engine.DisplayMode.Slice)
+                                                else if (((Task.ImagePlayitem)oCol).DisplayMode == Task.DisplayMode.Slice)
                                                 {
                                                     m_SMILUtil.SetAttr(ref y, "fit", "slice");
                                                 }
 
+                                                // A moving image (a text page from TextToImage) is
+                                                // drawn at its own size and slides in its region.
+                                                Animation oAnimation = ((IAnimation)oCol).Animation;
+                                                if (oAnimation.Attribute != AnimationAttribute.None)
+                                                {
+                                                    m_SMILUtil.SetAttr(ref y, "fit", "hidden");
+                                                    m_SMILUtil.SetAttr(ref y, "mediaAlign", "topLeft");
+                                                    m_SMILUtil.AddAnimate(ref y, oAnimation.Attribute == AnimationAttribute.Left ? "left" : "top",
+                                                        oAnimation.FromPosition.ToString(CultureInfo.InvariantCulture),
+                                                        oAnimation.ToPosition.ToString(CultureInfo.InvariantCulture),
+                                                        oAnimation.StartTime.ToString(CultureInfo.InvariantCulture) + "s",
+                                                        oAnimation.Duration.ToString(CultureInfo.InvariantCulture) + "s");
+                                                }
+                                                add_cache_control(m_SMILUtil, ref y, oSettings);
                                                 break;
                                             default:
                                                 // Other item types, and internal items that are not
@@ -873,7 +922,7 @@ namespace FenraRia.Translator
                                         // first item emits VIDEO:OFF and stops, so the rest of
                                         // that zone's items, its region and its fill are not
                                         // written.
-                                        if (oPlayitem.Type == PlayitemType.Internal && ((InternalPlayitem)oPlayitem).InternalPlayitemType == InternalPlayitemType.BlankScreen)
+                                        if (oPlayitem.Type == PlayitemType.Internal && ((InternalPlayitem)oPlayitem).InternalPlayitemType == InternalPlayitemType.VideOff)
                                         {
                                             isInternalBlank = true;
                                             insert_action_internel_command(i, "VIDEO:OFF", string.Empty);
@@ -964,7 +1013,7 @@ namespace FenraRia.Translator
                                             sSpec.Add("E");
                                             sParams.Add("Stretch");
                                         }
-                                        else if (oVideoCol.DisplayMode == DisplayMode.LetterBox)
+                                        else if (oVideoCol.DisplayMode == DisplayMode.Meet)
                                         {
                                             sSpec.Add("E");
                                             sParams.Add("LetterBox");
@@ -1009,7 +1058,7 @@ namespace FenraRia.Translator
                                                 sSpec.Add("E");
                                                 sParams.Add("Stretch");
                                             }
-                                            else if (oImgCol.DisplayMode == DisplayMode.LetterBox)
+                                            else if (oImgCol.DisplayMode == DisplayMode.Meet)
                                             {
                                                 sSpec.Add("E");
                                                 sParams.Add("LetterBox");
@@ -1213,6 +1262,123 @@ namespace FenraRia.Translator
             // index is not used, and the whole SMIL is regenerated into the file.
             GenerateSMIL(sFileName);
             return true;
+        }
+
+        /// <summary>
+        /// As ExportSMIL(index, sFileName), but each media file is named by its file on the player
+        /// in oDeviceFileMap (source path to device file, as the export list gives it), built-in
+        /// widgets are looked up in oWidgetProfile, and oSettings is followed.
+        /// </summary>
+        public bool ExportSMIL(int index, string sFileName, ScheduleTranslatorSettings oSettings, Configuration.WidgetProfile oWidgetProfile, Dictionary<string, DeviceFile> oDeviceFileMap)
+        {
+            m_oSettings = oSettings;
+            m_oWidgetProfile = oWidgetProfile;
+            m_oDeviceFileMap = oDeviceFileMap;
+            try
+            {
+                GenerateSMIL(sFileName);
+            }
+            finally
+            {
+                m_oSettings = null;
+                m_oWidgetProfile = null;
+                m_oDeviceFileMap = null;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// The path of a content on the player: its device file from the map, e.g. "/media" and
+        /// "1a2b3c4d_clip.mp4" give "media/1a2b3c4d_clip.mp4", or else "media/" and its file name.
+        /// </summary>
+        private string media_src(Content oContent)
+        {
+            DeviceFile oDeviceFile;
+            if (m_oDeviceFileMap != null && m_oDeviceFileMap.TryGetValue(oContent.FilePath, out oDeviceFile))
+            {
+                return oDeviceFile.RelativePath;
+            }
+            return "media/" + oContent.FileName;
+        }
+
+        /// <summary>
+        /// The zone ChildsCopy puts first when it holds a video item, otherwise null.
+        /// </summary>
+        private TimeslotChild video_zone(TimeSlot oTimeslot)
+        {
+            List<TimeslotChild> aZones = oTimeslot.ChildsCopy;
+            if (aZones.Count > 0)
+            {
+                foreach (Playitem oItem in aZones[0].Playlist.PlayitemsCopy)
+                {
+                    if (oItem.Type == PlayitemType.Video)
+                    {
+                        return aZones[0];
+                    }
+                }
+            }
+            return null;
+        }
+
+        private void add_cache_control(T_SMILUtil oSMILUtil, ref XmlElement oMedia, ScheduleTranslatorSettings oSettings)
+        {
+            if (oSettings.NoCacheContent)
+            {
+                oSMILUtil.AddParam(ref oMedia, "cacheControl", "no-cache");
+            }
+        }
+
+        /// <summary>
+        /// A widget item becomes a ref of type application/widget to the widget's file on the
+        /// player, with the item's metas as params (a ticker made by TextToImage gives lines,
+        /// interval, direction, color and foreColor). A built-in widget, an internal item, is found
+        /// by its TypeId in the widget profile and its file in the device file map; one that either
+        /// lacks is left out. With WebpageUseRef the webpage widget is a ref to its "url" meta.
+        /// </summary>
+        private void add_widget(T_SMILUtil oSMILUtil, ref XmlElement oSeq, Playitem oItem, string sRegion, ScheduleTranslatorSettings oSettings)
+        {
+            string sDur = oItem.Duration != Playitem.NullDuration ? oItem.Duration.ToString(CultureInfo.InvariantCulture) + "s" : string.Empty;
+            string sSrc;
+            string sType = "application/widget";
+            InternalPlayitem oInternal = oItem as InternalPlayitem;
+            if (oInternal == null)
+            {
+                sSrc = media_src(((FilePlayitem)oItem).Content);
+            }
+            else
+            {
+                if (m_oWidgetProfile == null)
+                {
+                    return;
+                }
+                Configuration.Widget oWidget = m_oWidgetProfile[oInternal.TypeId];
+                DeviceFile oDeviceFile;
+                if (oSettings.WebpageUseRef && oInternal.TypeId == m_oWidgetProfile.Webpage.Id
+                    && oItem.GetMetaValue("url").Length > 0)
+                {
+                    sSrc = oItem.GetMetaValue("url");
+                    sType = "text/html";
+                }
+                else if (oWidget != null && m_oDeviceFileMap != null && m_oDeviceFileMap.TryGetValue(oWidget.Source, out oDeviceFile))
+                {
+                    sSrc = oDeviceFile.RelativePath;
+                }
+                else
+                {
+                    return;
+                }
+            }
+
+            XmlElement oRef = oSMILUtil.AddMediaItem(ref oSeq, sSrc, sDur, sRegion, T_MediaType.T_REF);
+            oSMILUtil.SetAttr(ref oRef, "type", sType);
+            if (sType != "text/html")
+            {
+                foreach (KeyValuePair<string, string> oMeta in oItem.GetMetas())
+                {
+                    oSMILUtil.AddParam(ref oRef, oMeta.Key, oMeta.Value);
+                }
+            }
+            add_cache_control(oSMILUtil, ref oRef, oSettings);
         }
 
         public bool ExportFeatureCheckPlaylist(string sFeatureCheckPLFileName, string sLoadPLFileName, string sErrorImgFileName)

@@ -216,7 +216,7 @@ namespace ZennoLix.Panda.Translator
 
                 foreach (var origPlayitem in transPlaylist.PlayitemsCopy)
                 {
-                    if (origPlayitem.Type == PlayitemType.PowerPoint)
+                    if (origPlayitem.Type == PlayitemType.PPT)
                     {
                         Task.PPTPlayitem ppt_playitem = (Task.PPTPlayitem)origPlayitem;
                         var duration_of_slides = ppt2slides[ppt_playitem.Content.FileName];

@@ -1,4 +1,4 @@
-namespace FenraRia.Translator
+namespace ZennoLix.Panda.Translator
 {
     /// <summary>
     /// Enumeration of media type
@@ -24,5 +24,13 @@ namespace FenraRia.Translator
         T_SEQ = 1,
         T_PAR,
         T_EXCL
+    }
+
+    /// <summary>
+    /// How T_SMILUtil.toXML writes the document: T_PRETTYXML indents it.
+    /// </summary>
+    enum T_XmlOutputMethod
+    {
+        T_PRETTYXML = 1
     }
 }
