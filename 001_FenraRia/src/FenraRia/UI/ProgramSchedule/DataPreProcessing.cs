@@ -227,6 +227,11 @@ namespace FenraRia.UI.ProgramSchedule
                     {
                         fileName = content.ShortFileName;
                     }
+                    // HMP playlists name each content by its file name.
+                    else if (DeviceTypeUtility.FamilyOfType(DeviceType) == ZennoLix.Panda.DeviceHardwareFamily.SMP862X)
+                    {
+                        fileName = content.FileName;
+                    }
 
                     else
                     {
