@@ -19,7 +19,7 @@ namespace FenraRia.UI.PlayerAccessor.Control_Utility
     public partial class ExportContent : UserControl
     {
         private int MediaCount;
-        private int MediaSize;
+        private long MediaSize;
 
         public ExportContent()
         {
@@ -138,6 +138,9 @@ namespace FenraRia.UI.PlayerAccessor.Control_Utility
             TreeViewItem[] tvi_Empty_update = { tv_item_playlist, tv_item_ticker, tv_item_media };
             RemoveEmptyNodes(tvi_Empty_update);
 
+            // The free-space check of a USB or CF export reads this total.
+            MediaSize = total_size;
+
             //update toal leverage files' size                   
             txbFileTotalSize.Text = File.HumanReadableSizeString(total_size) + " / " + MediaCount.ToString(CultureInfo.InvariantCulture);
             
@@ -201,7 +204,7 @@ namespace FenraRia.UI.PlayerAccessor.Control_Utility
             
             return added;          
         }
-        public int TotalExportFilesSize
+        public long TotalExportFilesSize
         {
             get { return MediaSize; }
         }
