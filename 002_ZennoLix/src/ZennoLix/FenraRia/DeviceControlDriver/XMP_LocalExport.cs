@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using ZennoLix.Device;
 
 namespace ZennoLix.FenraRia.DeviceControlDriver
 {
@@ -10,13 +11,13 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
     /// </summary>
     public class XMP_LocalExport : LocalExport
     {
-        private FenraRia.DeviceType m_DeviceType = FenraRia.DeviceType.Unknown;
-        public override FenraRia.DeviceType Device
+        private ZennoLix.Panda.DeviceType m_DeviceType = ZennoLix.Panda.DeviceType.Unknown;
+        public override ZennoLix.Panda.DeviceType Device
         {
             get { return m_DeviceType; }
             set
             {
-                if (value == FenraRia.DeviceType.XMP)
+                if (value == ZennoLix.Panda.DeviceType.XMP)
                 {
                     m_DeviceType = value;
                     return;
@@ -116,7 +117,7 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
             }
         }
 
-        public override bool GetExportList(FenraRia.Engine.Schedule ScheduleObject, Dictionary<string, string> CopyList)
+        public override bool GetExportList(ZennoLix.Panda.Task.Schedule ScheduleObject, Dictionary<string, string> CopyList)
         {
             CopyList.Clear();
 
@@ -132,7 +133,7 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
                 CopyList.Add(sm_Index, Path.Combine(m_MediaPath, "index.smil"));
 
                 string path = string.Empty;
-                foreach (KeyValuePair<string, FenraRia.Engine.Content> pair in ScheduleObject.ContentInfo.GetAllContents())
+                foreach (KeyValuePair<string, ZennoLix.Panda.Task.Content> pair in ScheduleObject.ContentInfo.GetAllContents())
                 {
                     path = pair.Value.FilePath;
                     // Contents with an empty FilePath are skipped. After an error, false is

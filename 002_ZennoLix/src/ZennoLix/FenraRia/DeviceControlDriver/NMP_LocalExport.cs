@@ -3,9 +3,10 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Text;
-using FenraRia;
-using FenraRia.Engine;
-using FenraRia.Translator;
+using ZennoLix.Panda;
+using ZennoLix.Panda.Task;
+using ZennoLix.Panda.Translator;
+using ZennoLix.Device;
 using ZennoLix.Utilities;
 
 #region NameSpace ZennoLix.FenraRia.DeviceControlDriver
@@ -319,7 +320,7 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
                         }
                     }
                     //write default error picture
-                    temporayFile = System.IO.Path.Combine(global::FenraRia.Properties.Settings.Default.RootDir, "AppData\\images\\fw_error.jpg");                    
+                    temporayFile = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AppData\\images\\fw_error.jpg");                    
                     // fw_error.jpg is copied only in non-looping mode, the only mode whose
                     // playlists refer to it.
                     mediaFile = System.IO.Path.Combine(m_MediaPath, "media/fw_error.jpg");

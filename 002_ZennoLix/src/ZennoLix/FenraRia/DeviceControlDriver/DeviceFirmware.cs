@@ -3,7 +3,8 @@ using System;
 using System.Text.RegularExpressions;
 using System.IO;
 
-using FenraRia;
+using ZennoLix.Panda;
+using ZennoLix.Device;
 
 namespace ZennoLix.FenraRia.DeviceControlDriver {
 	public class DeviceFirmware {

@@ -2,7 +2,8 @@ using System;
 using System.Linq;
 using System.Xml;
 
-using FenraRia;
+using ZennoLix.Panda;
+using ZennoLix.Device;
 using System.Net;
 
 namespace ZennoLix.FenraRia.DeviceControlDriver {

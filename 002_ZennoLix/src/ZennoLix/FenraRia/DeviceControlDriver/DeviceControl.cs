@@ -1,7 +1,8 @@
 using System;
 using System.Collections.Generic;
 
-using FenraRia.Engine;
+using ZennoLix.Panda.Task;
+using ZennoLix.Device;
 
 namespace ZennoLix.FenraRia.DeviceControlDriver
 {

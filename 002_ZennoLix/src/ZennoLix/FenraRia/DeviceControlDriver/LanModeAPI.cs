@@ -1,5 +1,6 @@
-using FenraRia;
-using FenraRia.Engine;
+using ZennoLix.Panda;
+using ZennoLix.Panda.Task;
+using ZennoLix.Device;
 using System;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -472,7 +473,7 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
 
             try
             {
-                if ((Type == StatusType.Common) || (Type == StatusType.All))
+                if ((Type == StatusType.Common) || (Type == StatusType.AllStatus))
                 {
                     if (!_action_getime())
                     {
@@ -495,7 +496,7 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
                     }
                 }
 
-                if ((Type == StatusType.Storage) || (Type == StatusType.All))
+                if ((Type == StatusType.Storage) || (Type == StatusType.AllStatus))
                 {
                     if (!_action_mount())
                     {
@@ -668,7 +669,7 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
                     deviceFile.FileName = "fw_error.jpg";
                     deviceFile.Directory = "/media";
 
-                    UploadFiles.Add(Path.Combine(FenraRia.Properties.Settings.Default.RootDir, "AppData\\images\\fw_error.jpg"), deviceFile);
+                    UploadFiles.Add(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AppData\\images\\fw_error.jpg"), deviceFile);
                 }
 
                 foreach (var kvpContent in ScheduleObject.ContentInfo.GetAllContents())

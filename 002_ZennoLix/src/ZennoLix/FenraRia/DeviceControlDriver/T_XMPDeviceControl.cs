@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Net;
 using System.IO;
+using ZennoLix.Device;
 
 #endregion
 
@@ -463,9 +464,9 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
         #region PROGRAM_LIBRARY
         /// <summary>GetUploadList: Function return all must be upload files.</summary>
         /// <returns>TRUE/FALSE</returns>
-        public override bool GetUploadList(FenraRia.Engine.Schedule ScheduleObject,
+        public override bool GetUploadList(ZennoLix.Panda.Task.Schedule ScheduleObject,
                                            string TemporaryFolder,
-                                           Dictionary<string, ZennoLix.FenraRia.DeviceControlDriver.DeviceFile> UploadFiles)
+                                           Dictionary<string, ZennoLix.Device.DeviceFile> UploadFiles)
         {
             //-------------------------------
             // INITIAL
@@ -495,7 +496,7 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
                 UploadFiles.Add(Temporary, tempDeviceFile);
 
                 // Add media to upload list
-                foreach (KeyValuePair<string, FenraRia.Engine.Content> oContent in ScheduleObject.ContentInfo.GetAllContents())
+                foreach (KeyValuePair<string, ZennoLix.Panda.Task.Content> oContent in ScheduleObject.ContentInfo.GetAllContents())
                 {
                     Temporary = oContent.Value.FilePath;
                     if (Temporary.Length == 0)
@@ -527,8 +528,8 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
 
         /// <summary>GetDeleteList: Function return all must be delete files.</summary>
         /// <returns>TRUE/FALSE</returns>
-        public override bool GetDeleteList(FenraRia.Engine.Schedule ScheduleObject,
-                                           List<ZennoLix.FenraRia.DeviceControlDriver.DeviceFile> DeleteFiles)
+        public override bool GetDeleteList(ZennoLix.Panda.Task.Schedule ScheduleObject,
+                                           List<ZennoLix.Device.DeviceFile> DeleteFiles)
         {
             try
             {
@@ -540,7 +541,7 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
                 foreach (DeviceFile file in this.m_oStatus.Storage.FileList)
                 {
                     flgDeleted = true;
-                    foreach (KeyValuePair<string, FenraRia.Engine.Content> oContent in 
+                    foreach (KeyValuePair<string, ZennoLix.Panda.Task.Content> oContent in 
                         ScheduleObject.ContentInfo.GetAllContents())
                     {
                         if (file.FileName.EndsWith("smil", StringComparison.Ordinal) == true ||
@@ -583,7 +584,7 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
 
                 foreach (DeviceFile file in this.Status.Storage.FileList)
                 {
-                    if (file.Type != ZennoLix.FenraRia.DeviceControlDriver.FileType.Content)
+                    if (file.Type != ZennoLix.Device.FileType.File)
                     {
                         // like smil or log file
                         continue;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using ZennoLix.Device;
 
 namespace ZennoLix.FenraRia.DeviceControlDriver
 {
@@ -9,7 +10,7 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
     /// </summary>
     public abstract class LocalExport
     {
-        public abstract FenraRia.DeviceType Device { get; set; }
+        public abstract ZennoLix.Panda.DeviceType Device { get; set; }
 
         public abstract ExportMedia MediaType { get; set; }
 
@@ -23,7 +24,7 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
 
         public abstract bool GetDeleteList(Dictionary<string, FileType> DeleteList);
 
-        public abstract bool GetExportList(FenraRia.Engine.Schedule ScheduleObject, Dictionary<string, string> CopyList);
+        public abstract bool GetExportList(ZennoLix.Panda.Task.Schedule ScheduleObject, Dictionary<string, string> CopyList);
 
         public abstract bool GetExportFirmwareList(string FilePath, Dictionary<string, string> CopyList);
 

@@ -1,6 +1,7 @@
 using System;
 
-using FenraRia;
+using ZennoLix.Panda;
+using ZennoLix.Device;
 
 namespace ZennoLix.FenraRia.DeviceControlDriver {
 	public class DeviceInformation {
