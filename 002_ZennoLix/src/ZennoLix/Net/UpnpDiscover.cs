@@ -29,6 +29,24 @@ namespace ZennoLix.Net
         private Dictionary<string, UpnpDeviceDescription> m_DeviceMap = new Dictionary<string, UpnpDeviceDescription>();
         private object m_Lock = new object();
         private object m_DiscoverLock = new object();
+        /// <summary>
+        /// Where the M-SEARCH goes; null means the limited broadcast, the SSDP multicast group and
+        /// every interface's subnet broadcast, all on port 1900.
+        /// </summary>
+        private IPEndPoint[] m_Targets;
+
+        public UpnpDiscover()
+        {
+        }
+
+        /// <summary>
+        /// Sends the M-SEARCH to these endpoints only (e.g. a player's SSDP port on 127.0.0.1);
+        /// null keeps the default targets.
+        /// </summary>
+        public UpnpDiscover(IPEndPoint[] targets)
+        {
+            m_Targets = targets;
+        }
         
         public ReadOnlyCollection<UpnpDeviceDescription> DeviceList
         {
@@ -293,13 +311,23 @@ namespace ZennoLix.Net
                     // The same request goes to the limited broadcast, the SSDP multicast group and
                     // each subnet broadcast, so devices reachable by only one of these routes
                     // still answer.
-                    s.SendTo(tempBytes, new System.Net.IPEndPoint(IPAddress.Broadcast, 1900));
-                    s.SendTo(tempBytes, new System.Net.IPEndPoint(IPAddress.Parse("239.255.255.250"), 1900));
-
-                    IPAddress[] broadcasts = _get_subnet_broadcast_adddress();
-                    foreach(IPAddress addr in broadcasts)
+                    if (m_Targets != null)
                     {
-                        s.SendTo(tempBytes, new System.Net.IPEndPoint(addr, 1900));
+                        foreach (IPEndPoint target in m_Targets)
+                        {
+                            s.SendTo(tempBytes, target);
+                        }
+                    }
+                    else
+                    {
+                        s.SendTo(tempBytes, new System.Net.IPEndPoint(IPAddress.Broadcast, 1900));
+                        s.SendTo(tempBytes, new System.Net.IPEndPoint(IPAddress.Parse("239.255.255.250"), 1900));
+
+                        IPAddress[] broadcasts = _get_subnet_broadcast_adddress();
+                        foreach(IPAddress addr in broadcasts)
+                        {
+                            s.SendTo(tempBytes, new System.Net.IPEndPoint(addr, 1900));
+                        }
                     }
                 }
                 catch (SocketException)

@@ -4,6 +4,7 @@ using System.Text;
 using System.IO;
 using System.Windows.Forms;
 using System.Reflection;
+using System.Net;
 
 namespace ZennoLix.Panda.Preference
 {
@@ -59,7 +60,8 @@ namespace ZennoLix.Panda.Preference
                 "notShowYNewsCond", "0",
                 "notShowWidgetNotSupported", "0",
                 "textDirection", "ltr",
-                "timeFormat", "h:mm tt"
+                "timeFormat", "h:mm tt",
+                "discoveryTargets", string.Empty
             };
             base.InitVarSettings(varNameDefaultValueArray);
 
@@ -419,6 +421,40 @@ namespace ZennoLix.Panda.Preference
             set
             {
                 base.SetValue("textDirection", value == TextDirectionType.LeftToRight ? "ltr" : "rtl");
+            }
+        }
+
+        /// <summary>
+        /// Where the player search (PlayerManager.AutoDetect) sends its SSDP M-SEARCH: "address:port"
+        /// entries separated by ';', ',' or spaces, e.g. "127.0.0.1:1900". Empty, the default, gives
+        /// null: the search then goes where UpnpDiscover has always sent it (255.255.255.255,
+        /// 239.255.255.250 and every interface's subnet broadcast, port 1900). Entries that do not
+        /// parse are dropped, so a value with none left searches nowhere.
+        /// </summary>
+        public IPEndPoint[] DiscoveryTargets
+        {
+            get
+            {
+                string targets = GetValue("discoveryTargets");
+                if (targets.Trim().Length == 0)
+                {
+                    return null;
+                }
+                List<IPEndPoint> list = new List<IPEndPoint>();
+                foreach (string item in targets.Split(new char[] { ';', ',', ' ' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    IPAddress address;
+                    int port;
+                    int colon = item.LastIndexOf(':');
+                    if (colon > 0 &&
+                        IPAddress.TryParse(item.Substring(0, colon), out address) &&
+                        Int32.TryParse(item.Substring(colon + 1), NumberStyles.Integer, CultureInfo.InvariantCulture, out port) &&
+                        port > 0 && port < 65536)
+                    {
+                        list.Add(new IPEndPoint(address, port));
+                    }
+                }
+                return list.ToArray();
             }
         }
 
