@@ -302,8 +302,8 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
         }
         
         [System.Web.Services.Protocols.SoapRpcMethodAttribute("urn:schemas-britedex-org:service:ContentManager:1#FindObject", RequestNamespace="urn:schemas-britedex-org:service:ContentManager:1", ResponseNamespace="urn:schemas-britedex-org:service:ContentManager:1", Use=System.Web.Services.Description.SoapBindingUse.Literal)]
-        [return: System.Xml.Serialization.XmlElementAttribute("report", Namespace="")]
-        public DeviceReport FindObject([System.Xml.Serialization.XmlArrayAttribute(Namespace="")] [System.Xml.Serialization.XmlArrayItemAttribute("filter", Namespace="", IsNullable=false)] ObjectFilter[] filter, [System.Xml.Serialization.XmlElementAttribute(Namespace="")] int maxCount, [System.Xml.Serialization.XmlArrayAttribute(Namespace="")] [System.Xml.Serialization.XmlArrayItemAttribute("filter", Namespace="", IsNullable=false)] out ObjectFilter[] continueFilter)
+        [return: System.Xml.Serialization.XmlElementAttribute("report")]
+        public DeviceReport FindObject([System.Xml.Serialization.XmlArrayItemAttribute("filter", Namespace="", IsNullable=false)] ObjectFilter[] filter, int maxCount, [System.Xml.Serialization.XmlArrayItemAttribute("filter", Namespace="", IsNullable=false)] out ObjectFilter[] continueFilter)
         {
             object[] results = this.Invoke("FindObject", new object[] {
                         filter,
@@ -313,7 +313,7 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
         }
         
         [System.Web.Services.Protocols.SoapRpcMethodAttribute("urn:schemas-britedex-org:service:ContentManager:1#CreateObject", RequestNamespace="urn:schemas-britedex-org:service:ContentManager:1", ResponseNamespace="urn:schemas-britedex-org:service:ContentManager:1", Use=System.Web.Services.Description.SoapBindingUse.Literal)]
-        public void CreateObject([System.Xml.Serialization.XmlElementAttribute(Namespace="")] string resourceURI, [System.Xml.Serialization.XmlElementAttribute(Namespace="")] string contentType, [System.Xml.Serialization.XmlElementAttribute(Namespace="")] ulong transferLength, [System.Xml.Serialization.XmlElementAttribute(Namespace="")] System.DateTime lastModified, [System.Xml.Serialization.XmlElementAttribute(Namespace="")] string digest, [System.Xml.Serialization.XmlElementAttribute(Namespace="")] string metadata, [System.Xml.Serialization.XmlElementAttribute(Namespace="")] DigestAlgorithm digestAlgorithm, [System.Xml.Serialization.XmlElementAttribute(Namespace="")] ulong pullPacketSize, [System.Xml.Serialization.XmlElementAttribute(Namespace="")] string multicastAddress, [System.Xml.Serialization.XmlElementAttribute(Namespace="")] out string uploadURI)
+        public void CreateObject(string resourceURI, string contentType, ulong transferLength, System.DateTime lastModified, string digest, string metadata, DigestAlgorithm digestAlgorithm, ulong pullPacketSize, string multicastAddress, out string uploadURI)
         {
             object[] results = this.Invoke("CreateObject", new object[] {
                         resourceURI,
@@ -329,7 +329,7 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
         }
         
         [System.Web.Services.Protocols.SoapRpcMethodAttribute("urn:schemas-britedex-org:service:ContentManager:1#RemoveResource", RequestNamespace="urn:schemas-britedex-org:service:ContentManager:1", ResponseNamespace="urn:schemas-britedex-org:service:ContentManager:1", Use=System.Web.Services.Description.SoapBindingUse.Literal)]
-        public void RemoveResource([System.Xml.Serialization.XmlElementAttribute(Namespace="")] string resourceURI)
+        public void RemoveResource(string resourceURI)
         {
             this.Invoke("RemoveResource", new object[] {
                         resourceURI});
