@@ -39,7 +39,7 @@ namespace FenraRia
             Recent = new Recent(Path.Combine(Settings.DataDir, "recent"), Settings.MaxRecentTask, Settings.MaxRecentMediaInXml);
             RecycleBin = new RecycleBin(Path.Combine(Settings.TempDir, "recycle"));
             TranslatorManager = new TranslatorManager();
-            PlayerManager = new PlayerManager();
+            PlayerManager = new PlayerManager(Settings.ProductModels, Settings.PlayerDefaultPassword, Settings.DiscoveryTargets);
         }
 
         /// <summary>
