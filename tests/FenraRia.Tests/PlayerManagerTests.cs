@@ -20,6 +20,9 @@ namespace FenraRia.Tests
     /// </summary>
     public abstract class PlayerManagerTests : IDisposable
     {
+        // PlayerStatus's model tables are not made for two PlayerProfilePools loading at once, so
+        // ours is loaded after the one ProfileTests loads in its type initializer.
+        static readonly bool ProfilesLoaded = RunClassConstructor(typeof(ProfileTests));
         static readonly PlayerProfilePool Pool = new PlayerProfilePool();
         static readonly Player[] Models = new ProductProfile(Pool).GetPlayerList("mgrexp");
 
@@ -36,6 +39,12 @@ namespace FenraRia.Tests
             foreach (var player in Players)
                 player.Dispose();
             Directory.Delete(Folder, true);
+        }
+
+        static bool RunClassConstructor(Type type)
+        {
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+            return true;
         }
 
         protected static PlayerManager NewManager(params IPEndPoint[] discoveryTargets)
