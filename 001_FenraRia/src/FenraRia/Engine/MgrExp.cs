@@ -63,7 +63,7 @@ namespace FenraRia.Translator
 		{
 			if (!temp.Exists)
 				temp.Create();
-			if (!ZennoLix.Utilities.FileSystem.IsWritableDir(temp))
+			if (!ZennoLix.Utility.File.IsWritableDir(temp))
 				return null;				
 
 			string tmp = System.IO.Path.GetTempFileName();
