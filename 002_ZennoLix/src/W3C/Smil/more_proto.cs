@@ -72,11 +72,7 @@ namespace W3C.Smil {
 }
 namespace ZennoLix.Panda.Configuration
 {
-    /// <summary>
-    /// Part_background: the model's text items are transcoded before export, for the widget's
-    /// radius and background (see DataPreProcessing.Transcoding).
-    /// </summary>
-    public enum ContentOption { Duration, Fit, TextEffect, Transition, TextToWidget, Part_background }
+    public enum ContentOption { Duration, Fit, TextEffect, Transition, TextToWidget }
 }
 namespace ZennoLix.Panda.Task
 {

@@ -79,7 +79,7 @@ namespace FenraRia.UI.ProgramSchedule
             }
 
             //Widget radius and background.
-            TextConvent textConvent = transcoding_profile.Content.Text.GetOption(ContentOption.Part_background) ? TextConvent.Image : TextConvent.Widget;
+            TextConvent textConvent = transcoding_profile.Content.Text.GetOption(ContentOption.TextToWidget) ? TextConvent.Widget : TextConvent.Image;
 
             // The reference is stored before the translation runs. The property getter is what
             // hands out copies.
