@@ -62,6 +62,8 @@ namespace FenraRia
                 {
                 }
 
+                // The licence dialog may open and close before the main window exists; the
+                // program ends only when Window1 (or an error here) shuts it down.
                 new LicenseService(typeof(LicenseDialog), ManagerService.Settings.ProductCode, ManagerService.Settings.LicenseServer,
                     new DirectoryInfo(ManagerService.Settings.AllUserDataDir)).Verify();
 
