@@ -681,17 +681,7 @@ namespace ZennoLix.Panda.PlayerSupport
                 case DeviceApi.LanModeApi:
                 case DeviceApi.Adapi10:
                     {
-                        DeviceControl api;
-                        if (DeviceTypeUtility.ApiOfType(status.Type) == DeviceApi.LanModeApi)
-                        {
-                            api = _lan_driver(status);
-                            _lan_login(status, (LanModeAPI)api);
-                        }
-                        else
-                        {
-                            api = _xmp_driver(status);
-                            _xmp_login(status, (T_XMPDeviceControl)api);
-                        }
+                        DeviceControl api = _device_control(status);
                         bool rebooted = false;
                         try
                         {
@@ -802,17 +792,7 @@ namespace ZennoLix.Panda.PlayerSupport
                 case DeviceApi.LanModeApi:
                 case DeviceApi.Adapi10:
                     {
-                        DeviceControl api;
-                        if (DeviceTypeUtility.ApiOfType(status.Type) == DeviceApi.LanModeApi)
-                        {
-                            api = _lan_driver(status);
-                            _lan_login(status, (LanModeAPI)api);
-                        }
-                        else
-                        {
-                            api = _xmp_driver(status);
-                            _xmp_login(status, (T_XMPDeviceControl)api);
-                        }
+                        DeviceControl api = _device_control(status);
                         try
                         {
                             _progress(entry, job, 10, "Sending the firmware");
@@ -899,6 +879,22 @@ namespace ZennoLix.Panda.PlayerSupport
             T_XMPDeviceControl api = new T_XMPDeviceControl();
             _information(api.Information, status);
             return api;
+        }
+
+        /// <summary>
+        /// The logged-in driver of a LAN mode or ADAPI 1.0 player.
+        /// </summary>
+        private static DeviceControl _device_control(PlayerStatus status)
+        {
+            if (DeviceTypeUtility.ApiOfType(status.Type) == DeviceApi.LanModeApi)
+            {
+                LanModeAPI lan = _lan_driver(status);
+                _lan_login(status, lan);
+                return lan;
+            }
+            T_XMPDeviceControl xmp = _xmp_driver(status);
+            _xmp_login(status, xmp);
+            return xmp;
         }
 
         private static void _information(DeviceInformation information, PlayerStatus status)
