@@ -854,22 +854,9 @@ namespace FenraRia.UI.ProgramSchedule
 
             foreach (UIPlaylist uiplaylist in myPlaylistContainer.MyPlaylist)
             {
-                Region region = uiplaylist.Region;
-                TimeslotChild child = timeslot.NewChild(Convert.ToInt32(region.Start_X * size.Width), Convert.ToInt32(region.Start_Y * size.Height),
-                    Convert.ToInt32(region.WidthRatio * size.Width), Convert.ToInt32(region.HeightRatio * size.Height));
+                TimeslotChild child = uiplaylist.Region.NewTimeslotChild(timeslot, size);
                 child.BeginGpio = Layout.GpioBeginTypeToTask(uiplaylist.ChannelBeginType);
-                child.Region.ZIndex = region.Z_index;
                 child.Region.SoundLevel = ctlVolume.Value / 100.0;
-                if (region.ContentSupported.Image)
-                    child.Region.SetMetaValue("_imageSupport", "yes");
-                if (region.ContentSupported.Text)
-                    child.Region.SetMetaValue("_textSupport", "yes");
-                if (region.ContentSupported.Video)
-                    child.Region.SetMetaValue("_videoSupport", "yes");
-                if (region.ContentSupported.Audio)
-                    child.Region.SetMetaValue("_audioSupport", "yes");
-                if (region.ContentSupported.Widget)
-                    child.Region.SetMetaValue("_widgetSupport", "yes");
 
                 foreach (MediaItem item in uiplaylist)
                     _save_playitem(child.Playlist, item);

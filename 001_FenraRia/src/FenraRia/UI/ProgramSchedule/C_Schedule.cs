@@ -999,26 +999,7 @@ namespace FenraRia.UI.ProgramSchedule
             {
                 // Region values are ratios of the screen; on 1920x1080, a Start_X of 0.5 gives 960
                 // and a WidthRatio of 0.25 gives 480.
-                Point mPoint = new Point(region.Start_X * size.Width, region.Start_Y * size.Height);
-                Size mSize = new Size(region.WidthRatio * size.Width, region.HeightRatio * size.Height);
-
-                // Convert.ToInt32 rounds halves to the nearest even number, so 960.5 becomes 960.
-                TimeslotChild child = slot.NewChild(Convert.ToInt32(mPoint.X), Convert.ToInt32(mPoint.Y), Convert.ToInt32(mSize.Width), Convert.ToInt32(mSize.Height));
-                child.Region.ZIndex = region.Z_index;
-                if (region.ContentSupported.Image)
-                    child.Region.SetMetaValue("_imageSupport", "yes");
-
-                if (region.ContentSupported.Text)
-                    child.Region.SetMetaValue("_textSupport", "yes");
-
-                if (region.ContentSupported.Video)
-                    child.Region.SetMetaValue("_videoSupport", "yes");
-
-                if (region.ContentSupported.Audio)
-                    child.Region.SetMetaValue("_audioSupport", "yes");
-
-                if (region.ContentSupported.Widget)
-                    child.Region.SetMetaValue("_widgetSupport", "yes");
+                region.NewTimeslotChild(slot, size);
             }
             return true;
         }

@@ -316,6 +316,29 @@ namespace FenraRia.UI.ProgramSchedule
             return retval;
         }
 
+        /// <summary>
+        /// The counterpart of ConvertFromTaskRegion: a child of the slot on this region's area of a
+        /// screen of the given size, with its z-index and the region's content flags as metas.
+        /// Convert.ToInt32 rounds halves to the nearest even number, so 960.5 becomes 960.
+        /// </summary>
+        public ZennoLix.Panda.Task.TimeslotChild NewTimeslotChild(ZennoLix.Panda.Task.TimeSlot slot, System.Drawing.Size size)
+        {
+            ZennoLix.Panda.Task.TimeslotChild child = slot.NewChild(Convert.ToInt32(Start_X * size.Width), Convert.ToInt32(Start_Y * size.Height),
+                Convert.ToInt32(WidthRatio * size.Width), Convert.ToInt32(HeightRatio * size.Height));
+            child.Region.ZIndex = Z_index;
+            if (ContentSupported.Image)
+                child.Region.SetMetaValue("_imageSupport", "yes");
+            if (ContentSupported.Text)
+                child.Region.SetMetaValue("_textSupport", "yes");
+            if (ContentSupported.Video)
+                child.Region.SetMetaValue("_videoSupport", "yes");
+            if (ContentSupported.Audio)
+                child.Region.SetMetaValue("_audioSupport", "yes");
+            if (ContentSupported.Widget)
+                child.Region.SetMetaValue("_widgetSupport", "yes");
+            return child;
+        }
+
         #endregion
 
         #region Constructors
