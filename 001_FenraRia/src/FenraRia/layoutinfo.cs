@@ -18,4 +18,10 @@ namespace FenraRia
             _bottom.Width = width;
         }
     }
+
+    internal struct region
+    {
+        public double Width;
+        public double Height;
+    }
 }
