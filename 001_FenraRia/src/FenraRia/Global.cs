@@ -1,13 +1,15 @@
 using System.Xml.Serialization;
+using ZennoLix.Panda.Preference;
 
 namespace FenraRia
 {
     /// <summary>
-    /// Process-wide holder of one AMSettings instance; cannot be instantiated.
+    /// Process-wide holder of one AMSettings instance, the one ManagerService starts with; cannot
+    /// be instantiated.
     /// </summary>
     public sealed class Global
     {
-        private static AMSettings m_Settings = new AMSettings();
+        private static AMSettings m_Settings = ManagerService.Settings;
 
         private Global()
         {
