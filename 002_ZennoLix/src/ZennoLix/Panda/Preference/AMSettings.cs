@@ -61,7 +61,8 @@ namespace ZennoLix.Panda.Preference
                 "notShowWidgetNotSupported", "0",
                 "textDirection", "ltr",
                 "timeFormat", "h:mm tt",
-                "discoveryTargets", string.Empty
+                "discoveryTargets", string.Empty,
+                "updateServer", string.Empty
             };
             base.InitVarSettings(varNameDefaultValueArray);
 
@@ -131,9 +132,18 @@ namespace ZennoLix.Panda.Preference
             return "Unknown";
         }
 
+        /// <summary>
+        /// The address of the update document: the variable setting updateServer when it is set
+        /// (e.g. "http://127.0.0.1:8090/update.xml", a stand-in), else the product's.
+        /// </summary>
         public string UpdateServer
         {
-            get { return m_ProductProfile.GetValue(m_ProductCode, ("updateServer")); }
+            get
+            {
+                string server = base.GetValue("updateServer");
+                if (server.Trim().Length > 0) return server;
+                return m_ProductProfile.GetValue(m_ProductCode, ("updateServer"));
+            }
         }
 
         public Uri LicenseServer
