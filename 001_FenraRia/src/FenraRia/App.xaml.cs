@@ -50,15 +50,21 @@ namespace FenraRia
                 }
                 ManagerService.Settings.LastProcessId = Process.GetCurrentProcess().Id.ToString(CultureInfo.InvariantCulture);
 
-                // Every language reads the English strings; the culture still follows the choice.
+                // The English strings first; the chosen language's dictionary, where the program has
+                // one, goes over them. An empty, unknown or unbuilt language keeps the English texts.
                 Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("/MgrExp;component/AppData/lang/en-US.xaml", UriKind.Relative) });
                 try
                 {
                     CultureInfo culture = new CultureInfo(ManagerService.Settings.LastUserLanguage);
                     Thread.CurrentThread.CurrentCulture = culture;
                     Thread.CurrentThread.CurrentUICulture = culture;
+                    if (culture.Name.Length > 0 && culture.Name != "en-US")
+                        Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("/MgrExp;component/AppData/lang/" + culture.Name + ".xaml", UriKind.Relative) });
                 }
                 catch (ArgumentException)
+                {
+                }
+                catch (IOException)
                 {
                 }
 
