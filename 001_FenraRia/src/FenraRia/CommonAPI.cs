@@ -24,6 +24,223 @@ namespace FenraRia
 {
     class CommonAPI
     {
+        #region Older player screens
+        /// <summary>
+        /// The device history of the older player finder (UI/UPnP): a file in the data folder
+        /// with one "device" element per listed player (type, mac, ip, model, password and, once
+        /// the player has been found, uuid). Reads and writes go under c_DeviceHistoryLock, since
+        /// the finder's detect threads save it too.
+        /// </summary>
+        static string DeviceHistoryPath
+        {
+            get { return System.IO.Path.Combine(Global.Settings.DataDir, "devicehistory.xml"); }
+        }
+        static Object c_DeviceHistoryLock = new Object();
+
+        /// <summary>
+        /// A missing or unreadable file gives an empty history.
+        /// </summary>
+        static XmlDocument LoadDeviceHistoryDocument()
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.XmlResolver = null;
+            try
+            {
+                if (File.Exists(DeviceHistoryPath))
+                    doc.Load(DeviceHistoryPath);
+            }
+            catch (XmlException)
+            {
+                doc = new XmlDocument();
+            }
+            if (doc.DocumentElement == null)
+                doc.AppendChild(doc.CreateElement("deviceHistory"));
+            return doc;
+        }
+
+        /// <summary>
+        /// The older player screens know four models, each a UI.Model that takes its type from
+        /// the first letter of the name it is given: CMP, NMP, HMP and XMP.
+        /// </summary>
+        static bool IsOldScreenModel(ZennoLix.Panda.DeviceType type)
+        {
+            return type == ZennoLix.Panda.DeviceType.CMP || type == ZennoLix.Panda.DeviceType.NMP ||
+                type == ZennoLix.Panda.DeviceType.HMP || type == ZennoLix.Panda.DeviceType.XMP;
+        }
+
+        /// <summary>
+        /// The product's players (ManagerService.Settings.ProductModels) of the four models the
+        /// older player screens know, in the profile's order. The product profile lists the
+        /// models of this build, so buildType picks nothing more.
+        /// </summary>
+        public static List<UI.Model> GetModelList(string buildType)
+        {
+            List<UI.Model> models = new List<UI.Model>();
+            foreach (ZennoLix.Panda.Configuration.Player player in ManagerService.Settings.ProductModels)
+            {
+                if (IsOldScreenModel(player.Type))
+                    models.Add(new UI.Model(player.Name, player.Type.ToString()));
+            }
+            return models;
+        }
+
+        /// <summary>
+        /// The type of the model whose name, as GetModelList shows it (line breaks as spaces),
+        /// equals model; Unknown for an empty or unknown name.
+        /// </summary>
+        public static ZennoLix.Panda.DeviceType GetRealModel(string model)
+        {
+            foreach (ZennoLix.Panda.Configuration.Player player in ManagerService.Settings.ProductModels)
+            {
+                if (IsOldScreenModel(player.Type) && player.Name.Replace("\n", " ") == model)
+                    return player.Type;
+            }
+            return ZennoLix.Panda.DeviceType.Unknown;
+        }
+
+        /// <summary>
+        /// The name the product gives the model of type; the type's own name when the product has
+        /// no player of that type.
+        /// </summary>
+        public static string GetUIModel(ZennoLix.Panda.DeviceType type)
+        {
+            string name = ManagerService.Settings.ProductModelName(type);
+            if (name == "Unknown")
+                return type.ToString();
+            return name.Replace("\n", " ");
+        }
+
+        /// <summary>
+        /// Gives a player added by IP the model name the list shows. A player that was found but
+        /// reports no model name takes model's name when it is of that model's type, else the name
+        /// of its own type; a player that was not found keeps what the add dialog gave it.
+        /// </summary>
+        public static void TransformDeviceToUI(UI.UPnP.Device device, string model)
+        {
+            if (device.DevCtrl == null)
+                return;
+            string modelName = device.DevCtrl.Information.ModelName;
+            if (String.IsNullOrEmpty(modelName) || modelName == "Unknown")
+                device.MODEL = (GetRealModel(model) == device.TYPE) ? model : GetUIModel(device.TYPE);
+        }
+
+        /// <summary>
+        /// Writes the finder's list as the history of its target type; the entries of other types
+        /// stay. A player not found this session keeps the uuid the history had for its MAC. Runs
+        /// on the finder's thread, as the list belongs to it. A file that cannot be written is
+        /// reported to the debug output only.
+        /// </summary>
+        public static void SaveDeviceHistory(UI.UPnP.UPnPFinder finder)
+        {
+            if (!finder.Dispatcher.CheckAccess())
+            {
+                finder.Dispatcher.Invoke(new Action<UI.UPnP.UPnPFinder>(SaveDeviceHistory), finder);
+                return;
+            }
+            lock (c_DeviceHistoryLock)
+            {
+                XmlDocument doc = LoadDeviceHistoryDocument();
+                string type = finder.targetType.ToString();
+                Dictionary<string, string> uuids = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                List<XmlElement> stale = new List<XmlElement>();
+                foreach (XmlElement item in doc.DocumentElement.GetElementsByTagName("device"))
+                {
+                    if (item.GetAttribute("type") == type)
+                        stale.Add(item);
+                }
+                foreach (XmlElement item in stale)
+                {
+                    uuids[item.GetAttribute("mac")] = item.GetAttribute("uuid");
+                    doc.DocumentElement.RemoveChild(item);
+                }
+                foreach (UI.UPnP.Device dev in finder.view_UPnPFinder.Items)
+                {
+                    string uuid;
+                    if (dev.DevCtrl != null)
+                        uuid = dev.DevCtrl.Information.UUID.ToString();
+                    else if (!uuids.TryGetValue(dev.MAC, out uuid))
+                        uuid = String.Empty;
+                    XmlElement item = doc.CreateElement("device");
+                    item.SetAttribute("type", type);
+                    item.SetAttribute("mac", dev.MAC);
+                    item.SetAttribute("ip", dev.IP);
+                    item.SetAttribute("model", dev.MODEL);
+                    item.SetAttribute("password", dev.Password ?? String.Empty);
+                    item.SetAttribute("uuid", uuid);
+                    doc.DocumentElement.AppendChild(item);
+                }
+                try
+                {
+                    Directory.CreateDirectory(Global.Settings.DataDir);
+                    doc.Save(DeviceHistoryPath);
+                }
+                catch (Exception ex)
+                {
+                    ZennoLix.Utilities.Debug.Output("Device history not saved: " + ex.Message);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The history's players of the finder's target type, each with the password kept for it;
+        /// their controls are found later by the finder's status updates.
+        /// </summary>
+        public static List<UI.UPnP.Device> LoadDeviceHistory(UI.UPnP.UPnPFinder finder)
+        {
+            List<UI.UPnP.Device> devices = new List<UI.UPnP.Device>();
+            lock (c_DeviceHistoryLock)
+            {
+                XmlDocument doc = LoadDeviceHistoryDocument();
+                foreach (XmlElement item in doc.DocumentElement.GetElementsByTagName("device"))
+                {
+                    if (item.GetAttribute("type") != finder.targetType.ToString())
+                        continue;
+                    devices.Add(new UI.UPnP.Device(item.GetAttribute("mac"), item.GetAttribute("ip"),
+                        item.GetAttribute("password"), item.GetAttribute("model"), finder.targetType, finder));
+                }
+            }
+            return devices;
+        }
+
+        /// <summary>
+        /// The password the device history keeps for the player with this UUID; the default player
+        /// password when the history has none.
+        /// </summary>
+        public static string GetDevicePassword(string uuid)
+        {
+            lock (c_DeviceHistoryLock)
+            {
+                XmlDocument doc = LoadDeviceHistoryDocument();
+                foreach (XmlElement item in doc.DocumentElement.GetElementsByTagName("device"))
+                {
+                    if (String.Equals(item.GetAttribute("uuid"), uuid, StringComparison.OrdinalIgnoreCase))
+                        return item.GetAttribute("password");
+                }
+            }
+            return Global.Settings.PlayerDefaultPassword;
+        }
+
+        /// <summary>
+        /// The first ScrollViewer in control's visual tree, searched breadth first (for a ListBox,
+        /// its own); null while the control's template is not applied.
+        /// </summary>
+        public static ScrollViewer FindScroll(ItemsControl control)
+        {
+            Queue<DependencyObject> queue = new Queue<DependencyObject>();
+            queue.Enqueue(control);
+            while (queue.Count > 0)
+            {
+                DependencyObject current = queue.Dequeue();
+                ScrollViewer viewer = current as ScrollViewer;
+                if (viewer != null)
+                    return viewer;
+                for (int i = 0; i < System.Windows.Media.VisualTreeHelper.GetChildrenCount(current); i++)
+                    queue.Enqueue(System.Windows.Media.VisualTreeHelper.GetChild(current, i));
+            }
+            return null;
+        }
+        #endregion
+
         /// <summary>
         /// Decoded icon frames keyed by full manifest resource name. Entries are only ever added,
         /// and always under c_BmpsrcMapLock.

@@ -64,6 +64,22 @@ using System.Linq;
             get { return Window1.g_Instance; }
         }
 
+        /// <summary>
+        /// The build type the older player screens pick their model list by (CommonInfo.buildType).
+        /// </summary>
+        public static string buildType
+        {
+            get { return CommonInfo.buildType; }
+        }
+
+        /// <summary>
+        /// The schedule being edited, as the editor hands it to an export.
+        /// </summary>
+        public Schedule ScheduleView
+        {
+            get { return this.mProgramSchedule.GetSchedule(); }
+        }
+
         #endregion
 
         enum AME_Mode
@@ -84,6 +100,8 @@ using System.Linq;
         public Window1()
         {
             g_Instance = this;
+            // The owner of the older player screens' dialogs.
+            CommonInfo.AM = this;
             // Re-checks the window height whenever the display settings change.
             Microsoft.Win32.SystemEvents.DisplaySettingsChanged += new EventHandler(SystemEvents_DisplaySettingsChanged);
 

@@ -8,12 +8,13 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using FenraRia.UI.UPnP;
-using FenraRia.Engine;
-using FenraRia.UI.DeviceView;
+using ZennoLix.Panda.Task;
 using FenraRia.UI.Export;
-using FenraRia.Translator;
+using ZennoLix.Panda.Translator;
 using System.Threading;
 using ZennoLix.FenraRia.DeviceControlDriver;
+using DeviceType = ZennoLix.Panda.DeviceType;
+using PlayitemType = ZennoLix.Panda.PlayitemType;
 namespace FenraRia.UI
 {
     /// <summary>
@@ -55,7 +56,7 @@ namespace FenraRia.UI
             long totalSize = 0;
             int totalFiles = 0;
             string missFiles = string.Empty;
-            foreach (KeyValuePair<string, FenraRia.Engine.Content> kvp in exportList)
+            foreach (KeyValuePair<string, Content> kvp in exportList)
             {
                 if (File.Exists(kvp.Value.FilePath))
                 {
@@ -339,9 +340,8 @@ namespace FenraRia.UI
 			// prepare export schedule
             outputSchedule = CommonInfo.AM.ScheduleView;
 
-            // This static setting is read by the PowerPoint translator, so it has to be set before
-            // PPT_Transcoding. XMP slides render 1080 pixels high; every other model renders 720.
-            PowerpointTranscoder.OutputHeight = curDevice == DeviceType.XMP ? 1080 : 720;
+            // The library's PowerPoint translator renders the slides at the height of the
+            // schedule's first layout, which takes the place of a fixed height per model.
 
             // The order matters. PPT conversion starts again from the schedule view, while text
             // conversion builds on outputSchedule, so text has to come second.
@@ -659,7 +659,7 @@ namespace FenraRia.UI
             {
                 foreach (Playitem pi in pl.PlayitemsCopy)
                 {
-                    if (pi.Type == PlayitemType.LabelText)
+                    if (pi.Type == PlayitemType.Text)
                     {
                         textExist = true;
                         break;
@@ -688,7 +688,9 @@ namespace FenraRia.UI
 
         private void ThreadTextTranslator()
         {
-            outputSchedule = TextToImage.ScheduleTranslator(outputSchedule, new DirectoryInfo(System.IO.Path.Combine(Global.Settings.DataDir, @"Tmp\txtimage")));
+            // The text items become image pages, with the arguments the library's TranslatorManager
+            // gives this translator for a player family.
+            outputSchedule = TextToImage.ScheduleTranslator(outputSchedule, ZennoLix.Panda.DeviceTypeUtility.FamilyOfType(DeviceType.HMP), new DirectoryInfo(System.IO.Path.Combine(Global.Settings.DataDir, @"Tmp\txtimage")), ManagerService.WidgetProfile.Ticker.Id, TextConvent.Image);
         }
     }
 }

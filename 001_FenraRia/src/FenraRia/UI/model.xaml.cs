@@ -2,6 +2,7 @@ using System;
 using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Media.Imaging;
+using DeviceType = ZennoLix.Panda.DeviceType;
 
 
 namespace FenraRia.UI

@@ -6,6 +6,7 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using FenraRia.UI.UPnP;
 using FenraRia.UI.DeviceSetting.Network;
+using DeviceType = ZennoLix.Panda.DeviceType;
 
 namespace FenraRia.UI.DeviceSetting
 {

@@ -8,6 +8,8 @@ using System.Windows.Documents;
 using System.IO;
 using System.Threading;
 using ZennoLix.FenraRia.DeviceControlDriver;
+using ZennoLix.Device;
+using DeviceType = ZennoLix.Panda.DeviceType;
 
 namespace FenraRia.UI.Export {
     /// <summary>
@@ -26,7 +28,7 @@ namespace FenraRia.UI.Export {
         private int m_exportMode;
         public Thread _thread;
         public bool uploadFinished;
-        private FenraRia.Engine.Schedule schedule;
+        private ZennoLix.Panda.Task.Schedule schedule;
         private string TargetDir;
         private delegate void ProgressCallback(int progress);
         private delegate void ProgressMessageCallback(string message);
@@ -114,7 +116,7 @@ namespace FenraRia.UI.Export {
         }
 
         //Init local export
-        public bool LocalExport(FenraRia.Engine.Schedule schedule, string TargetDir, DeviceType type, ExportMedia Storage, string password, bool need_password) {
+        public bool LocalExport(ZennoLix.Panda.Task.Schedule schedule, string TargetDir, DeviceType type, ExportMedia Storage, string password, bool need_password) {
             localType = type;
             localPassword = password;
             local_need_password = need_password;
@@ -584,7 +586,7 @@ namespace FenraRia.UI.Export {
         /// </summary>
         public bool NetworkExport(
             ZennoLix.FenraRia.DeviceControlDriver.DeviceControl device,
-            FenraRia.Engine.Schedule schedule) {
+            ZennoLix.Panda.Task.Schedule schedule) {
             if (device == null) {
                 return false;
             }

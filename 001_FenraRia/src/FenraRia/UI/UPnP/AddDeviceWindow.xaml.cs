@@ -8,6 +8,8 @@ using System.Threading;
 
 using ZennoLix.Utilities;
 using ZennoLix.FenraRia.DeviceControlDriver;
+using DeviceType = ZennoLix.Panda.DeviceType;
+using StringCheck = ZennoLix.Utility.StringCheck;
 
 namespace FenraRia.UI.UPnP
 {

@@ -2,8 +2,8 @@ using System;
 using System.ComponentModel;
 using System.Windows.Media;
 using System.Threading;
-using FenraRia.AppData;
 using ZennoLix.FenraRia.DeviceControlDriver;
+using DeviceType = ZennoLix.Panda.DeviceType;
 
 namespace FenraRia.UI.UPnP {
 	/// <summary>

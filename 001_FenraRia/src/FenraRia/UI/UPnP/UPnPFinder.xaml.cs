@@ -15,9 +15,9 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using FenraRia.Metro.UI.ViewModel;
 using ZennoLix.FenraRia.DeviceControlDriver;
 using ZennoLix.Utilities;
+using DeviceType = ZennoLix.Panda.DeviceType;
 
 namespace FenraRia.UI.UPnP
 {
@@ -404,7 +404,7 @@ namespace FenraRia.UI.UPnP
                             if (!itm.DevCtrl.FetchStatus(StatusType.Common)) throw new Exception("Cannot query device information");
                             // Players without configuration support are rejected before their
                             // config is fetched.
-                            if (itm.DevCtrl.Status.Configurable == false) throw new Exception("The player requires a firmware update to support this function ");
+                            if (itm.DevCtrl.Status.Configurable == State.NotAvailable) throw new Exception("The player requires a firmware update to support this function ");
                             if (!itm.DevCtrl.FetchConfig()) throw new Exception("Cannot query current configuration");
                             devs.Add(itm);
                             break;

@@ -5,6 +5,7 @@ using ZennoLix.FenraRia.DeviceControlDriver;
 using System.Windows.Media;
 
 using System.Windows;
+using DeviceType = ZennoLix.Panda.DeviceType;
 
 namespace FenraRia.UI.DeviceSetting.Network
 {
@@ -90,7 +91,7 @@ namespace FenraRia.UI.DeviceSetting.Network
                     {
                         resolution.IsEnabled = true;
                         resolution.Items.Clear();
-                        foreach (var item in CommonAPI.GetAllResolution(devCtrl.Information.Type.ToString()))
+                        foreach (var item in ProfileAdapter.GetAllResolution(devCtrl.Information.Type.ToString()))
                         {
                             resolution.Items.Add(item.Value);
                             if (item.Key == devCtrl.Configuration.Get(GeneralConfigNames.video_format))
@@ -202,7 +203,7 @@ namespace FenraRia.UI.DeviceSetting.Network
                         // The empty item is selected first, so it stays selected when the formats
                         // differ or match no key.
                         resolution.SelectedItem = string.Empty;
-                        foreach (var item in CommonAPI.GetAllResolution(mParent.devConfigList[0].DevCtrl.Information.Type.ToString()))
+                        foreach (var item in ProfileAdapter.GetAllResolution(mParent.devConfigList[0].DevCtrl.Information.Type.ToString()))
                         {
                             resolution.Items.Add(item.Value);
                             if (item.Key == videoFormat)

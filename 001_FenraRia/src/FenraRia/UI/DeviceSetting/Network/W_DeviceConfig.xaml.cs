@@ -9,9 +9,12 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Media.Animation;
 using System.Threading;
+using DeviceType = ZennoLix.Panda.DeviceType;
 
 namespace FenraRia.UI.DeviceSetting.Network
 {
+    using C_AdvanceSetting = FenraRia.UI.PlayerAccessor.ConfigSettings.C_AdvanceSetting;
+
     public partial class W_DeviceConfig : Window
     {
         /// <summary>
@@ -76,11 +79,31 @@ namespace FenraRia.UI.DeviceSetting.Network
 
             general = new C_GeneralSetting(this);
             network = new C_NetworkSetting(this);
-            advance = new C_AdvanceSetting(this);
+            advance = new C_AdvanceSetting(null);
 
             this.general_displayBoard.Child = general;
             this.network_displayBoard.Child = network;
             this.advance_displayBoard.Child = advance;
+
+            // The advanced panel (the player accessor's) shows the players' mode and WAN settings
+            // the way the other two panels show theirs: a value the players differ in shows the
+            // multiple-selection text.
+            if (devConfigList != null && devConfigList.Count > 0)
+            {
+                Dictionary<string, string> settings = new Dictionary<string, string>();
+                settings["deviceType"] = devConfigList[0].TYPE.ToString();
+                foreach (string key in new string[] { "mode", "central", "http_proxy", "ftp_proxy" })
+                {
+                    string value = devConfigList[0].DevCtrl.Configuration.GetCustom(key);
+                    foreach (FenraRia.UI.UPnP.Device dev in devConfigList)
+                    {
+                        if (dev.DevCtrl.Configuration.GetCustom(key) != value)
+                            value = StringMultipleConfig;
+                    }
+                    settings[key] = value;
+                }
+                advance.LoadParameters(settings);
+            }
 
             btnToolBarGeneral.Width = btnToolBarNetwork.Width = btnToolBarAdvance.Width = 80;
             _mainToolBar.Width = 600;
@@ -125,7 +148,7 @@ namespace FenraRia.UI.DeviceSetting.Network
                     // the player's video_format.
                     if (general.resolution.IsEnabled && general.resolution.SelectedItem.ToString() != String.Empty)
                     {
-                        foreach (KeyValuePair<string, string> res in CommonAPI.GetAllResolution(dev.DevCtrl.Information.Type.ToString()))
+                        foreach (KeyValuePair<string, string> res in ProfileAdapter.GetAllResolution(dev.DevCtrl.Information.Type.ToString()))
                         {
                             if (res.Value == general.resolution.SelectedItem.ToString())
                             {
@@ -170,7 +193,7 @@ namespace FenraRia.UI.DeviceSetting.Network
                         // flag.
                         if (dev.DevCtrl.Information.Password != general.newPass.Password)
                         {
-                            if (ZennoLix.Utilities.StringCheck.IsPasswordString(general.newPass.Password))
+                            if (ZennoLix.Utility.StringCheck.IsPasswordString(general.newPass.Password))
                             {
                                 if (general.newPass.Password == general.rePass.Password)
                                 {
@@ -207,22 +230,22 @@ namespace FenraRia.UI.DeviceSetting.Network
                         else if (network._type.SelectedItem.ToString() == "Static IP Address")
                         {
                             //Check network setting
-                            if (!ZennoLix.Utilities.StringCheck.IsIPString(network._staticIP.Text))
+                            if (!ZennoLix.Utility.StringCheck.IsIPString(network._staticIP.Text))
                             {
                                 throw new Exception("Static IP address is invalid");
                             }
 
-                            if (!ZennoLix.Utilities.StringCheck.IsIPString(network._netmask.Text))
+                            if (!ZennoLix.Utility.StringCheck.IsIPString(network._netmask.Text))
                             {
                                 throw new Exception("Netmask is invalid");
                             }
 
-                            if (!ZennoLix.Utilities.StringCheck.IsIPString(network._gateway.Text))
+                            if (!ZennoLix.Utility.StringCheck.IsIPString(network._gateway.Text))
                             {
                                 throw new Exception("Gateway is invalid");
                             }
 
-                            if (!ZennoLix.Utilities.StringCheck.IsIPString(network._dns.Text))
+                            if (!ZennoLix.Utility.StringCheck.IsIPString(network._dns.Text))
                             {
                                 throw new Exception("DNS is invalid");
                             }
@@ -263,7 +286,7 @@ namespace FenraRia.UI.DeviceSetting.Network
 
                     // Exactly one mode button is expected to be checked. Only WAN mode sends the
                     // central server and the proxies.
-                    if (advance._lan.IsChecked == true)
+                    if (advance.rb_lan.IsChecked == true)
                     {
                         //lan
 
@@ -272,7 +295,7 @@ namespace FenraRia.UI.DeviceSetting.Network
                             config.SetCustom("mode", "conductor");
                         }
                     }
-                    else if (advance._wan.IsChecked == true)
+                    else if (advance.rb_wan.IsChecked == true)
                     {
                         //wan
 
@@ -283,48 +306,48 @@ namespace FenraRia.UI.DeviceSetting.Network
 
                         // The placeholder means the players disagree on this value and it should
                         // be kept. Any other text must be an HTTP URL.
-                        if (advance._centralServer.Text != StringMultipleConfig)
+                        if (advance.tb_centralServer.Text != StringMultipleConfig)
                         {
-                            if (!ZennoLix.Utilities.StringCheck.IsHttpUrl(advance._centralServer.Text))
+                            if (!ZennoLix.Utility.StringCheck.IsHttpUrl(advance.tb_centralServer.Text))
                             {
                                 throw new Exception("Central Server error.");
                             }
 
-                            if (advance._centralServer.Text != dev.DevCtrl.Configuration.GetCustom("central"))
+                            if (advance.tb_centralServer.Text != dev.DevCtrl.Configuration.GetCustom("central"))
                             {
-                                config.SetCustom("central", advance._centralServer.Text);
+                                config.SetCustom("central", advance.tb_centralServer.Text);
                             }
                         }
 
-                        if (advance._httpProxy.Text != StringMultipleConfig)
+                        if (advance.tb_httpProxy.Text != StringMultipleConfig)
                         {
                             // An empty proxy passes validation and is sent when it differs from
                             // the player's value.
-                            if (advance._httpProxy.Text.Length > 0 && !ZennoLix.Utilities.StringCheck.IsHttpUrl(advance._httpProxy.Text))
+                            if (advance.tb_httpProxy.Text.Length > 0 && !ZennoLix.Utility.StringCheck.IsHttpUrl(advance.tb_httpProxy.Text))
                             {
                                 throw new Exception("HTTP Proxy error.");
                             }
 
-                            if (advance._httpProxy.Text != dev.DevCtrl.Configuration.GetCustom("http_proxy"))
+                            if (advance.tb_httpProxy.Text != dev.DevCtrl.Configuration.GetCustom("http_proxy"))
                             {
-                                config.SetCustom("http_proxy", advance._httpProxy.Text);
+                                config.SetCustom("http_proxy", advance.tb_httpProxy.Text);
                             }
                         }
 
-                        if (advance._ftpProxy.Text != StringMultipleConfig)
+                        if (advance.tb_ftpProxy.Text != StringMultipleConfig)
                         {
-                            if (advance._ftpProxy.Text.Length > 0 && !ZennoLix.Utilities.StringCheck.IsHttpUrl(advance._ftpProxy.Text))
+                            if (advance.tb_ftpProxy.Text.Length > 0 && !ZennoLix.Utility.StringCheck.IsHttpUrl(advance.tb_ftpProxy.Text))
                             {
                                 throw new Exception("FTP Proxy error.");
                             }
 
-                            if (advance._ftpProxy.Text != dev.DevCtrl.Configuration.GetCustom("ftp_proxy"))
+                            if (advance.tb_ftpProxy.Text != dev.DevCtrl.Configuration.GetCustom("ftp_proxy"))
                             {
-                                config.SetCustom("ftp_proxy", advance._ftpProxy.Text);
+                                config.SetCustom("ftp_proxy", advance.tb_ftpProxy.Text);
                             }
                         }
                     }
-                    else if (advance._usb.IsChecked == true)
+                    else if (advance.rb_usb.IsChecked == true)
                     {
                         //usb
 
@@ -391,7 +414,7 @@ namespace FenraRia.UI.DeviceSetting.Network
                                     // Configurable is read from it.
                                     if (!devConfigList[i.Key].DevCtrl.FetchStatus(ZennoLix.FenraRia.DeviceControlDriver.StatusType.Common)) { throw new Exception("Cannot query device information"); }
 
-                                    if (devConfigList[i.Key].DevCtrl.Status.Configurable == false) { throw new Exception("Player is not configurable now.\nThis could be temporary network problem, please try again later."); }
+                                    if (devConfigList[i.Key].DevCtrl.Status.Configurable == ZennoLix.FenraRia.DeviceControlDriver.State.NotAvailable) { throw new Exception("Player is not configurable now.\nThis could be temporary network problem, please try again later."); }
 
                                     if (!devConfigList[i.Key].DevCtrl.SubmitConfig(i.Value)) { throw new Exception("Failed to apply changes!"); }
 

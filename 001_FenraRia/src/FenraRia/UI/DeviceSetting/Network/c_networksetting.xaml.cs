@@ -7,7 +7,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using ZennoLix.FenraRia.DeviceControlDriver;
-using ToDeviceList = System.Collections.Generic.List<FenraRia.UI.DeviceSetting.Network.Config_Info>;
 
 namespace FenraRia.UI.DeviceSetting.Network
 {

@@ -7,6 +7,7 @@ using System.Windows.Controls;
 
 using FenraRia.UI.DeviceSetting.Network;
 using FenraRia.UI.UPnP;
+using DeviceType = ZennoLix.Panda.DeviceType;
 
 namespace FenraRia.UI.DeviceSetting.USB
 {

@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 
 using ZennoLix.FenraRia.DeviceControlDriver;
+using ZennoLix.Device;
 
 
 namespace FenraRia.UI.DeviceSetting.UploadManager

@@ -9,10 +9,10 @@ using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using System.Windows.Forms;
 using ZennoLix.FenraRia.DeviceControlDriver;
+using ZennoLix.Device;
+using DeviceType = ZennoLix.Panda.DeviceType;
 
-using FenraRia.UI.DeviceSetting.PlayerInformation;
 using FenraRia.UI.DeviceSetting.UploadManager;
-using FenraRia.UI.NetworkMediaPlayer.NMP;
 
 namespace FenraRia.UI.FirmwareUpgrade.CF
 {

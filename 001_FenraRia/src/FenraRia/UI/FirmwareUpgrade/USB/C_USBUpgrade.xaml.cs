@@ -8,10 +8,11 @@ using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using System.Windows.Media.Effects;
 using FenraRia;
-using FenraRia.Translator;
-using FenraRia.Engine;
 using FenraRia.UI.DeviceSetting;
+using UploadManager = FenraRia.UI.DeviceSetting.UploadManager;
 using ZennoLix.FenraRia.DeviceControlDriver;
+using ZennoLix.Device;
+using DeviceType = ZennoLix.Panda.DeviceType;
 
 namespace FenraRia.UI.FirmwareUpgrade.USB
 {
