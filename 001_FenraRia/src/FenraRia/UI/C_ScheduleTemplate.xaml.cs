@@ -6,6 +6,8 @@ using System.Windows.Controls;
 
 namespace FenraRia.UI
 {
+	using Engine = ZennoLix.Panda.Task;
+
 	/// <summary>
 	/// Interaction logic for C_ScheduleTemplate.xaml
 	/// </summary>
