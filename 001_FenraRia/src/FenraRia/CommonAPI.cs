@@ -393,5 +393,22 @@ namespace FenraRia
             }
             return false;
         }
+
+        #region Members the older editor screens call
+
+        /// <summary>
+        /// A filter wraps each extension in VALID_INITIAL...VALID_REETRANT (CommonInfo.MEDIA_FILTER),
+        /// so "3gp" does not match inside "3gpp". The extension is compared in lower case: "a.MP4"
+        /// matches "VALID_INITIALmp4VALID_REETRANT". A file without an extension never matches.
+        /// </summary>
+        public static bool FileAvailable(string filter, string filename)
+        {
+            string ext = System.IO.Path.GetExtension(filename);
+            if (string.IsNullOrEmpty(ext))
+                return false;
+            return filter.Contains("VALID_INITIAL" + ext.Substring(1).ToLowerInvariant() + "VALID_REETRANT");
+        }
+
+        #endregion
     }
 }

@@ -13,7 +13,6 @@ using System.Windows.Documents.Serialization;
 using System.Windows.Markup;
 using System.Windows.Xps;
 using ZennoLix.FenraRia.DeviceControlDriver;
-using ToDeviceList = System.Collections.Generic.List<FenraRia.UI.DeviceSetting.Network.Config_Info>;
 
 namespace FenraRia.UI.ProgramSchedule
 {
@@ -44,7 +43,7 @@ namespace FenraRia.UI.ProgramSchedule
 
                 // The drag manager and the ListView are given the same CommonInfo.usedMediaList.
                 // Reordering, deleting and removing missing files all change that one shared list.
-                DragMgr = new ListViewDragDropManager<MediaItem>(scheduleRecentFiles, CommonInfo.usedMediaList);
+                DragMgr = new ListViewDragDropManager<MediaItem>(this, scheduleRecentFiles, CommonInfo.usedMediaList);
                 scheduleRecentFiles.ItemsSource = CommonInfo.usedMediaList;
 
                 schedule_recent_file_header.Header = "Recent items";
@@ -149,7 +148,7 @@ namespace FenraRia.UI.ProgramSchedule
         /// </summary>
         void PlayScheduleSelectedRecentMedia(object sender, RoutedEventArgs e)
         {
-            mParent.mPreview.ShowPreviewControls(true);
+            mParent.mPreview.ShowPreviewControls(C_Preview.PreviewStatus.Playing);
             mParent.mPreview.MediaPreviewList.Clear();
 
             foreach (MediaItem item in scheduleRecentFiles.SelectedItems)
