@@ -409,6 +409,72 @@ namespace FenraRia
             return filter.Contains("VALID_INITIAL" + ext.Substring(1).ToLowerInvariant() + "VALID_REETRANT");
         }
 
+        /// <summary>
+        /// Parses a model name as the player profiles spell it, case ignored: "xmp320" gives
+        /// XMP320. An unknown name or null gives Unknown.
+        /// </summary>
+        public static DeviceType GetRealModel(string model)
+        {
+            return ManagerService.PlayerProfilePool.GetType(model);
+        }
+
+        /// <summary>
+        /// Every kind of content the model plays; see the overload.
+        /// </summary>
+        public static string GetMediaFilter(DeviceType type)
+        {
+            return GetMediaFilter(type, new Region.ContentFilter(true, true, true, true, true));
+        }
+
+        /// <summary>
+        /// The model's file patterns for the chosen content kinds (ProfileAdapter), in the form
+        /// FileAvailable reads: "*.mp4;*.JPG;" gives
+        /// "VALID_INITIALmp4VALID_REETRANT|VALID_INITIALjpgVALID_REETRANT|". Patterns that do not
+        /// start with "*." are left out.
+        /// </summary>
+        public static string GetMediaFilter(DeviceType type, Region.ContentFilter filter)
+        {
+            string result = string.Empty;
+            foreach (string pattern in ProfileAdapter.GetScheduleProfile(type).GetMediaFilter(filter).Filter.Split(';'))
+            {
+                if (pattern.StartsWith("*.") && pattern.Length > 2)
+                    result += "VALID_INITIAL" + pattern.Substring(2).ToLowerInvariant() + "VALID_REETRANT|";
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Puts the items first in CommonInfo.usedMediaList, the older screens' recent list, and in
+        /// the recent files. A file already in the list moves to the top instead of standing twice;
+        /// the list keeps at most CommonInfo.historyConstrain items, dropping the oldest.
+        /// </summary>
+        public static void AddRecentMediaFile(List<MediaItem> items)
+        {
+            foreach (MediaItem item in items)
+            {
+                foreach (MediaItem used in new List<MediaItem>(CommonInfo.usedMediaList))
+                {
+                    if (string.Equals(used.Filename, item.Filename, StringComparison.OrdinalIgnoreCase))
+                        CommonInfo.usedMediaList.Remove(used);
+                }
+                CommonInfo.usedMediaList.Insert(0, item);
+                ManagerService.Recent.AddContentFile(item.Filename);
+            }
+            while (CommonInfo.usedMediaList.Count > CommonInfo.historyConstrain)
+            {
+                CommonInfo.usedMediaList.RemoveAt(CommonInfo.usedMediaList.Count - 1);
+            }
+        }
+
+        /// <summary>
+        /// Takes the item out of CommonInfo.usedMediaList and its file out of the recent files.
+        /// </summary>
+        public static void RemoveRecentMediaFile(MediaItem item)
+        {
+            CommonInfo.usedMediaList.Remove(item);
+            ManagerService.Recent.RemoveContentFile(item.Filename);
+        }
+
         #endregion
     }
 }

@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Data;
 using System.Collections.ObjectModel;
 using System.IO;
+using DeviceType = ZennoLix.Panda.DeviceType;
 
 namespace FenraRia.UI.ProgramSchedule
 {
@@ -31,7 +32,7 @@ namespace FenraRia.UI.ProgramSchedule
             // show up here until SetFilter rebuilds it.
             RecentUsedList = new ObservableCollection<MediaItem>();
 
-            DragMgr = new ListViewDragDropManager<MediaItem>(loopingRecentFiles, RecentUsedList);
+            DragMgr = new ListViewDragDropManager<MediaItem>(this, loopingRecentFiles, RecentUsedList);
             loopingRecentFiles.ItemsSource = RecentUsedList;
             foreach (MediaItem usedMediaFile in CommonInfo.usedMediaList)
             {
@@ -78,7 +79,7 @@ namespace FenraRia.UI.ProgramSchedule
                         MessageBox.Show("The media content is not compatible with the selected model\n", "Welcome", MessageBoxButton.OK, MessageBoxImage.Information);
                         return;
                     }
-                    else if (mi.Type == CommonInfo.iconUnknown)
+                    else if (mi.Type == MediaItem.MediaType.Other)
                     {
                         MessageBox.Show("Cannot add unknown media type to list", "Welcome", MessageBoxButton.OK, MessageBoxImage.Warning);
                         return;
@@ -90,7 +91,7 @@ namespace FenraRia.UI.ProgramSchedule
 
                         // The item is passed as a one-element list because both callees take
                         // lists.
-                        mParent.GetLooping().Add(MediaList);
+                        mParent.GetLooping().Add(-1, MediaList);
                         CommonAPI.AddRecentMediaFile(MediaList);
                     }
                 }
@@ -188,11 +189,11 @@ namespace FenraRia.UI.ProgramSchedule
             }
 
             CommonAPI.AddRecentMediaFile(AddMediaList);
-            mParent.GetLooping().Add(AddMediaList);
+            mParent.GetLooping().Add(-1, AddMediaList);
         }
         private void PlayLoopingSelectedRecentMedia(object sender, RoutedEventArgs e)
         {
-            mParent.mPreview.ShowPreviewControls(true);
+            mParent.mPreview.ShowPreviewControls(C_Preview.PreviewStatus.Playing);
             // Cleared first so that only the current selection is previewed.
             mParent.mPreview.MediaPreviewList.Clear();
       
@@ -243,7 +244,7 @@ namespace FenraRia.UI.ProgramSchedule
         /// Replaces the whole displayed list with the recent media that pass the model and zone
         /// filter. If none match, the list is left empty.
         /// </summary>
-        public void SetFilter(Region.ContentAvailability ContentSupported)
+        public void SetFilter(Region.ContentFilter ContentSupported)
         {
             List<MediaItem> FilteredMediaList = new List<MediaItem>();
             DeviceType ptype = CommonAPI.GetRealModel(CommonInfo.SelectedModel);

@@ -112,6 +112,13 @@ namespace FenraRia.UI.ProgramSchedule
         {
             this.RecentList.Filter = ProfileAdapter.GetScheduleProfile(CurrentModel).GetMediaFilter(mLooping.GetContentFilter()).Filter;
         }
+        /// <summary>
+        /// The looping editor, which the older recent list (C_LoopingTab) adds its items to.
+        /// </summary>
+        public C_Looping GetLooping()
+        {
+            return mLooping;
+        }
         #endregion
 
         #region About Choose Program Type
