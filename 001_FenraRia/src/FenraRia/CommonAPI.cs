@@ -475,6 +475,26 @@ namespace FenraRia
             ManagerService.Recent.RemoveContentFile(item.Filename);
         }
 
+        /// <summary>
+        /// The files dropped, as "Default" items, with only those whose extension the filter
+        /// wraps (see FileAvailable; CommonInfo.MEDIA_FILTER is such a filter). A drop that holds
+        /// no files, such as dragged text, gives null.
+        /// </summary>
+        public static List<MediaItem> GetFilenamefromBrowser(System.Windows.DragEventArgs e, string MEDIA_FILTER)
+        {
+            string[] files = e.Data.GetData(System.Windows.DataFormats.FileDrop) as string[];
+            if (files == null)
+                return null;
+
+            List<MediaItem> globalFiles = new List<MediaItem>();
+            foreach (string file in files)
+            {
+                if (FileAvailable(MEDIA_FILTER, file))
+                    globalFiles.Add(new MediaItem("Default", 1, System.IO.Path.GetFullPath(file)));
+            }
+            return globalFiles;
+        }
+
         #endregion
     }
 }

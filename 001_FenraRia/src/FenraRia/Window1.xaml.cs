@@ -84,6 +84,7 @@ using System.Linq;
         public Window1()
         {
             g_Instance = this;
+            CommonInfo.AM = this;
             // Re-checks the window height whenever the display settings change.
             Microsoft.Win32.SystemEvents.DisplaySettingsChanged += new EventHandler(SystemEvents_DisplaySettingsChanged);
 

@@ -14,7 +14,7 @@ using System.Xml.Serialization;
 using System.IO;
 
 using FenraRia;
-using FenraRia.Translator;
+using ZennoLix.Panda.Translator;
 
 namespace FenraRia.UI
 {
