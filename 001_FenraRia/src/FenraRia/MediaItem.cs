@@ -448,7 +448,7 @@ namespace FenraRia
         }
 
 
-        private void UpdateDescription()
+        public void UpdateDescription()
         {
             switch (Type)
             {

@@ -10,6 +10,8 @@ using System;
 
 namespace FenraRia
 {
+    using DeviceType = ZennoLix.Panda.DeviceType;
+
     /// <summary>
     /// Interaction logic for W_ItemSetting.xaml
     /// </summary>
@@ -47,7 +49,7 @@ namespace FenraRia
         private struct TXT_Parameters
         {
             public int duration;
-            public MediaItem.TextEffect mTextEffect;
+            public MediaItem.TextEffectType mTextEffect;
             public MediaItem.TextSpeed mTextSpeed;
             public string FGColor;
             public string BGColor;
@@ -171,7 +173,7 @@ namespace FenraRia
             PTT_Parameters.mFittingType = MediaItem.FittingType.None;
 
             Text_Parameters.duration = DefaultDuration;
-            Text_Parameters.mTextEffect = MediaItem.TextEffect.None;
+            Text_Parameters.mTextEffect = MediaItem.TextEffectType.None;
             Text_Parameters.mTextSpeed = MediaItem.TextSpeed.None;
             Text_Parameters.BGColor = string.Empty;
             Text_Parameters.FGColor = string.Empty;
@@ -187,7 +189,7 @@ namespace FenraRia
             // A block is shown only when at least one selected item has that media type.
             foreach (MediaItem m in mItemList)
             {
-                switch (m.mMediaType)
+                switch (m.Type)
                 {
                     case MediaItem.MediaType.Image: img = true;
                         break;
@@ -261,7 +263,7 @@ namespace FenraRia
 
             foreach (MediaItem m in mItemList)
             {
-                if (m.mMediaType == type)
+                if (m.Type == type)
                 {
                     // An empty string means either that no item of this type has been seen yet or
                     // that the durations differ. Example: "10","10" gives "10", while "10","15"
@@ -341,7 +343,7 @@ namespace FenraRia
             
             foreach (MediaItem m in mItemList)
             {
-                if (m.mMediaType == FilterType)
+                if (m.Type == FilterType)
                 {
                     // None stands for "nothing seen yet" and also for "mixed". Both select the
                     // first entry, so saving mixed items makes them all FitInRegion.
@@ -381,7 +383,7 @@ namespace FenraRia
             {
                 // Text items are recognised here by Type matching CommonInfo.iconTXT, not by
                 // mMediaType.
-                if(m.Type == CommonInfo.iconTXT)
+                if(m.Type == MediaItem.MediaType.Text)
                 {
                     textBgColor = m.TextBgColor;
                     textFgColor = m.TextFgColor;
@@ -397,9 +399,9 @@ namespace FenraRia
                     TextFgColorLabel.Background = new SolidColorBrush(foColor);
                     TextBgColorLabel.Background = new SolidColorBrush(backcolor);
                     
-                    switch (m.txtEffect)
+                    switch (m.TextEffect)
                     {
-                        case MediaItem.TextEffect.Crawl:
+                        case MediaItem.TextEffectType.Crawl:
                             // Setting the index raises cbx_TxtEffect_SelectionChanged, which
                             // creates CbxTxtSpeed or TxtBx_TxtDuration before the next lines use
                             // it. This only holds where that handler is attached in
@@ -418,12 +420,12 @@ namespace FenraRia
                             }
                             break;
 
-                        case MediaItem.TextEffect.ScrollUp:
+                        case MediaItem.TextEffectType.ScrollUp:
                             cbx_TxtEffect.SelectedIndex = 1;
                             TxtBx_TxtDuration.Text = m.Duration;
                             break;
 
-                        case MediaItem.TextEffect.NoneEffect:
+                        case MediaItem.TextEffectType.NoneEffect:
                             cbx_TxtEffect.SelectedIndex = 2;
                             TxtBx_TxtDuration.Text = m.Duration;
                             break;
@@ -486,7 +488,7 @@ namespace FenraRia
 
             foreach (MediaItem m in mItemList)
             {
-                switch (m.mMediaType)
+                switch (m.Type)
                 {
                     case MediaItem.MediaType.Image:
                         if (img)
@@ -534,15 +536,15 @@ namespace FenraRia
             }
         }
 
-        private MediaItem.TextEffect GetTextAffect(int index)
+        private MediaItem.TextEffectType GetTextAffect(int index)
         {
             switch (index)
             {
-                case 0: return MediaItem.TextEffect.Crawl;
-                case 1: return MediaItem.TextEffect.ScrollUp;
-                case 2: return MediaItem.TextEffect.NoneEffect;
+                case 0: return MediaItem.TextEffectType.Crawl;
+                case 1: return MediaItem.TextEffectType.ScrollUp;
+                case 2: return MediaItem.TextEffectType.NoneEffect;
                 // Any unknown index is saved as no effect.
-                default: return MediaItem.TextEffect.NoneEffect;
+                default: return MediaItem.TextEffectType.NoneEffect;
             }
         }
 
@@ -583,14 +585,14 @@ namespace FenraRia
 
             switch (TextParam.mTextEffect)
             {
-                case MediaItem.TextEffect.Crawl:
+                case MediaItem.TextEffectType.Crawl:
                     TextParam.mTextSpeed = GetTextSpeed();
                     // Crawling text has no play time; UpdateTxtParameters stores "N/A" for it and
                     // ignores this value.
                     TextParam.duration = DisabledDuration;
                     break;
-                case MediaItem.TextEffect.ScrollUp:
-                case MediaItem.TextEffect.NoneEffect:
+                case MediaItem.TextEffectType.ScrollUp:
+                case MediaItem.TextEffectType.NoneEffect:
                     if (IsLegalDuration(TxtBx_TxtDuration.Text))
                     {
                         TextParam.mTextSpeed = MediaItem.TextSpeed.None;
@@ -889,10 +891,10 @@ namespace FenraRia
             t.UpdateDescription();
         }
 
-        private void UpdateTxtParameters(MediaItem t, MediaItem.TextEffect Effect, MediaItem.TextSpeed speed, int duration, string bgColor,string fgColor)
+        private void UpdateTxtParameters(MediaItem t, MediaItem.TextEffectType Effect, MediaItem.TextSpeed speed, int duration, string bgColor,string fgColor)
         {
-            t.txtEffect = Effect;
-            if (Effect == MediaItem.TextEffect.Crawl)
+            t.TextEffect = Effect;
+            if (Effect == MediaItem.TextEffectType.Crawl)
             {
                 t.TxtSpeed = speed;
                 t.Duration = "N/A";
