@@ -495,6 +495,59 @@ namespace FenraRia
             return globalFiles;
         }
 
+        /// <summary>
+        /// A screen-off slot, one whose playlists hold a video-off item.
+        /// </summary>
+        public static bool IsVideoOffTimeSlot(ZennoLix.Panda.Task.TimeSlot slot)
+        {
+            return slot.IsScreenOff;
+        }
+
+        /// <summary>
+        /// The slot's regions and button and audience modes as an editor layout, with no uuid.
+        /// </summary>
+        public static Layout LoadLayout(ZennoLix.Panda.Task.TimeSlot slot)
+        {
+            return Layout.ConvertFromTimeslot(slot);
+        }
+
+        /// <summary>
+        /// The layout template of AMConfig.xml that the layout matches (Layout.IsSame), with its
+        /// uuid and icon; null for a layout the user made.
+        /// </summary>
+        public static Layout GetLayout(Layout layout)
+        {
+            foreach (Layout template in UI.ProgramSchedule.Utilities.LayoutTemplates.LoadLayoutTemplates().Values)
+            {
+                if (layout.IsSame(template))
+                    return template;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The names of the layout templates of AMConfig.xml and of their regions. A region is
+        /// named by its class ("ticker" gives "ticker"); a template, keyed by its uuid
+        /// (Guid.ToString()), by its regions' classes in region order, e.g. "main + side + ticker".
+        /// </summary>
+        public static Dictionary<string, string> GetTemplateLayoutNamingDictionary()
+        {
+            Dictionary<string, string> names = new Dictionary<string, string>();
+            foreach (Layout template in UI.ProgramSchedule.Utilities.LayoutTemplates.LoadLayoutTemplates().Values)
+            {
+                List<string> classes = new List<string>();
+                foreach (Region region in template.RegionList)
+                {
+                    if (region.Class == null)
+                        continue;
+                    classes.Add(region.Class);
+                    names[region.Class] = region.Class;
+                }
+                names[template.uuid.ToString()] = string.Join(" + ", classes.ToArray());
+            }
+            return names;
+        }
+
         #endregion
     }
 }

@@ -8,13 +8,15 @@ namespace FenraRia.UI
 	using System.Windows;
 	using System.Windows.Controls;
 	using System.Windows.Media;
+	using ZennoLix.Panda;
+	using Engine = ZennoLix.Panda.Task;
 
 	/// <summary>
 	/// UI_TimeSlot.xaml 的互動邏輯
 	/// </summary>
 	public partial class UI_TimeSlot : UserControl
 	{
-		public FenraRia.Engine.TimeSlot slot;
+		public Engine.TimeSlot slot;
 		private Label InfoLabel = new Label();
 		private StackPanel LayoutStatus = new StackPanel();
 		private Image LayoutIcon = new Image();
@@ -68,7 +70,7 @@ namespace FenraRia.UI
 			if (layout != null)
 			{
 				LayoutIcon.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(layout.ImagePATH, UriKind.Relative));
-				string name = CommonAPI.GetTemplateLayoutNamingDictionary()[layout.Name];
+				string name = CommonAPI.GetTemplateLayoutNamingDictionary()[layout.uuid.ToString()];
 				LayoutName.Text = name;
 			}
 			else
@@ -89,22 +91,22 @@ namespace FenraRia.UI
 				{
 					switch (playitem.Type)
 					{
-						case Engine.PlayitemType.Image:
+						case PlayitemType.Image:
 							if (!images.Contains(((Engine.ImagePlayitem)playitem).Content.FilePath))
 								images.Add(((Engine.ImagePlayitem)playitem).Content.FilePath);
 							break;
 
-						case Engine.PlayitemType.Video:
+						case PlayitemType.Video:
 							if (!videos.Contains(((Engine.VideoPlayitem)playitem).Content.FilePath))
 								videos.Add(((Engine.VideoPlayitem)playitem).Content.FilePath);
 							break;
 
-						case Engine.PlayitemType.PPT:
+						case PlayitemType.PPT:
 							if (!PPTs.Contains(((Engine.PPTPlayitem)playitem).Content.FilePath))
 								PPTs.Add(((Engine.PPTPlayitem)playitem).Content.FilePath);
 							break;
 
-						case Engine.PlayitemType.Text:
+						case PlayitemType.Text:
 							if (!texts.Contains(((Engine.TextPlayitem)playitem).Content.FilePath))
 								texts.Add(((Engine.TextPlayitem)playitem).Content.FilePath);
 							break;
