@@ -71,18 +71,18 @@ namespace FenraRia.UI.ProgramSchedule
             try
             {
                 Label button = new Label();
-                button.Name = tRegion.Name;
+                button.Name = tRegion.Class;
 
                 // Names containing "User" are shown as they are. Every other name must be a key of
                 // the template naming dictionary, or the indexer throws.
-                if (tRegion.Name.Contains("User"))
+                if (tRegion.Class.Contains("User"))
                 {
-                    button.ToolTip = tRegion.Name;
+                    button.ToolTip = tRegion.Class;
                 }
                 else
                 {
                     var my_dic = CommonAPI.GetTemplateLayoutNamingDictionary();
-                    button.ToolTip = my_dic[tRegion.Name];
+                    button.ToolTip = my_dic[tRegion.Class];
                 }
                 button.Width = tRegion.WidthRatio * CanvasLayout.Width;
                 button.Height = tRegion.HeightRatio * CanvasLayout.Height;
