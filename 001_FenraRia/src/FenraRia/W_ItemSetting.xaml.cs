@@ -381,8 +381,7 @@ namespace FenraRia
             System.Drawing.Color textFgColor = System.Drawing.Color.Transparent;
             foreach (MediaItem m in items)
             {
-                // Text items are recognised here by Type matching CommonInfo.iconTXT, not by
-                // mMediaType.
+                // Text items are recognised by their media type.
                 if(m.Type == MediaItem.MediaType.Text)
                 {
                     textBgColor = m.TextBgColor;
