@@ -610,5 +610,152 @@ namespace FenraRia
             }
             return false;
         }
+
+        #region Members the older editor screens call
+
+        /// <summary>
+        /// A filter wraps each extension in VALID_INITIAL...VALID_REETRANT (CommonInfo.MEDIA_FILTER),
+        /// so "3gp" does not match inside "3gpp". The extension is compared in lower case: "a.MP4"
+        /// matches "VALID_INITIALmp4VALID_REETRANT". A file without an extension never matches.
+        /// </summary>
+        public static bool FileAvailable(string filter, string filename)
+        {
+            string ext = System.IO.Path.GetExtension(filename);
+            if (string.IsNullOrEmpty(ext))
+                return false;
+            return filter.Contains("VALID_INITIAL" + ext.Substring(1).ToLowerInvariant() + "VALID_REETRANT");
+        }
+
+        /// <summary>
+        /// Every kind of content the model plays; see the overload.
+        /// </summary>
+        public static string GetMediaFilter(DeviceType type)
+        {
+            return GetMediaFilter(type, new Region.ContentFilter(true, true, true, true, true));
+        }
+
+        /// <summary>
+        /// The model's file patterns for the chosen content kinds (ProfileAdapter), in the form
+        /// FileAvailable reads: "*.mp4;*.JPG;" gives
+        /// "VALID_INITIALmp4VALID_REETRANT|VALID_INITIALjpgVALID_REETRANT|". Patterns that do not
+        /// start with "*." are left out.
+        /// </summary>
+        public static string GetMediaFilter(DeviceType type, Region.ContentFilter filter)
+        {
+            string result = string.Empty;
+            foreach (string pattern in ProfileAdapter.GetScheduleProfile(type).GetMediaFilter(filter).Filter.Split(';'))
+            {
+                if (pattern.StartsWith("*.") && pattern.Length > 2)
+                    result += "VALID_INITIAL" + pattern.Substring(2).ToLowerInvariant() + "VALID_REETRANT|";
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Puts the items first in CommonInfo.usedMediaList, the older screens' recent list, and in
+        /// the recent files. A file already in the list moves to the top instead of standing twice;
+        /// the list keeps at most CommonInfo.historyConstrain items, dropping the oldest.
+        /// </summary>
+        public static void AddRecentMediaFile(List<MediaItem> items)
+        {
+            foreach (MediaItem item in items)
+            {
+                foreach (MediaItem used in new List<MediaItem>(CommonInfo.usedMediaList))
+                {
+                    if (string.Equals(used.Filename, item.Filename, StringComparison.OrdinalIgnoreCase))
+                        CommonInfo.usedMediaList.Remove(used);
+                }
+                CommonInfo.usedMediaList.Insert(0, item);
+                ManagerService.Recent.AddContentFile(item.Filename);
+            }
+            while (CommonInfo.usedMediaList.Count > CommonInfo.historyConstrain)
+            {
+                CommonInfo.usedMediaList.RemoveAt(CommonInfo.usedMediaList.Count - 1);
+            }
+        }
+
+        /// <summary>
+        /// Takes the item out of CommonInfo.usedMediaList and its file out of the recent files.
+        /// </summary>
+        public static void RemoveRecentMediaFile(MediaItem item)
+        {
+            CommonInfo.usedMediaList.Remove(item);
+            ManagerService.Recent.RemoveContentFile(item.Filename);
+        }
+
+        /// <summary>
+        /// The files dropped, as "Default" items, with only those whose extension the filter
+        /// wraps (see FileAvailable; CommonInfo.MEDIA_FILTER is such a filter). A drop that holds
+        /// no files, such as dragged text, gives null.
+        /// </summary>
+        public static List<MediaItem> GetFilenamefromBrowser(System.Windows.DragEventArgs e, string MEDIA_FILTER)
+        {
+            string[] files = e.Data.GetData(System.Windows.DataFormats.FileDrop) as string[];
+            if (files == null)
+                return null;
+
+            List<MediaItem> globalFiles = new List<MediaItem>();
+            foreach (string file in files)
+            {
+                if (FileAvailable(MEDIA_FILTER, file))
+                    globalFiles.Add(new MediaItem("Default", 1, System.IO.Path.GetFullPath(file)));
+            }
+            return globalFiles;
+        }
+
+        /// <summary>
+        /// A screen-off slot, one whose playlists hold a video-off item.
+        /// </summary>
+        public static bool IsVideoOffTimeSlot(ZennoLix.Panda.Task.TimeSlot slot)
+        {
+            return slot.IsScreenOff;
+        }
+
+        /// <summary>
+        /// The slot's regions and button and audience modes as an editor layout, with no uuid.
+        /// </summary>
+        public static Layout LoadLayout(ZennoLix.Panda.Task.TimeSlot slot)
+        {
+            return Layout.ConvertFromTimeslot(slot);
+        }
+
+        /// <summary>
+        /// The layout template of AMConfig.xml that the layout matches (Layout.IsSame), with its
+        /// uuid and icon; null for a layout the user made.
+        /// </summary>
+        public static Layout GetLayout(Layout layout)
+        {
+            foreach (Layout template in UI.ProgramSchedule.Utilities.LayoutTemplates.LoadLayoutTemplates().Values)
+            {
+                if (layout.IsSame(template))
+                    return template;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The names of the layout templates of AMConfig.xml and of their regions. A region is
+        /// named by its class ("ticker" gives "ticker"); a template, keyed by its uuid
+        /// (Guid.ToString()), by its regions' classes in region order, e.g. "main + side + ticker".
+        /// </summary>
+        public static Dictionary<string, string> GetTemplateLayoutNamingDictionary()
+        {
+            Dictionary<string, string> names = new Dictionary<string, string>();
+            foreach (Layout template in UI.ProgramSchedule.Utilities.LayoutTemplates.LoadLayoutTemplates().Values)
+            {
+                List<string> classes = new List<string>();
+                foreach (Region region in template.RegionList)
+                {
+                    if (region.Class == null)
+                        continue;
+                    classes.Add(region.Class);
+                    names[region.Class] = region.Class;
+                }
+                names[template.uuid.ToString()] = string.Join(" + ", classes.ToArray());
+            }
+            return names;
+        }
+
+        #endregion
     }
 }
