@@ -269,7 +269,10 @@ namespace Stubs.Player
             return Text(status, json, "application/json");
         }
 
-        public void Write(Stream stream)
+        /// <summary>
+        /// The head, then the body unless withBody is false (the answer to a HEAD request).
+        /// </summary>
+        public void Write(Stream stream, bool withBody)
         {
             StringBuilder head = new StringBuilder();
             head.Append("HTTP/1.0 ").Append(Status.ToString(CultureInfo.InvariantCulture)).Append(' ').Append(_reason(Status)).Append("\r\n");
@@ -284,7 +287,10 @@ namespace Stubs.Player
             head.Append("Connection: close\r\n\r\n");
             byte[] bytes = Encoding.ASCII.GetBytes(head.ToString());
             stream.Write(bytes, 0, bytes.Length);
-            stream.Write(Body, 0, Body.Length);
+            if (withBody)
+            {
+                stream.Write(Body, 0, Body.Length);
+            }
             stream.Flush();
         }
 
@@ -297,6 +303,7 @@ namespace Stubs.Player
                 case 401: return "Unauthorized";
                 case 403: return "Forbidden";
                 case 404: return "Not Found";
+                case 405: return "Method Not Allowed";
                 case 500: return "Internal Server Error";
                 default: return "Status";
             }
@@ -392,7 +399,7 @@ namespace Stubs.Player
                     {
                         response = StubResponse.Text(500, e.ToString());
                     }
-                    response.Write(stream);
+                    response.Write(stream, request.Method != "HEAD");
                     client.Client.Shutdown(SocketShutdown.Send);
                 }
                 catch (Exception)

@@ -1,15 +1,13 @@
 // Stand-in update server (stubs/UpdateServer): serves the files of one folder over HTTP on
-// 127.0.0.1, in place of the product's update server. GET answers a file's bytes, HEAD its header
-// only, a missing file 404 and other methods 405. It reads one request header per connection and
-// answers HTTP/1.0 with Connection: close. There are no canned answers: the update document and
-// the update file are whatever the folder holds.
+// 127.0.0.1, in place of the product's update server, on the player stand-in's HTTP server
+// (stubs/PlayerStub/StubHttp.cs). GET answers a file's bytes, HEAD its header only, a missing file
+// 404 and other methods 405. There are no canned answers: the update document and the update file
+// are whatever the folder holds.
 using System;
 using System.Globalization;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading;
+using Stubs.Player;
 
 namespace Stubs.Update
 {
@@ -17,8 +15,7 @@ namespace Stubs.Update
     {
         private readonly string m_Folder;
         private readonly int m_Port;
-        private TcpListener m_Listener;
-        private readonly object m_Lock = new object();
+        private readonly StubHttpServer m_Server;
 
         /// <summary>
         /// folder: the folder whose files are served; port: the HTTP port on 127.0.0.1.
@@ -27,6 +24,7 @@ namespace Stubs.Update
         {
             m_Folder = Path.GetFullPath(folder);
             m_Port = port;
+            m_Server = new StubHttpServer(IPAddress.Loopback, port, _answer);
         }
 
         public string Folder
@@ -47,136 +45,31 @@ namespace Stubs.Update
             return new Uri("http://127.0.0.1:" + m_Port.ToString(CultureInfo.InvariantCulture) + "/" + name);
         }
 
-        /// <summary>
-        /// A TCP port on 127.0.0.1 that is free right now.
-        /// </summary>
-        public static int FreeTcpPort()
-        {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
-
         public void Start()
         {
-            lock (m_Lock)
-            {
-                if (m_Listener != null)
-                {
-                    return;
-                }
-                TcpListener listener = new TcpListener(IPAddress.Loopback, m_Port);
-                listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-                listener.Start();
-                m_Listener = listener;
-                Thread accept = new Thread(_accept);
-                accept.IsBackground = true;
-                accept.Start(listener);
-            }
+            m_Server.Start();
         }
 
         public void Dispose()
         {
-            lock (m_Lock)
-            {
-                if (m_Listener != null)
-                {
-                    m_Listener.Stop();
-                    m_Listener = null;
-                }
-            }
+            m_Server.Stop();
         }
 
-        private void _accept(object state)
+        private StubResponse _answer(StubRequest request)
         {
-            TcpListener listener = (TcpListener)state;
-            while (true)
+            if (request.Method != "GET" && request.Method != "HEAD")
             {
-                TcpClient client;
-                try
-                {
-                    client = listener.AcceptTcpClient();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                ThreadPool.QueueUserWorkItem(_serve, client);
+                return StubResponse.Text(405, string.Empty);
             }
-        }
-
-        private void _serve(object state)
-        {
-            using (TcpClient client = (TcpClient)state)
+            string file = _file(request.Path);
+            if (file == null)
             {
-                try
-                {
-                    client.ReceiveTimeout = 30000;
-                    NetworkStream stream = client.GetStream();
-                    string[] first = _read_head(stream).Split(new string[] { "\r\n" }, StringSplitOptions.None)[0].Split(' ');
-                    if (first.Length < 2)
-                    {
-                        return;
-                    }
-                    string method = first[0].ToUpperInvariant();
-                    string path = first[1].Split('?')[0];
-                    int status = 200;
-                    byte[] body = new byte[0];
-                    string file = _file(path);
-                    if (method != "GET" && method != "HEAD")
-                    {
-                        status = 405;
-                    }
-                    else if (file == null)
-                    {
-                        status = 404;
-                    }
-                    else
-                    {
-                        body = File.ReadAllBytes(file);
-                    }
-                    StringBuilder head = new StringBuilder();
-                    head.Append("HTTP/1.0 ").Append(status.ToString(CultureInfo.InvariantCulture)).Append(' ');
-                    head.Append(status == 200 ? "OK" : status == 404 ? "Not Found" : "Method Not Allowed").Append("\r\n");
-                    head.Append("Server: UpdateServer\r\n");
-                    head.Append("Content-Type: ").Append(_content_type(file)).Append("\r\n");
-                    head.Append("Content-Length: ").Append(body.Length.ToString(CultureInfo.InvariantCulture)).Append("\r\n");
-                    head.Append("Connection: close\r\n\r\n");
-                    byte[] bytes = Encoding.ASCII.GetBytes(head.ToString());
-                    stream.Write(bytes, 0, bytes.Length);
-                    if (method == "GET")
-                    {
-                        stream.Write(body, 0, body.Length);
-                    }
-                    stream.Flush();
-                    client.Client.Shutdown(SocketShutdown.Send);
-                }
-                catch (Exception)
-                {
-                }
+                return StubResponse.Text(404, string.Empty);
             }
-        }
-
-        /// <summary>
-        /// The request line and headers, up to the empty line.
-        /// </summary>
-        private static string _read_head(Stream stream)
-        {
-            MemoryStream head = new MemoryStream();
-            int last4 = 0;
-            while (last4 != 0x0D0A0D0A)
-            {
-                int b = stream.ReadByte();
-                if (b < 0)
-                {
-                    break;
-                }
-                head.WriteByte((byte)b);
-                last4 = (last4 << 8) | b;
-            }
-            return Encoding.ASCII.GetString(head.ToArray());
+            StubResponse response = new StubResponse();
+            response.ContentType = _content_type(file);
+            response.Body = File.ReadAllBytes(file);
+            return response;
         }
 
         /// <summary>
@@ -200,10 +93,6 @@ namespace Stubs.Update
 
         private static string _content_type(string file)
         {
-            if (file == null)
-            {
-                return "text/plain";
-            }
             switch (Path.GetExtension(file).ToLowerInvariant())
             {
                 case ".xml": return "text/xml";

@@ -29,7 +29,7 @@ namespace FenraRia.Tests
         {
             m_Site = Path.Combine(m_Dir, "site");
             Directory.CreateDirectory(m_Site);
-            m_Server = new UpdateServer(m_Site, UpdateServer.FreeTcpPort());
+            m_Server = new UpdateServer(m_Site, Stubs.Player.PlayerStub.FreeTcpPort());
             m_Server.Start();
 
             // The user's settings file in the data folder names the stand-in.
