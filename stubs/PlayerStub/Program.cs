@@ -3,7 +3,6 @@
 // 127.0.0.1:SSDPPORT when that is given, and runs until Enter or Ctrl+C.
 using System;
 using System.Globalization;
-using System.Threading;
 
 namespace Stubs.Player
 {
@@ -18,7 +17,6 @@ namespace Stubs.Player
                 Console.Error.WriteLine("usage: PlayerStub.exe NMP|HMP|XMP|XMP2200 PORT [PASSWORD] [SSDPPORT]");
                 return 2;
             }
-            ManualResetEvent stop = new ManualResetEvent(false);
             using (PlayerStub player = new PlayerStub(args[0], port, args.Length > 2 ? args[2] : string.Empty))
             {
                 player.Start();
@@ -29,22 +27,7 @@ namespace Stubs.Player
                     Console.WriteLine("SSDP answers on udp 127.0.0.1:{0}", player.StartSsdp(ssdpPort));
                 }
                 Console.WriteLine("Files in {0}. Enter or Ctrl+C stops it.", player.FilesFolder);
-                Console.CancelKeyPress += delegate (object sender, ConsoleCancelEventArgs e)
-                {
-                    e.Cancel = true;
-                    stop.Set();
-                };
-                Thread input = new Thread(delegate ()
-                {
-                    // stdin at its end (e.g. started in the background) does not stop the player.
-                    if (Console.ReadLine() != null)
-                    {
-                        stop.Set();
-                    }
-                });
-                input.IsBackground = true;
-                input.Start();
-                stop.WaitOne();
+                StubConsole.WaitForStop();
             }
             return 0;
         }

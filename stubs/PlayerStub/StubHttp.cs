@@ -408,4 +408,31 @@ namespace Stubs.Player
             }
         }
     }
+
+    /// <summary>
+    /// The stand-in programs run until Enter or Ctrl+C.
+    /// </summary>
+    internal static class StubConsole
+    {
+        public static void WaitForStop()
+        {
+            ManualResetEvent stop = new ManualResetEvent(false);
+            Console.CancelKeyPress += delegate (object sender, ConsoleCancelEventArgs e)
+            {
+                e.Cancel = true;
+                stop.Set();
+            };
+            Thread input = new Thread(delegate ()
+            {
+                // stdin at its end (e.g. started in the background) does not stop the stand-in.
+                if (Console.ReadLine() != null)
+                {
+                    stop.Set();
+                }
+            });
+            input.IsBackground = true;
+            input.Start();
+            stop.WaitOne();
+        }
+    }
 }

@@ -3,7 +3,7 @@
 // http://127.0.0.1:PORT/ and runs until Enter or Ctrl+C.
 using System;
 using System.Globalization;
-using System.Threading;
+using Stubs.Player;
 
 namespace Stubs.Update
 {
@@ -17,27 +17,11 @@ namespace Stubs.Update
                 Console.Error.WriteLine("usage: UpdateServer.exe FOLDER PORT");
                 return 2;
             }
-            ManualResetEvent stop = new ManualResetEvent(false);
             using (UpdateServer server = new UpdateServer(args[0], port))
             {
                 server.Start();
                 Console.WriteLine("UpdateServer on http://127.0.0.1:{0}/ serves {1}. Enter or Ctrl+C stops it.", port, server.Folder);
-                Console.CancelKeyPress += delegate (object sender, ConsoleCancelEventArgs e)
-                {
-                    e.Cancel = true;
-                    stop.Set();
-                };
-                Thread input = new Thread(delegate ()
-                {
-                    // stdin at its end (e.g. started in the background) does not stop the server.
-                    if (Console.ReadLine() != null)
-                    {
-                        stop.Set();
-                    }
-                });
-                input.IsBackground = true;
-                input.Start();
-                stop.WaitOne();
+                StubConsole.WaitForStop();
             }
             return 0;
         }
