@@ -1,8 +1,7 @@
 // Stand-in player (stubs/PlayerStub): ADAPI 1.0 of an XMP, as T_XMPDeviceControl speaks it: SOAP
 // 1.1 RPC/literal on POST /adapi-1.0/control/urn:britedex-org:serviceId:<service> for Session
-// (Login, Logout), MediaControl (Play, Stop, GetState), ContentManager (FindObject, CreateObject,
-// RemoveResource) and DeviceManager (GetSettings, SetSettings, Reboot, Upgrade; see
-// 002_ZennoLix/src/DeviceManager.cs), the PUT upload that CreateObject hands out, and GET / (ping).
+// (Login, Logout), MediaControl (Play, Stop, GetState) and ContentManager (FindObject, CreateObject,
+// RemoveResource), the PUT upload that CreateObject hands out, and GET / (ping).
 // Session.Login asks for Basic credentials with a 401 challenge and, for the right password, sets
 // a session cookie; every other call needs that cookie.
 using System;
@@ -144,49 +143,6 @@ namespace Stubs.Player
                             return _fault("No such resource " + uri);
                         }
                         File.Delete(path);
-                        return _reply(service, op, string.Empty);
-                    }
-
-                case "DeviceManager#GetSettings":
-                    {
-                        StringBuilder sb = new StringBuilder("<settings>");
-                        Dictionary<string, string> settings = player.Settings;
-                        settings["version"] = player.FirmwareVersion;
-                        foreach (KeyValuePair<string, string> pair in settings)
-                        {
-                            sb.Append("<setting><name>").Append(SecurityElement.Escape(pair.Key)).Append("</name><value>").Append(SecurityElement.Escape(pair.Value)).Append("</value></setting>");
-                        }
-                        sb.Append("</settings>");
-                        return _reply(service, op, sb.ToString());
-                    }
-
-                case "DeviceManager#SetSettings":
-                    {
-                        Dictionary<string, string> settings = new Dictionary<string, string>();
-                        foreach (XmlNode node in operation.GetElementsByTagName("setting"))
-                        {
-                            XmlElement setting = (XmlElement)node;
-                            settings[_child(setting, "name")] = _child(setting, "value");
-                        }
-                        player.ApplySettings(settings);
-                        return _reply(service, op, string.Empty);
-                    }
-
-                case "DeviceManager#Reboot":
-                    player.Restart(null);
-                    return _reply(service, op, string.Empty);
-
-                case "DeviceManager#Upgrade":
-                    {
-                        string uri = _child(operation, "resourceURI");
-                        string path = uri.StartsWith(g_UserData, StringComparison.Ordinal) ? player.FullPath(uri.Substring(g_UserData.Length)) : null;
-                        if (path == null || !File.Exists(path))
-                        {
-                            return _fault("No such firmware " + uri);
-                        }
-                        byte[] data = File.ReadAllBytes(path);
-                        File.Delete(path);
-                        player.Upgrade(Path.GetFileName(path), data);
                         return _reply(service, op, string.Empty);
                     }
 

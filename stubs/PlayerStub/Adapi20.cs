@@ -1,9 +1,7 @@
 // Stand-in player (stubs/PlayerStub): ADAPI 2.0 of an XMP-2200, as ZennoLix.Adapi20.Console.Adapter
 // speaks it: POST /v2/oauth2/token (HTTP 400 for a wrong password), then with ?access_token=:
 // files/new, files/<id> (multipart upload, optional "seek"), files/find, files/delete,
-// app/settings/com.zennolix.console/update, app/start (GET and POST), app/switch, and the system
-// URIs added for PlayerManager's jobs: GET system/settings, POST system/settings/update,
-// system/reboot and system/upgrade (multipart file0).
+// app/settings/com.zennolix.console/update, app/start (GET and POST) and app/switch.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -49,36 +47,6 @@ namespace Stubs.Player
 
             switch (path)
             {
-                case "system/settings":
-                    return StubResponse.Json(200, _settings(player));
-
-                case "system/settings/update":
-                    {
-                        Dictionary<string, string> settings = new Dictionary<string, string>();
-                        JObject body = JObject.Parse(request.BodyText);
-                        foreach (JToken setting in body["settings"])
-                        {
-                            settings[(string)setting["name"]] = (string)setting["value"] ?? string.Empty;
-                        }
-                        player.ApplySettings(settings);
-                        return StubResponse.Json(200, _settings(player));
-                    }
-
-                case "system/reboot":
-                    player.Restart(null);
-                    return StubResponse.Json(200, "{}");
-
-                case "system/upgrade":
-                    foreach (StubPart part in request.Multipart())
-                    {
-                        if (part.Name == "file0" && part.FileName != null)
-                        {
-                            player.Upgrade(part.FileName, part.Data);
-                            return StubResponse.Json(200, "{}");
-                        }
-                    }
-                    return StubResponse.Json(400, "{\"error\":\"no firmware\"}");
-
                 case "files/new":
                     {
                         Dictionary<string, string> form = request.Form();
@@ -211,21 +179,6 @@ namespace Stubs.Player
                 return StubResponse.Json(200, _resource(player, relative).ToString(Formatting.None));
             }
             return StubResponse.Json(404, "{\"error\":\"no such call\"}");
-        }
-
-        private static string _settings(PlayerStub player)
-        {
-            JArray list = new JArray();
-            Dictionary<string, string> settings = player.Settings;
-            settings["version"] = player.FirmwareVersion;
-            foreach (KeyValuePair<string, string> pair in settings)
-            {
-                JObject setting = new JObject();
-                setting["name"] = pair.Key;
-                setting["value"] = pair.Value;
-                list.Add(setting);
-            }
-            return new JObject(new JProperty("settings", list)).ToString(Formatting.None);
         }
 
         private static JObject _resource(PlayerStub player, string relative)

@@ -89,17 +89,15 @@ namespace FenraRia.Tests
         }
 
         /// <summary>
-        /// The whole network flow against one player: a wrong password, then export, configure
-        /// (with a new password) and a firmware upgrade.
+        /// A player found with the factory password, which it does not take, then logged in with
+        /// its own and sent an export.
         /// </summary>
-        protected void AddExportConfigureUpgrade(string model, string script, string firmwareName, string newVersion)
+        protected PlayerStatus AddAndExport(PlayerManager manager, string model, string script)
         {
             var player = StartPlayer(model, "secret");
-            var manager = NewManager();
             var changes = 0;
             manager.StatusChanged += (s, e) => Interlocked.Increment(ref changes);
 
-            // Found with the factory password, which this player does not take.
             Assert.True(manager.AddPlayer("127.0.0.1", player.Port));
             Assert.True(manager.SetModelFilter(DeviceTypeUtility.Parse(model)));
             var status = StatusOf(manager, player);
@@ -111,8 +109,6 @@ namespace FenraRia.Tests
 
             manager.SetPlayerPassword(player.Uuid, "secret");
             WaitFor(() => status.OnlineState == OnlineState.Online, 60, () => status.Log);
-            Assert.NotEmpty(status.Version);
-            Assert.Equal("Stub" + model, status.GetSettingValue("nickname"));
 
             // Export: the script to "/", content to "/media"; a file the schedule no longer
             // names goes.
@@ -125,13 +121,42 @@ namespace FenraRia.Tests
             };
             Assert.True(manager.NewJobExport(player.Uuid, files));
             Assert.False(manager.NewJobExport(player.Uuid, files));
-            Assert.True(manager.PlayerPendingCount + manager.PlayerExecutingCount >= 0);
             Assert.Equal(JobState.Completed, WaitForJob(status, 60));
             Assert.Equal(new[] { "media/1a2b3c4d_photo.jpg", "media/5e6f7a8b_clip.mp4", script }.OrderBy(f => f, StringComparer.Ordinal), player.ListFiles().Where(f => !f.EndsWith(".tmp")));
             foreach (var pair in files)
                 Assert.Equal(File.ReadAllText(pair.Key), File.ReadAllText(Path.Combine(player.FilesFolder, pair.Value.RelativePath)));
             Assert.Equal(0, manager.PlayerPendingCount + manager.PlayerExecutingCount);
             Assert.Contains("Export completed", status.Log);
+            Assert.True(changes > 0);
+            return status;
+        }
+
+        /// <summary>
+        /// An ADAPI player takes its settings and firmware from a USB folder: the network refuses
+        /// configure, password and upgrade.
+        /// </summary>
+        protected void AddExportNoConfiguration(string model)
+        {
+            var manager = NewManager();
+            var status = AddAndExport(manager, model, "index.smil");
+            Assert.False(manager.NewJobConfigure(status.Uuid, new Dictionary<string, string> { { "nickname", "Lobby" } }));
+            Assert.False(manager.NewJobConfigure(status.Uuid, new Dictionary<string, string> { { "admin_passwd", "newpass" } }));
+            Assert.False(manager.NewJobUpgrade(status.Uuid, LocalFile("firmware.pkg", "firmware image")));
+            Assert.Equal(JobState.Completed, status.JobState);
+            Assert.Equal("secret", Players[0].Password);
+        }
+    }
+
+    public class LanModePlayerTests : PlayerManagerTests
+    {
+        [Fact]
+        public void HmpTakesExportConfigurationAndFirmware()
+        {
+            var manager = NewManager();
+            var status = AddAndExport(manager, "HMP", "PLAYLIST.0");
+            var player = Players[0];
+            Assert.NotEmpty(status.Version);
+            Assert.Equal("StubHMP", status.GetSettingValue("nickname"));
 
             // Configure, with a new password the manager logs in with from then on.
             var settings = new Dictionary<string, string>
@@ -148,24 +173,14 @@ namespace FenraRia.Tests
             Assert.Equal(0, player.RestartCount);
 
             // Upgrade: the package arrives, the player restarts and reports the new version.
-            var firmware = LocalFile(firmwareName, "firmware image");
+            var firmware = LocalFile("HMP-STUB-UPGRADE-2.3.0.r1.pkg", "firmware image");
             Assert.True(manager.NewJobUpgrade(player.Uuid, firmware));
             Assert.Equal(JobState.Completed, WaitForJob(status, 90));
-            Assert.Equal("firmware image", File.ReadAllText(Path.Combine(player.FirmwareFolder, firmwareName)));
+            Assert.Equal("firmware image", File.ReadAllText(Path.Combine(player.FirmwareFolder, "HMP-STUB-UPGRADE-2.3.0.r1.pkg")));
             Assert.Equal(1, player.RestartCount);
-            Assert.Equal(newVersion, player.FirmwareVersion);
-            Assert.Equal(newVersion, status.Version);
+            Assert.Equal("2.3.0.r1", player.FirmwareVersion);
+            Assert.Equal("2.3.0.r1", status.Version);
             Assert.Equal(OnlineState.Online, status.OnlineState);
-            Assert.True(changes > 0);
-        }
-    }
-
-    public class LanModePlayerTests : PlayerManagerTests
-    {
-        [Fact]
-        public void HmpTakesExportConfigurationAndFirmware()
-        {
-            AddExportConfigureUpgrade("HMP", "PLAYLIST.0", "HMP-STUB-UPGRADE-2.3.0.r1.pkg", "2.3.0.r1");
         }
 
         [Fact]
@@ -197,9 +212,9 @@ namespace FenraRia.Tests
     public class Adapi10PlayerTests : PlayerManagerTests
     {
         [Fact]
-        public void XmpTakesExportConfigurationAndFirmware()
+        public void XmpTakesExportButNoConfigurationOverTheNetwork()
         {
-            AddExportConfigureUpgrade("XMP", "index.smil", "SMP863X-ADAPI-UPGRADE-1.1.0.r2.pkg", "1.1.0.r2");
+            AddExportNoConfiguration("XMP");
             Assert.Equal("file:///user-data/index.smil", Players[0].PlayUri);
         }
     }
@@ -207,9 +222,9 @@ namespace FenraRia.Tests
     public class Adapi20PlayerTests : PlayerManagerTests
     {
         [Fact]
-        public void Xmp2200TakesExportConfigurationAndFirmware()
+        public void Xmp2200TakesExportButNoConfigurationOverTheNetwork()
         {
-            AddExportConfigureUpgrade("XMP2200", "index.smil", "XMP2200-FW-1.2.0.r3.fw", "1.2.0.r3");
+            AddExportNoConfiguration("XMP2200");
             Assert.Equal("http://localhost:8080/v2/user-data/index.smil", Players[0].PlayUri);
         }
     }

@@ -105,15 +105,21 @@ namespace FenraRia.Tests
             Assert.NotEqual(Guid.Empty, new Guid(settings.ProductId));
             Assert.Equal(80, settings.PlayerDefaultServicePortNumber);
 
-            // Each network driver has a model to export to, configure and upgrade over the network.
+            // Each network driver has a model to export to over the network; only the LAN mode
+            // ones are configured and upgraded there, the ADAPI ones from a USB folder.
             foreach (var api in new[] { DeviceApi.LanModeApi, DeviceApi.Adapi10, DeviceApi.Adapi20 })
             {
                 var groups = settings.ProductModels.Where(p => p.Type.ApiOfType() == api)
-                    .SelectMany(p => p.Profile.ModuleGroups).Where(g => g.Name == "NETWORK").ToList();
-                Assert.NotEmpty(groups);
-                foreach (var network in groups)
-                    foreach (var job in new[] { "EXPORT", "CONFIGURE", "UPGRADE", "PASSWORD" })
-                        Assert.True(network.MutableModules[job].Enabled, api + " " + job);
+                    .SelectMany(p => p.Profile.ModuleGroups).Where(g => g.Name == "NETWORK" || g.Name == "USB").ToList();
+                Assert.Contains(groups, g => g.Name == "NETWORK");
+                foreach (var group in groups)
+                {
+                    var offered = group.Modules.Where(m => m.Enabled).Select(m => m.Name).ToList();
+                    if (group.Name == "NETWORK")
+                        Assert.Equal(api == DeviceApi.LanModeApi ? new[] { "EXPORT", "CONFIGURE", "UPGRADE", "PASSWORD" } : new[] { "EXPORT" }, offered);
+                    else if (api != DeviceApi.LanModeApi)
+                        Assert.Equal(new[] { "EXPORT", "UPGRADE" }, offered.Take(2));
+                }
             }
             foreach (var upgrade in settings.ProductModels.SelectMany(p => p.Profile.ModuleGroups).SelectMany(g => g.Modules).Where(m => m.Name == "UPGRADE"))
                 Assert.EndsWith(";", upgrade.Firmware.Filter);

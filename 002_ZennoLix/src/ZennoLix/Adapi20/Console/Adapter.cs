@@ -272,87 +272,12 @@ namespace ZennoLix.Adapi20.Console
 
       bool IDeviceDriver.Reboot()
       {
-         // POST v2/system/reboot: the player answers, then restarts.
-         HttpStatusCode sc = HttpStatusCode.BadRequest;
-         string body = null;
-
-         sc = _try_send_http_post(m_uri.SystemReboot, string.Empty, ref body);
-         return sc == HttpStatusCode.OK;
+         throw new NotImplementedException("x2200api::reboot()");
       }
 
       string[] IDeviceDriver.GetSettings()
       {
-         // GET v2/system/settings gives {"settings":[{"name":..,"value":..},..]} (the LAN mode names:
-         // nickname, timezone, tzcode, video_format, dhcp, ..., and "version", the firmware version);
-         // returned flattened as [name0, value0, name1, value1, ...], null when the call fails.
-         HttpStatusCode sc = HttpStatusCode.BadRequest;
-         JsonSettings settings = new JsonSettings();
-         string body = null;
-
-         sc = Http.TryGet(new Uri(m_uri.SystemSettings), string.Empty, m_HttpWebRequestTimeout, m_HttpWebRequestRetry, ref body);
-         if(sc == HttpStatusCode.OK && body != null)
-         {
-            try
-            {
-               settings = JsonConvert.DeserializeObject<JsonSettings>(body);
-            }
-            catch(JsonException ex)
-            {
-               System.Console.WriteLine("Json Deserialization Error: " + ex.Message);
-               return null;
-            }
-
-            List<string> list = new List<string>();
-            foreach(JsonSettingPair pair in settings.settings)
-            {
-               list.Add(pair.name);
-               list.Add(pair.value ?? string.Empty);
-            }
-            return list.ToArray();
-         }
-
-         return null;
-      }
-
-      /// <summary>
-      /// POST v2/system/settings/update with {"settings":[{"name":..,"value":..},..]}; the reply lists
-      /// the settings as they now are. "admin_passwd" sets the login password.
-      /// </summary>
-      public bool SetSettings(Dictionary<string, string> settings)
-      {
-         HttpStatusCode sc = HttpStatusCode.BadRequest;
-         JsonSettings update = new JsonSettings();
-         string body = null;
-
-         foreach(KeyValuePair<string, string> pair in settings)
-            update.settings.Add(new JsonSettingPair() { name = pair.Key, value = pair.Value });
-
-         sc = _try_send_http_post(m_uri.SystemSettingsUpdate, JsonConvert.SerializeObject(update), ref body);
-         if(sc == HttpStatusCode.OK && body != null)
-         {
-            try
-            {
-               JsonConvert.DeserializeObject<JsonSettings>(body);
-            }
-            catch(JsonException ex)
-            {
-               System.Console.WriteLine("Json Deserialization Error: " + ex.Message);
-               return false;
-            }
-            return true;
-         }
-
-         return false;
-      }
-
-      /// <summary>
-      /// POST v2/system/upgrade, the firmware package as multipart field file0; the player installs
-      /// it and restarts.
-      /// </summary>
-      public bool Upgrade(string firmware, CheckAbortDelegate isAbort)
-      {
-         string body = null;
-         return Http.UploadByMultipart(new FileInfo(firmware), new Uri(m_uri.SystemUpgrade), Path.GetFileName(firmware), 0, g_TimeoutRequest, ref body, isAbort);
+         return new string[0];
       }
 
 
@@ -723,20 +648,6 @@ namespace ZennoLix.Adapi20.Console
       // Settings
       public string SettingUpdate
       { get { return url + @"app/settings/com.zennolix.console/update" + token; } }
-
-      // System (added for the configure and upgrade jobs of PlayerManager): the player's settings,
-      // their update, a restart, and a firmware package to install.
-      public string SystemSettings
-      { get { return url + @"system/settings" + token; } }
-
-      public string SystemSettingsUpdate
-      { get { return url + @"system/settings/update" + token; } }
-
-      public string SystemReboot
-      { get { return url + @"system/reboot" + token; } }
-
-      public string SystemUpgrade
-      { get { return url + @"system/upgrade" + token; } }
    }
 
    class JsonAuth

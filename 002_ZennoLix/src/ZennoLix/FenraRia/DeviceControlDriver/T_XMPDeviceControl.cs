@@ -77,14 +77,12 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
         const string m_SessionService = "/adapi-1.0/control/urn:britedex-org:serviceId:Session";       // Session service in order to login/logout
         const string m_MediaService = "/adapi-1.0/control/urn:britedex-org:serviceId:MediaControl";    // Media service in order to play content
         const string m_ContenetService = "/adapi-1.0/control/urn:britedex-org:serviceId:ContentManager";// Content service in order to edit/query content
-        const string m_DeviceService = "/adapi-1.0/control/urn:britedex-org:serviceId:DeviceManager";   // Device service in order to configure/reboot/upgrade (see DeviceManager.cs)
         #endregion
 
         #region MEMBER
         Session m_oSession;                     // XMP Session operation
         MediaControl m_oMediaControl;           // XMP MediaControl operation
         ContentManager m_oContentMgr;           // XMP ContentMgr operation
-        DeviceManager m_oDeviceMgr;             // XMP DeviceMgr operation
         CookieContainer m_oCookieContainer;     // Store cookies
         NetworkCredential m_oCredential;        // For secure connection
         CredentialCache m_oCreCache;            // For secure connection
@@ -101,7 +99,6 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
             this.m_oSession = new Session();
             this.m_oMediaControl = new MediaControl();
             this.m_oContentMgr = new ContentManager();
-            this.m_oDeviceMgr = new DeviceManager();
             this.m_oCredential = new NetworkCredential();
             this.m_oCookieContainer = new CookieContainer();
 
@@ -111,14 +108,12 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
             this.m_oSession.IsCustomSoapHttpClientProtocol();
             this.m_oMediaControl.IsCustomSoapHttpClientProtocol();
             this.m_oContentMgr.IsCustomSoapHttpClientProtocol();      
-            this.m_oDeviceMgr.IsCustomSoapHttpClientProtocol();
 
             // Assign Timeout to each API
             // V5 not support session method, due to always all connection, so that we reduce the timeout to avoid link device too long time.
             // This also make device tasktimer block the thread very short slot.  
             this.m_oSession.Timeout = m_iConnectionTimeOut;
             this.m_oContentMgr.Timeout = m_iGetFileInfoTimeOut;
-            this.m_oDeviceMgr.Timeout = m_iDevControlTimeOut;
             this.m_oMediaControl.Timeout = m_iGetFileInfoTimeOut;
 
             // Assign cookieContainer to each API due to
@@ -128,7 +123,6 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
             this.m_oSession.CookieContainer = this.m_oCookieContainer;
             this.m_oMediaControl.CookieContainer = this.m_oCookieContainer;
             this.m_oContentMgr.CookieContainer = this.m_oCookieContainer;
-            this.m_oDeviceMgr.CookieContainer = this.m_oCookieContainer;
 
             // Get file status filter
             this.m_oFilter = new List<ObjectFilter>();
@@ -220,7 +214,6 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
                 this.m_oSession.Url = "http://" + this.m_oInformation.Host + ":" + this.m_oInformation.Port + m_SessionService;
                 this.m_oMediaControl.Url = "http://" + this.m_oInformation.Host + ":" + this.m_oInformation.Port + m_MediaService;
                 this.m_oContentMgr.Url = "http://" + this.m_oInformation.Host + ":" + this.m_oInformation.Port + m_ContenetService;
-                this.m_oDeviceMgr.Url = "http://" + this.m_oInformation.Host + ":" + this.m_oInformation.Port + m_DeviceService;
                 #endregion
 
                 #region TO_ASSIGN_ACCOUNT_N_AUTHEN
@@ -248,54 +241,14 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
         /// <returns>TRUE/FALSE</returns>
         public override bool FetchConfig()
         {
-            // DeviceManager.GetSettings gives the settings as name/value pairs (needs Connect).
-            try
-            {
-                this.m_Configuration.Clear();
-                SettingInfo[] settings = this.m_oDeviceMgr.GetSettings();
-                if (settings != null)
-                {
-                    foreach (SettingInfo setting in settings)
-                    {
-                        this.m_Configuration.SetCustom(setting.name, setting.value ?? string.Empty);
-                    }
-                }
-                return true;
-            }
-            catch (Exception e)
-            {
-                Utilities.Debug.Output("XMPAPI :: FETCHCONFIG :: " + e.ToString() + Environment.NewLine);
-                return false;
-            }
+            return true;
         }
 
         ///<summary>SubmitConfig: Function submit Device Configuration, response submit new configuration to device</summary>
         /// <returns>TRUE/FALSE</returns>
         public override bool SubmitConfig(DeviceConfiguration Config)
         {
-            // DeviceManager.SetSettings takes the changed settings, then they are read back.
-            try
-            {
-                List<SettingInfo> settings = new List<SettingInfo>();
-                foreach (KeyValuePair<string, string> pair in Config.ToDictionary())
-                {
-                    SettingInfo setting = new SettingInfo();
-                    setting.name = pair.Key;
-                    setting.value = pair.Value;
-                    settings.Add(setting);
-                }
-                if (settings.Count == 0)
-                {
-                    return true;
-                }
-                this.m_oDeviceMgr.SetSettings(settings.ToArray());
-                return this.FetchConfig();
-            }
-            catch (Exception e)
-            {
-                Utilities.Debug.Output("XMPAPI :: SUBMITCONFIG :: " + e.ToString() + Environment.NewLine);
-                return false;
-            }
+            return true;
         }
 
         /// <summary>_fetchStorage: Function fetch storage</summary>
@@ -378,33 +331,13 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
         /// <returns>TRUE/FALSE</returns>
         public override bool ChangePassword(string NewPassword)
         {
-            // The password is the DeviceManager setting "admin_passwd"; later logins use the new one.
-            try
-            {
-                SettingInfo setting = new SettingInfo();
-                setting.name = "admin_passwd";
-                setting.value = NewPassword;
-                this.m_oDeviceMgr.SetSettings(new SettingInfo[] { setting });
-                this.m_oInformation.Password = NewPassword;
-                return true;
-            }
-            catch (Exception e)
-            {
-                Utilities.Debug.Output("XMPAPI :: CHANGEPASSWORD :: " + e.ToString() + Environment.NewLine);
-                return false;
-            }
+            return false;
         }
 
         /// <summary>FetchInformation: Function fetch device infomation.</summary>
         /// <returns>TRUE/FALSE</returns>
         public override bool FetchInformation()
         {
-            // The firmware version is the DeviceManager setting "version" (needs Connect); without a
-            // session this stays a no-op that succeeds, as before.
-            if (this.FetchConfig() && this.m_Configuration.GetCustom("version").Length > 0)
-            {
-                this.m_oInformation.FirmwareVersion = new DeviceVersion(this.m_Configuration.GetCustom("version"));
-            }
             return true;
         }
 
@@ -697,33 +630,15 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
         /// <returns>TRUE:REBOOTING/FALSE</returns>
         public override bool Reboot()
         {
-            // DeviceManager.Reboot: the player answers, then restarts.
-            try
-            {
-                this.m_oDeviceMgr.Reboot();
-                return true;
-            }
-            catch (Exception e)
-            {
-                Utilities.Debug.Output("XMPAPI :: REBOOT :: " + e.ToString() + Environment.NewLine);
-                return false;
-            }
+            // X doesn't have reboot protocol, due to that we just return false.
+            return false;
         }
 
         /// <summary>WaitReboot: Function waiting device reboot completed</summary>
         /// <returns>TRUE/FALSE</returns>
         public override bool WaitReboot(int MaxSeconds)
         {
-            // Pings every m_iConnectionTimeOut until the player answers again, then logs in anew.
-            DateTime StartTime = DateTime.Now;
-            while ((DateTime.Now - StartTime).TotalSeconds < MaxSeconds)
-            {
-                Thread.Sleep(m_iConnectionTimeOut);
-                if (this.Ping())
-                {
-                    return this.Connect();
-                }
-            }
+            // X doesn't have reboot protocol, due to that we just return false.
             return false;
         }
 
@@ -738,23 +653,8 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
         /// <returns>TRUE/FALSE</returns>
         public override bool FirmwareUpgrade(string Firmware)
         {
-            // The package goes up like content (CreateObject + PUT, to file:///user-data/<name>), then
-            // DeviceManager.Upgrade installs it; the player restarts by itself (see WaitReboot).
-            try
-            {
-                DeviceFile oFirmwareFile = new DeviceFile(string.Empty, Path.GetFileName(Firmware));
-                if (!this._upload(Firmware, oFirmwareFile))
-                {
-                    return false;
-                }
-                this.m_oDeviceMgr.Upgrade(m_sContentUriBase + oFirmwareFile.FileName);
-                return true;
-            }
-            catch (Exception e)
-            {
-                Utilities.Debug.Output("XMPAPI :: FIRMWAREUPGRADE :: " + e.ToString() + Environment.NewLine);
-                return false;
-            }
+            // X butter doesn't support upgrade firmware.
+            return false;
         }
 
         #region CUSTOMIZED_BY_T_XMPDeviceControl

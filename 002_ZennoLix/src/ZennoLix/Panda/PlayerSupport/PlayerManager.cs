@@ -19,7 +19,9 @@ namespace ZennoLix.Panda.PlayerSupport
     /// runs on a thread of its own and reports its state, progress and log through the player's
     /// PlayerStatus; StatusChanged is raised on that thread (or the caller's) after every change.
     /// A player is reached through the driver of its model's DeviceApi: LanModeAPI (LanModeApi),
-    /// T_XMPDeviceControl (Adapi10) or the ADAPI 2.0 Adapter (Adapi20).
+    /// T_XMPDeviceControl (Adapi10) or the ADAPI 2.0 Adapter (Adapi20). Configure and upgrade go
+    /// over the LAN mode API only: the ADAPI players take their settings and firmware from a USB
+    /// folder (LocalAdapter), and their profiles offer no such network job.
     /// </summary>
     public class PlayerManager
     {
@@ -58,7 +60,6 @@ namespace ZennoLix.Panda.PlayerSupport
 
         private const int c_DiscoverSeconds = 5;
         private const int c_RebootSeconds = 400;
-        private const int c_RebootStepMilliseconds = 5000;
 
         private readonly List<PlayerEntry> m_Players = new List<PlayerEntry>();
         private readonly object m_Lock = new object();
@@ -679,9 +680,9 @@ namespace ZennoLix.Panda.PlayerSupport
             switch (DeviceTypeUtility.ApiOfType(status.Type))
             {
                 case DeviceApi.LanModeApi:
-                case DeviceApi.Adapi10:
                     {
-                        DeviceControl api = _device_control(status);
+                        LanModeAPI api = _lan_driver(status);
+                        _lan_login(status, api);
                         bool rebooted = false;
                         try
                         {
@@ -733,51 +734,6 @@ namespace ZennoLix.Panda.PlayerSupport
                         break;
                     }
 
-                case DeviceApi.Adapi20:
-                    {
-                        Adapter api = Adapter.Create(status.Host, status.Port);
-                        IDeviceDriver driver = api;
-                        try
-                        {
-                            _adapi_login(status, driver);
-                            _check_version(status, ZennoLix.Panda.PlayerStatus.ConfigureRequiredVersion(status.Type));
-                            if (password != null)
-                            {
-                                _progress(entry, job, 20, "Changing the password");
-                                Dictionary<string, string> change = new Dictionary<string, string>();
-                                change.Add("admin_passwd", password);
-                                if (!api.SetSettings(change))
-                                {
-                                    _fail("The password was not changed.");
-                                }
-                                status.Password = password;
-                            }
-                            if (changes.Count > 0)
-                            {
-                                _progress(entry, job, 50, "Applying the settings");
-                                if (!api.SetSettings(changes))
-                                {
-                                    _fail("The settings were not applied.");
-                                }
-                            }
-                            _progress(entry, job, 80, "Reading the settings");
-                            _adapi_settings(status, driver);
-                            if (reboot)
-                            {
-                                _progress(entry, job, 90, "Restarting the player");
-                                if (!driver.Reboot())
-                                {
-                                    _fail("The player did not restart.");
-                                }
-                            }
-                        }
-                        finally
-                        {
-                            driver.Logout();
-                        }
-                        break;
-                    }
-
                 default:
                     _fail("No driver for " + status.Type.ToString() + ".");
                     break;
@@ -790,9 +746,9 @@ namespace ZennoLix.Panda.PlayerSupport
             switch (DeviceTypeUtility.ApiOfType(status.Type))
             {
                 case DeviceApi.LanModeApi:
-                case DeviceApi.Adapi10:
                     {
-                        DeviceControl api = _device_control(status);
+                        LanModeAPI api = _lan_driver(status);
+                        _lan_login(status, api);
                         try
                         {
                             _progress(entry, job, 10, "Sending the firmware");
@@ -825,38 +781,6 @@ namespace ZennoLix.Panda.PlayerSupport
                         break;
                     }
 
-                case DeviceApi.Adapi20:
-                    {
-                        Adapter api = Adapter.Create(status.Host, status.Port);
-                        IDeviceDriver driver = api;
-                        _adapi_login(status, driver);
-                        _progress(entry, job, 10, "Sending the firmware");
-                        if (!api.Upgrade(firmware, delegate () { return job.Abort; }))
-                        {
-                            _fail("Sending the firmware failed.");
-                        }
-                        _progress(entry, job, 60, "Waiting for the player to restart");
-                        // The player answers the upgrade before it goes down, so the first try
-                        // waits a step.
-                        DateTime start = DateTime.Now;
-                        bool back = false;
-                        while (!back && (DateTime.Now - start).TotalSeconds < c_RebootSeconds)
-                        {
-                            Thread.Sleep(c_RebootStepMilliseconds);
-                            back = driver.Login(status.Password) == ReturnCode.Ok;
-                        }
-                        if (!back)
-                        {
-                            status.OnlineState = OnlineState.Missing;
-                            _fail("The player did not come back after the upgrade.");
-                        }
-                        _progress(entry, job, 90, "Reading the firmware version");
-                        _adapi_settings(status, driver);
-                        _online(status);
-                        driver.Logout();
-                        break;
-                    }
-
                 default:
                     _fail("No driver for " + status.Type.ToString() + ".");
                     break;
@@ -879,22 +803,6 @@ namespace ZennoLix.Panda.PlayerSupport
             T_XMPDeviceControl api = new T_XMPDeviceControl();
             _information(api.Information, status);
             return api;
-        }
-
-        /// <summary>
-        /// The logged-in driver of a LAN mode or ADAPI 1.0 player.
-        /// </summary>
-        private static DeviceControl _device_control(PlayerStatus status)
-        {
-            if (DeviceTypeUtility.ApiOfType(status.Type) == DeviceApi.LanModeApi)
-            {
-                LanModeAPI lan = _lan_driver(status);
-                _lan_login(status, lan);
-                return lan;
-            }
-            T_XMPDeviceControl xmp = _xmp_driver(status);
-            _xmp_login(status, xmp);
-            return xmp;
         }
 
         private static void _information(DeviceInformation information, PlayerStatus status)
@@ -1013,7 +921,8 @@ namespace ZennoLix.Panda.PlayerSupport
         }
 
         /// <summary>
-        /// A job is refused by a player whose firmware is older than the model's minimum.
+        /// A job is refused by a player whose firmware is older than the model's minimum; a player
+        /// that reports no version (ADAPI) is not.
         /// </summary>
         private static void _check_version(PlayerStatus status, DeviceVersion required)
         {
@@ -1022,11 +931,7 @@ namespace ZennoLix.Panda.PlayerSupport
                 return;
             }
             DeviceVersion version = DeviceVersion.Parse(status.Version);
-            if (version == null)
-            {
-                _fail("The player's firmware version is unknown.");
-            }
-            if (version < required)
+            if (version != null && version < required)
             {
                 _fail("Firmware " + status.Version + " is older than " + required.ToString() + ", the oldest this job works with.");
             }
