@@ -158,11 +158,15 @@ namespace FenraRia.Tests
             Assert.NotEmpty(status.Version);
             Assert.Equal("StubHMP", status.GetSettingValue("nickname"));
 
-            // Configure, with a new password the manager logs in with from then on.
-            var settings = new Dictionary<string, string>
+            // Configure as the dialog sends it (W_DeviceConfig): only the names the player lists,
+            // with a new value; the new password is the manager's login from then on.
+            var typed = new Dictionary<string, string>
             {
                 { "nickname", "Lobby" }, { "timezone", "Europe/Berlin" }, { "tzcode", "CET-1CEST" }, { "aspect_ratio", "4 3" }, { "admin_passwd", "newpass" },
             };
+            var listed = status.Settigns.Where((name, i) => i % 2 == 0).ToList();
+            var settings = typed.Where(p => listed.Contains(p.Key) && status.GetSettingValue(p.Key) != p.Value).ToDictionary(p => p.Key, p => p.Value);
+            Assert.Equal(typed.Keys, settings.Keys);
             Assert.True(manager.NewJobConfigure(player.Uuid, settings));
             Assert.Equal(JobState.Completed, WaitForJob(status, 60));
             Assert.Equal("Lobby", player.Settings["nickname"]);
@@ -246,6 +250,12 @@ namespace FenraRia.Tests
             Assert.Equal(DeviceType.HMP, status.Type);
             Assert.Equal(OnlineState.Online, status.OnlineState);
             Assert.Equal(DeviceType.XMP2200, StatusOf(manager, xmp).Type);
+
+            // A player that stopped reads Off line after the next search.
+            hmp.Dispose();
+            manager.AutoDetect();
+            Assert.Equal(OnlineState.Missing, status.OnlineState);
+            Assert.Equal(OnlineState.Online, StatusOf(manager, xmp).OnlineState);
 
             // The model filter lists one model; a model the product does not offer is refused.
             Assert.True(manager.SetModelFilter(DeviceType.XMP2200));

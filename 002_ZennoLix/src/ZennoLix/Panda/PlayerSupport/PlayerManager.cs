@@ -130,15 +130,29 @@ namespace ZennoLix.Panda.PlayerSupport
 
         /// <summary>
         /// Searches the network for players (SSDP on the discovery targets, about 5 s), adds or
-        /// updates each one found and checks its login. Blocks until done.
+        /// updates each one found and checks its login; a listed player that did not answer is
+        /// checked too, so one that stopped reads Missing. Blocks until done.
         /// </summary>
         public void AutoDetect()
         {
+            DateTime start = DateTime.Now;
             UpnpDiscover discover = new UpnpDiscover(m_DiscoveryTargets);
             discover.SyncDiscover(c_DiscoverSeconds);
             foreach (UpnpDeviceDescription description in discover.DeviceList)
             {
                 _add(description);
+            }
+            List<PlayerEntry> players;
+            lock (m_Lock)
+            {
+                players = new List<PlayerEntry>(m_Players);
+            }
+            foreach (PlayerEntry entry in players)
+            {
+                if (entry.Status.LastMoniterTime < start && !_is_busy(entry))
+                {
+                    _refresh(entry);
+                }
             }
             _raise_status_changed();
         }
@@ -853,7 +867,7 @@ namespace ZennoLix.Panda.PlayerSupport
         /// <summary>
         /// ADAPI 2.0 tells a wrong password (Unauthorized) from a player that does not answer.
         /// </summary>
-        private static void _adapi_login(PlayerStatus status, IDeviceDriver driver)
+        private void _adapi_login(PlayerStatus status, IDeviceDriver driver)
         {
             ReturnCode code = driver.Login(status.Password);
             if (code != ReturnCode.Ok)
@@ -864,7 +878,7 @@ namespace ZennoLix.Panda.PlayerSupport
             _online(status);
         }
 
-        private static void _adapi_settings(PlayerStatus status, IDeviceDriver driver)
+        private void _adapi_settings(PlayerStatus status, IDeviceDriver driver)
         {
             string[] pairs = driver.GetSettings();
             if (pairs == null)
@@ -894,22 +908,22 @@ namespace ZennoLix.Panda.PlayerSupport
         }
 
         /// <summary>
-        /// The player's settings as the screens read them (PlayerStatus.Settigns); "version" (ADAPI)
-        /// is the firmware version and "nickname" the player's name.
+        /// The player's settings as the screens read them (PlayerStatus.Settigns); "nickname" is
+        /// the player's name. The configure dialog sends only the names listed here, so a model
+        /// whose profile offers the password change lists "admin_passwd" too, empty.
         /// </summary>
-        private static void _set_settings(PlayerStatus status, Dictionary<string, string> settings)
+        private void _set_settings(PlayerStatus status, Dictionary<string, string> settings)
         {
             lock (status.MutableSettings)
             {
                 status.MutableSettings.Clear();
                 foreach (KeyValuePair<string, string> pair in settings)
                 {
-                    if (pair.Key == "version")
-                    {
-                        status.Version = pair.Value;
-                        continue;
-                    }
                     status.MutableSettings[pair.Key] = pair.Value;
+                }
+                if (_is_enabled(status.Type, "PASSWORD"))
+                {
+                    status.MutableSettings["admin_passwd"] = string.Empty;
                 }
             }
             string nickname;
