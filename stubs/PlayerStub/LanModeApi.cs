@@ -1,8 +1,9 @@
 // Stand-in player (stubs/PlayerStub): the LAN mode API of an NMP or HMP, as LanModeAPI speaks it
-// (README / notes device.md 1.2): GET /login.html and /device.html, and POST /action/<name> for
-// login, logout, ping, backup, setting, locale, passwd, mount, umount, umount2, format, filelist,
-// upload, upload2, filedel, reload, upgrade and reboot. Every action but login and ping needs the
-// session_id that login gives, and login gives one only for the right password (else 401).
+// (002_ZennoLix/src/ZennoLix/FenraRia/DeviceControlDriver/LanModeAPI.cs): GET /login.html and
+// /device.html, and POST /action/<name> for login, logout, ping, backup, setting, locale, passwd,
+// mount, umount, umount2, format, filelist, upload, upload2, filedel, reload, upgrade and reboot.
+// Every action but login and ping needs the session_id that login gives, and login gives one only
+// for the right password (else 401).
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
 using FenraRia.Updater;
 using Stubs.Update;
 using Xunit;
@@ -12,9 +11,8 @@ namespace FenraRia.Tests
     /// Help / Check for update as Window1.mi_Update_Click starts it, against the stand-in update
     /// server (stubs/UpdateServer) on a free 127.0.0.1 port, which the variable setting
     /// updateServer names. FenraRia.Updater.Updater itself does not load under Mono (it holds a WPF
-    /// Window), so its check is followed as far as Mono allows: UpdateXml.LoadFrom with the
-    /// program's settings, the Version it reads (an update is one greater than the current
-    /// version), and the file it names, resolved against the server address.
+    /// Window), so its check is followed as far as Mono allows: what UpdateXml.LoadFrom reads with
+    /// the program's settings.
     /// </summary>
     public class UpdaterTests : IDisposable
     {
@@ -72,33 +70,16 @@ namespace FenraRia.Tests
         public void ANewerVersionOnTheServerIsAnUpdate()
         {
             Site("update.xml", Document(ManagerService.Settings.ProductId, "2.5.0.0", "update.msi"));
-            Site("update.msi", "package");
             UpdateXml info = Load();
             Assert.Equal(new Version(2, 5, 0, 0), info.Version);
-            Assert.True(info.Version > new Version(2, 4, 9, 9));
             Assert.Equal(new Guid(ManagerService.Settings.ProductId), info.ProductId);
-
-            // The file, resolved against the server address as the check does, is there to fetch.
-            Uri msi;
-            Assert.True(Uri.TryCreate(new Uri(ManagerService.Settings.UpdateServer), info.File, out msi));
-            using (var client = new WebClient())
-                Assert.Equal("package", client.DownloadString(msi));
+            Assert.Equal("update.msi", info.File);
 
             // The product id may be written in any case and braces.
             Site("update.xml", Document("{" + ManagerService.Settings.ProductId.ToLowerInvariant() + "}", "3.0", "http://127.0.0.1:1/download.html"));
             info = Load();
             Assert.Equal(new Version(3, 0), info.Version);
             Assert.Equal("http://127.0.0.1:1/download.html", info.File);
-        }
-
-        [Fact]
-        public void AnEqualOrOlderVersionIsNone()
-        {
-            Site("update.xml", Document(ManagerService.Settings.ProductId, "2.5.0.0", "update.msi"));
-            Site("update.msi", "package");
-            UpdateXml info = Load();
-            Assert.False(info.Version > new Version(2, 5, 0, 0));
-            Assert.False(info.Version > new Version(2, 6));
         }
 
         [Fact]

@@ -341,7 +341,7 @@ namespace FenraRia.UI
             outputSchedule = CommonInfo.AM.ScheduleView;
 
             // The library's PowerPoint translator renders the slides at the height of the
-            // schedule's first layout, which takes the place of a fixed height per model.
+            // schedule's first layout.
 
             // The order matters. PPT conversion starts again from the schedule view, while text
             // conversion builds on outputSchedule, so text has to come second.
