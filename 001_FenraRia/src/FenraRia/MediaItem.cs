@@ -538,6 +538,7 @@ namespace FenraRia
                     // Private fields are written directly so that no UpdateDescription runs; the
                     // source's Description is kept as is.
                     item.m_Fitting = m_Fitting;
+                    item.m_Transition = m_Transition;
                     item.m_Duration = m_Duration;
                     item.m_Description = m_Description;
                     break;
