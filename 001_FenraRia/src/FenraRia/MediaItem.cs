@@ -273,7 +273,7 @@ namespace FenraRia
         public static MediaItem CreateVideoInputItem()
         {
             MediaItem item = new MediaItem();
-            // Video input always gets a fixed 300-second duration.
+            // Video input starts with a 300-second duration.
             item.InitParameters(MediaType.VideoInput);
             return item;
         }

@@ -43,8 +43,7 @@ namespace FenraRia.UI.ProgramSchedule
                         item = new MediaItem(duration, uiplaylist.Count, file.Content.FilePath);
                         break;
                 }
-                if (playitem.Type != ZennoLix.Panda.PlayitemType.VideoInput)
-                    item.Duration = duration;
+                item.Duration = duration;
                 foreach (KeyValuePair<string, string> meta in playitem.GetMetas())
                     item.SetWidgetPreference(meta.Key, meta.Value);
 
