@@ -829,10 +829,9 @@ namespace FenraRia.UI.ProgramSchedule
 
             if (newTimeslot.ChildsCopy.Count > 0)
             {
-                // Volume comes from the first child's SoundLevel: 0.75 gives 75, and fractions are
-                // truncated by the short cast. A slot with no children leaves the slider
-                // unchanged.
-                ctlVolume.Value = (short)(newTimeslot.ChildsCopy[0].Region.SoundLevel * 100);
+                // Volume comes from the first child's SoundLevel: 0.75 gives 75, rounded to the
+                // nearest percent. A slot with no children leaves the slider unchanged.
+                ctlVolume.Value = (short)Math.Round(newTimeslot.ChildsCopy[0].Region.SoundLevel * 100);
             }
             chkNeonLightAlwaysOn.IsChecked = newTimeslot.NeonLightingMode == NeonLightingMode.AlwaysOn;
             update();
