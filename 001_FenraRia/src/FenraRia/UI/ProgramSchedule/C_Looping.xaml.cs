@@ -628,6 +628,7 @@ namespace FenraRia.UI.ProgramSchedule
             cbxVideoOffHour.SelectedIndex = 1;
             cbxVideoOffMinute.SelectedIndex = 0;
             chkScreenSwitch.IsChecked = false;
+            ctlVolume.Value = (short)(new ZennoLix.Panda.Task.Region(null, 0, 0, 0, 0).SoundLevel * 100);
 
             myPlaylistContainer.LoadLayout(m_RegionSelector.SelectLayout, m_RegionSelector.GpioCount);
             update();
