@@ -317,6 +317,7 @@ namespace FenraRia.UI.ProgramSchedule
                 // Template layouts are resized to the screen size now selected, so the loaded week
                 // fits the current category.
                 item.Layout.Size = SelectedCategoryInfo.Size;
+                item.Layout.ScreenRotation = SelectedCategoryInfo.ScreenRotation;
             }
 
             //Reset.
