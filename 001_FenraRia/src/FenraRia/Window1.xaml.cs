@@ -1055,8 +1055,8 @@ using System.Linq;
 
             // 由於[匯出]時，這是所有檔案的 root temp folder
             // 所以在這裡要全數清除掉，避免堆積在使用者的硬碟上！
-            if (Directory.Exists(ManagerService.Settings.DataDir + "Tmp"))
-                Directory.Delete(ManagerService.Settings.DataDir + "Tmp", true);
+            if (Directory.Exists(Path.Combine(ManagerService.Settings.DataDir, "Tmp")))
+                Directory.Delete(Path.Combine(ManagerService.Settings.DataDir, "Tmp"), true);
         }
 
         /// <summary>
