@@ -101,6 +101,11 @@ namespace FenraRia.Tests
             Assert.Equal(new TimeSpan(9, 0, 0), ts.StartTime);
             Assert.Equal("FRI", ts.EndWeekday);
             Assert.Equal(0, ts.ChildsCopy.Single().Region.ZIndex);
+
+            // The shipped template's slots cover the week its note names: weekdays and weekend.
+            Schedule shipped = new Schedule();
+            Assert.True(shipped.LoadFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AppData", "template", "files", "opening_hours.xml")));
+            Assert.True(Enumerable.Range(0, 7).All(d => shipped.TimeslotPool.TimeslotList.Any(t => t.GetDays()[d])));
         }
 
         [Fact]
