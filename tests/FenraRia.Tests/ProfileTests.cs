@@ -62,8 +62,11 @@ namespace FenraRia.Tests
                     Assert.True(size.TemplateUuids.Length > 0 && size.TemplateUuids.All(templates.ContainsKey), player.Name + " " + size.Description);
                 foreach (var path in offered.SelectMany(u => templates[u].SelectNodes(".|ad:region", ns).Cast<XmlElement>()).Select(e => e.GetAttribute("imagePath")))
                     Assert.Contains(path.TrimStart('/').ToLowerInvariant(), wpfResources);
-                // Models with buttons get a button template; the others none.
+                // Models with buttons get a button template and, on each size, an audience one; the others none.
                 Assert.Equal(profile.Interactive.GpioButtonCount > 0, offered.Any(u => templates[u].HasAttribute("gpio")));
+                foreach (var size in sizes)
+                    Assert.Equal(profile.Interactive.GpioButtonCount > 0, FenraRia.UI.ProgramSchedule.Utilities.LayoutTemplates.GetTemplateLayouts(
+                        new FenraRia.UI.LayoutSizeInfo { LayoutList = size.TemplateUuids.ToList() }).Any(l => l.Audience == FenraRia.UI.ProgramSchedule.GpioMode.LoopAndBreak));
             }
         }
 
