@@ -273,7 +273,7 @@ namespace FenraRia
         public static MediaItem CreateVideoInputItem()
         {
             MediaItem item = new MediaItem();
-            // Video input always gets a fixed 300-second duration.
+            // Video input starts with a 300-second duration.
             item.InitParameters(MediaType.VideoInput);
             return item;
         }
@@ -538,6 +538,7 @@ namespace FenraRia
                     // Private fields are written directly so that no UpdateDescription runs; the
                     // source's Description is kept as is.
                     item.m_Fitting = m_Fitting;
+                    item.m_Transition = m_Transition;
                     item.m_Duration = m_Duration;
                     item.m_Description = m_Description;
                     break;

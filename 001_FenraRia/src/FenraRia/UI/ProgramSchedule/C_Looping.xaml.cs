@@ -628,6 +628,7 @@ namespace FenraRia.UI.ProgramSchedule
             cbxVideoOffHour.SelectedIndex = 1;
             cbxVideoOffMinute.SelectedIndex = 0;
             chkScreenSwitch.IsChecked = false;
+            ctlVolume.Value = (short)(new ZennoLix.Panda.Task.Region(null, 0, 0, 0, 0).SoundLevel * 100);
 
             myPlaylistContainer.LoadLayout(m_RegionSelector.SelectLayout, m_RegionSelector.GpioCount);
             update();
@@ -829,10 +830,9 @@ namespace FenraRia.UI.ProgramSchedule
 
             if (newTimeslot.ChildsCopy.Count > 0)
             {
-                // Volume comes from the first child's SoundLevel: 0.75 gives 75, and fractions are
-                // truncated by the short cast. A slot with no children leaves the slider
-                // unchanged.
-                ctlVolume.Value = (short)(newTimeslot.ChildsCopy[0].Region.SoundLevel * 100);
+                // Volume comes from the first child's SoundLevel: 0.75 gives 75, rounded to the
+                // nearest percent. A slot with no children leaves the slider unchanged.
+                ctlVolume.Value = (short)Math.Round(newTimeslot.ChildsCopy[0].Region.SoundLevel * 100);
             }
             chkNeonLightAlwaysOn.IsChecked = newTimeslot.NeonLightingMode == NeonLightingMode.AlwaysOn;
             update();
