@@ -64,6 +64,10 @@ namespace FenraRia.Tests
                     Assert.Contains(path.TrimStart('/').ToLowerInvariant(), wpfResources);
                 // Models with buttons get a button template; the others none.
                 Assert.Equal(profile.Interactive.GpioButtonCount > 0, offered.Any(u => templates[u].HasAttribute("gpio")));
+                // The ES6425 export (NMP, CMP) drops text and writes one region: no text file is
+                // offered, and no template of more than one region.
+                if (player.Type.FamilyOfType() == DeviceHardwareFamily.ES6425)
+                    Assert.True(profile.Content.Text.Filter.Filter.Length == 0 && offered.All(u => templates[u].SelectNodes("ad:region", ns).Count == 1), player.Name);
             }
         }
 
