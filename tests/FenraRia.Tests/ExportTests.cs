@@ -6,9 +6,13 @@ using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml;
+using FenraRia.UI.PlayerAccessor.Control_Utility;
+using FenraRia.UI.ProgramSchedule;
+using Stubs.Player;
 using Xunit;
 using ZennoLix.Device;
 using ZennoLix.Panda;
@@ -170,6 +174,55 @@ namespace FenraRia.Tests
             expected.AddRange(days.Select(d => "[PL1:*/*/*-" + d + "-12:00:00]"));
             expected.AddRange(new[] { "<<VIDEO:OFF>>", "^[PL1]" });
             Assert.Equal(expected, ExportPlaylist(st, 0));
+
+            // Sent as the program sends a weekly export, NMP's and HMP's feature checks find
+            // fw_error.jpg in the media folder of the USB drive and of the stand-in player.
+            string home = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", m_Dir);
+            ManagerService.Start();
+            try
+            {
+                foreach (string model in new[] { "NMP", "HMP" })
+                {
+                    s.SetMetaValue("playerProfile", model);
+                    DataPreProcessing export = new DataPreProcessing();
+                    ScheduleTranslator translator = new ScheduleTranslator(export.Transcoding(s));
+                    translator.initilize_translator();
+                    // GenerateExportList does not load under Mono (CommonAPI and its content list
+                    // hold WPF types): the model's Gen_*_Playlist is called as it calls it.
+                    typeof(DataPreProcessing).GetMethod("Gen_" + model + "_Playlist", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(export, new object[] { m_Dir, translator, ProgramType.Schedule });
+                    Dictionary<string, DeviceFile> sent = export.GetExportData().ContentList.Concat(export.GetExportData().ScriptList).ToDictionary(p => p.Key, p => p.Value);
+                    string usb = Path.Combine(m_Dir, model);
+                    foreach (KeyValuePair<string, string> copy in LocalAdapter.GetExportCopyList(DeviceTypeUtility.Parse(model), false, sent, usb, "", "16 9"))
+                    {
+                        Directory.CreateDirectory(Path.GetDirectoryName(copy.Value));
+                        File.Copy(copy.Key, copy.Value);
+                    }
+                    using (PlayerStub player = new PlayerStub(model, PlayerStub.FreeTcpPort()))
+                    {
+                        player.Start();
+                        Assert.True(ManagerService.PlayerManager.AddPlayer(player.Host, player.Port));
+                        Assert.Empty(PlayerAdapter.Export(new[] { player.Uuid }, sent));
+                        PlayerStatus status = ManagerService.PlayerManager.PlayerStatus.Single(p => p.Uuid == player.Uuid);
+                        for (int wait = 0; status.JobState == JobState.Pending || status.JobState == JobState.Executing; wait++)
+                        {
+                            Assert.True(wait < 600, status.Log);
+                            Thread.Sleep(100);
+                        }
+                        Assert.True(status.JobState == JobState.Completed, status.Log);
+                        foreach (string folder in new[] { Path.Combine(usb, "Sync"), player.FilesFolder })
+                        {
+                            Assert.Contains("<fw_error.jpg>", File.ReadAllText(Path.Combine(folder, model == "NMP" ? "PLAYLIST" : "PLAYLIST.0")));
+                            Assert.True(File.Exists(Path.Combine(folder, "media", "fw_error.jpg")), folder);
+                        }
+                    }
+                }
+            }
+            finally
+            {
+                ManagerService.Stop();
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", home);
+            }
         }
 
         private XmlDocument ExportSmil(Schedule trans, ScheduleTranslatorSettings sts, Dictionary<string, DeviceFile> contents, out XmlNamespaceManager ns)

@@ -363,6 +363,7 @@ namespace FenraRia.UI.ProgramSchedule
                         translator.ExportPlaylist(i, Script);
                         ScriptList.Add(Script, new DeviceFile("/", "PLAYLIST." + i + ".0"));
                     }
+                    Add_fw_error();
                     break;
             }
         }
@@ -393,8 +394,18 @@ namespace FenraRia.UI.ProgramSchedule
                     translator.ExportPlaylist(0, Script);
                     ScriptList.Add(Script, new DeviceFile("/", "PLAYLIST.0"));
                     
+                    Add_fw_error();
                     break;
             }
+        }
+
+        /// <summary>
+        /// The weekly feature-check playlists name fw_error.jpg: it goes with the content to the
+        /// player's media folder, from AppData\images beside the exe.
+        /// </summary>
+        private void Add_fw_error()
+        {
+            ContentList.Add(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AppData\\images\\fw_error.jpg"), new DeviceFile("/media", "fw_error.jpg"));
         }
         #endregion
     }
