@@ -67,6 +67,10 @@ namespace FenraRia.Tests
                 foreach (var size in sizes)
                     Assert.Equal(profile.Interactive.GpioButtonCount > 0, FenraRia.UI.ProgramSchedule.Utilities.LayoutTemplates.GetTemplateLayouts(
                         new FenraRia.UI.LayoutSizeInfo { LayoutList = size.TemplateUuids.ToList() }).Any(l => l.Audience == FenraRia.UI.ProgramSchedule.GpioMode.LoopAndBreak));
+                // The ES6425 export (NMP, CMP) drops text and writes one region: no text file is
+                // offered, and no template of more than one region.
+                if (player.Type.FamilyOfType() == DeviceHardwareFamily.ES6425)
+                    Assert.True(profile.Content.Text.Filter.Filter.Length == 0 && offered.All(u => templates[u].SelectNodes("ad:region", ns).Count == 1), player.Name);
             }
         }
 
