@@ -274,6 +274,9 @@ namespace ZennoLix.Panda.Task
                     newPlayitem = new WidgetPlayitem(this);
                     ((WidgetPlayitem)newPlayitem).Content = this.Owner.Owner.ContentInfo.AddContent(path);
                 }
+                FilePlayitem addedFile = newPlayitem as FilePlayitem;
+                if (addedFile != null && addedFile.Content == null)
+                    newPlayitem = null;
                 if (newPlayitem != null)
                     this.mPlayitems.Add(newPlayitem);
             }
