@@ -507,9 +507,9 @@ namespace FenraRia.UI.DeviceSetting.Network
                 restart.Owner = CommonInfo.AM;
                 restart.Show();
 
-                System.Threading.Thread.Sleep(5000);
-
-                restart.Close();
+                System.Windows.Threading.DispatcherTimer restartTimer = new System.Windows.Threading.DispatcherTimer { Interval = TimeSpan.FromMilliseconds(5000) };
+                restartTimer.Tick += (s, args) => { restartTimer.Stop(); restart.Close(); };
+                restartTimer.Start();
             }
         }
 
