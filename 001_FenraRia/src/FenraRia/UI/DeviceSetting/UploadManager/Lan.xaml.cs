@@ -60,9 +60,10 @@ namespace FenraRia.UI.DeviceSetting.UploadManager
 				T_Copy		   = new Thread(this.Cpoy);
 				T_Copy.Priority = ThreadPriority.Highest;
 				T_Copy.Start();
-				// Spin until the worker is running so that true means the copy has actually begun.
+				// Spin until the worker has started (it may already have ended), so true means the copy
+				// has begun.
 				do
-				{}while(!T_Copy.IsAlive);
+				{}while((T_Copy.ThreadState & ThreadState.Unstarted) != 0);
 				return true;
 			}
 			else
