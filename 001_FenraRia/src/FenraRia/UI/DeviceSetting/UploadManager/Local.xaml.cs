@@ -179,6 +179,7 @@ namespace FenraRia.UI.DeviceSetting.UploadManager
             if (!m_progress.Dispatcher.CheckAccess())
             {
                 m_progress.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ProgressCallback(this.UpdateProgress), progress);
+                return;
             }
             else
             {
@@ -212,7 +213,8 @@ namespace FenraRia.UI.DeviceSetting.UploadManager
                 ScrollViewer sv = CommonAPI.FindScroll(m_message);
                 m_message.Items.Add(msg);
                 // Scrolls after adding so the newest line stays in view.
-                sv.ScrollToEnd();
+                if (sv != null)
+                    sv.ScrollToEnd();
             }
         }
 
