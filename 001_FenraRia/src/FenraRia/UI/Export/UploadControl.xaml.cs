@@ -22,8 +22,8 @@ namespace FenraRia.UI.Export {
         /// </summary>
         private Dictionary<string, string> CopyList = new Dictionary<string, string>();
         /// <summary>
-        /// 0 = network export, 1 = local export; Retry reads this to choose which export to run
-        /// again.
+        /// 0 = network export, 1 = local USB export, 2 = local compact flash export; Retry reads
+        /// this to choose which export to run again.
         /// </summary>
         private int m_exportMode;
         public Thread _thread;
@@ -107,7 +107,7 @@ namespace FenraRia.UI.Export {
                 // already reported 100.
                 UpdateProgress(100);
                 UpdateProgressMessage("Complete.");
-            } catch (System.IO.IOException) {
+            } catch (Exception ex) when (ex is System.IO.IOException || ex is UnauthorizedAccessException) {
                 SetStatus(1);
                 UpdateProgressMessage("Coping file" + sourceFilename + "Copy failed, please check if the directory or file is read only.");
                 // -1 is the abort signal: the control is listed as aborted and removed.
@@ -153,8 +153,9 @@ namespace FenraRia.UI.Export {
                 }
                 local_export.TemporaryFolder = Path.Combine(DataDir, "Tmp");
 
-                m_exportMode = 1;
+                m_exportMode = (Storage == ExportMedia.CompactFlash) ? 2 : 1;
                 this.TargetDir = TargetDir;
+                this.schedule = schedule;
 
                 Dictionary<string,FileType> DeleteList = new  Dictionary<string,FileType>();                
                 if (!local_export.GetDeleteList(DeleteList)) {
