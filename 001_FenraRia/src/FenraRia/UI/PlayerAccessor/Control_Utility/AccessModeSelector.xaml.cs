@@ -95,8 +95,8 @@ namespace FenraRia.UI.PlayerAccessor.Control_Utility
 
         #region rb_Checked
         /// <summary>
-        /// ModeChangedEvent is raised without a null check. A handler must therefore be attached
-        /// before any button gets checked, including through SetMode or SetFristMode.
+        /// ModeChangedEvent is raised only when a handler is attached, so a button may be checked,
+        /// including through SetMode or SetFristMode, before any handler subscribes.
         /// </summary>
         private void rb_Checked(object sender, RoutedEventArgs e)
         {
@@ -111,7 +111,8 @@ namespace FenraRia.UI.PlayerAccessor.Control_Utility
             else
                 return;
 
-            ModeChangedEvent(this, new ModeChangedEventArgs(mAccessMode));
+            if (ModeChangedEvent != null)
+                ModeChangedEvent(this, new ModeChangedEventArgs(mAccessMode));
 
         }
         #endregion
