@@ -80,7 +80,7 @@ namespace FenraRia.UI.PlayerAccessor.Control_Utility {
 
             if (index >= 0) {
                 m_ModelMenu.Items.RemoveAt(index);
-                if (m_CurrentType == type) {
+                if (m_CurrentType == type && m_ModelMenu.Items.Count > 0) {
                     SelectModel(FirstModelMenuItem);
                 }
             }
