@@ -249,7 +249,7 @@ namespace FenraRia.UI.ProgramSchedule
                             }
                             break;
                         case MediaItem.MediaType.BuiltinWidget:
-                            if (ManagerService.WidgetProfile[item.WidgetBuiltinId].Disabled)
+                            if (ManagerService.WidgetProfile[item.WidgetBuiltinId] != null && ManagerService.WidgetProfile[item.WidgetBuiltinId].Disabled)
                             {
                                 remove_buiitlin.Add(item);
                                 remove_buiitlin_id.Add(item.WidgetBuiltinId);
@@ -1434,7 +1434,7 @@ namespace FenraRia.UI.ProgramSchedule
                         m_EditorToolbar.OptionButtonVisibility = ControlVisibility.Collapsed;
                         break;
                     }
-                    if (item.Type == MediaItem.MediaType.BuiltinWidget && ManagerService.WidgetProfile[item.WidgetBuiltinId].Disabled)
+                    if (item.Type == MediaItem.MediaType.BuiltinWidget && ManagerService.WidgetProfile[item.WidgetBuiltinId] != null && ManagerService.WidgetProfile[item.WidgetBuiltinId].Disabled)
                     {
                         m_EditorToolbar.OptionButtonVisibility = ControlVisibility.Collapsed;
                         break;
