@@ -13,6 +13,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
+using System.Windows.Threading;
 using ZennoLix.Panda;
 using ZennoLix.Panda.Translator;
 using ZennoLix.Panda.UI;
@@ -282,12 +283,22 @@ namespace FenraRia.UI.ProgramSchedule
         private void media_preview_MediaFailed(object sender, ExceptionRoutedEventArgs e)
         {
             ShowPreviewControls(PreviewStatus.Failed);
-            // With a single item, a failure shows black instead of retrying the same file. Sleep
-            // pauses this thread for one second before the next item.
+            // With a single item, a failure shows black instead of retrying the same file. A timer
+            // waits one second before the next item without blocking this thread.
             if (MediaPreviewList.Count > 1)
             {
-                Thread.Sleep(1000);
-                PreviewNext();
+                MediaClock failedClock = ME_Player.Clock;
+                DispatcherTimer retryTimer = new DispatcherTimer();
+                retryTimer.Interval = TimeSpan.FromSeconds(1);
+                retryTimer.Tick += (s, args) =>
+                {
+                    retryTimer.Stop();
+                    if (MediaPreviewList.Count > 1 && ME_Player.Clock == failedClock)
+                    {
+                        PreviewNext();
+                    }
+                };
+                retryTimer.Start();
             }
             else
             {
@@ -297,6 +308,11 @@ namespace FenraRia.UI.ProgramSchedule
 
         private void media_preview_MediaEnded(object sender, RoutedEventArgs e)
         {
+            // The clock's Completed event advances clock-driven playback.
+            if (ME_Player.Clock != null && MediaPreviewList.Count >= 1)
+            {
+                return;
+            }
             if (MediaPreviewList.Count >= 1)
             {
                 PreviewNext();
