@@ -580,7 +580,10 @@ namespace FenraRia.UI.ProgramSchedule
             NewTimeslot.SetMetaValue("_BgColor", RandomColor());
 
             if (!SetDefaultLayout(NewTimeslot))
+            {
+                mSchedule.TimeslotPool.RemoveTimeslot(NewTimeslot.UUID);
                 return;
+            }
 
             // The slot is already in the pool, so it has to be taken out again when the dialog is
             // cancelled.
@@ -606,7 +609,10 @@ namespace FenraRia.UI.ProgramSchedule
 
             TimeSlot ts = mSchedule.TimeslotPool.NewTimeslot();
             if (!SetDefaultLayout(ts))
+            {
+                mSchedule.TimeslotPool.RemoveTimeslot(ts.UUID);
                 return null;
+            }
 
             ts.StartTime = GetTimeByPosition(Math.Min(startPoint.Y, endPoint.Y));
             ts.EndTime = GetTimeByPosition(Math.Max(startPoint.Y, endPoint.Y));
@@ -684,10 +690,11 @@ namespace FenraRia.UI.ProgramSchedule
             // which is the 24:00 end time.
             double p = Math.Max(_p, 0);
 
-            int h = (int)(p / cellHeight);
-            // Minutes are truncated, not rounded; with cellHeight 30, 405 gives 13:30 and 404
-            // gives 13:28.
-            int m = (int)(((p / cellHeight) - h) * 60);
+            int total = (int)Math.Round(p * 60 / cellHeight);
+            int h = total / 60;
+            // Minutes are rounded to the nearest whole minute; with cellHeight 30, 405 gives 13:30
+            // and 404 gives 13:28.
+            int m = total % 60;
             return new TimeSpan(h, m, 0);
         }
 
