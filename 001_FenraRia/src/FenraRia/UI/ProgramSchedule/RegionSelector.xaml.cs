@@ -336,6 +336,12 @@ namespace FenraRia.UI.ProgramSchedule
 
             // show region information for customer
             // ex: image,text,video,audio
+            if (m_SelectedRegion == null)
+            {
+                TxtSupportMedia.Text = string.Empty;
+                TxtDimension.Text = string.Empty;
+                return;
+            }
             string MediaSupported_temp = "";
             // Each supported type is appended with the separator, and the trailing separator is
             // cut off below. For example, two types give "A, B".
@@ -352,7 +358,7 @@ namespace FenraRia.UI.ProgramSchedule
                 MediaSupported_temp += "Widget" + Deli; 
 
             // Removes the final ", " (two characters) left by the last appended type.
-            TxtSupportMedia.Text = MediaSupported_temp.Substring(0, MediaSupported_temp.Length - Deli.Length);
+            TxtSupportMedia.Text = MediaSupported_temp.Length < Deli.Length ? MediaSupported_temp : MediaSupported_temp.Substring(0, MediaSupported_temp.Length - Deli.Length);
 
             // region dimension info
             Size sz = new Size(
