@@ -447,9 +447,9 @@ namespace FenraRia.UI.ProgramSchedule
                     videoInputSetting.Visibility = System.Windows.Visibility.Visible;
                     break;
                 case MediaItem.MediaType.BuiltinWidget:
-                    // Built-in widgets marked Disabled get no section, so their fields are not
-                    // validated.
-                    if (!ManagerService.WidgetProfile[item.WidgetBuiltinId].Disabled) {
+                    // Built-in widgets marked Disabled, or missing from the widget profile, get no
+                    // section, so their fields are not validated.
+                    if (ManagerService.WidgetProfile[item.WidgetBuiltinId] != null && !ManagerService.WidgetProfile[item.WidgetBuiltinId].Disabled) {
                         if (item.WidgetBuiltinId == ManagerService.WidgetProfile.Clock.Id) {
                             bdrClock.Visibility = System.Windows.Visibility.Visible;
                         }
@@ -642,13 +642,14 @@ namespace FenraRia.UI.ProgramSchedule
 
             // Same pattern as fitting: a mismatch falls back to None, shown as index 0 (No
             // transition).
+            bool seenTransition = false;
             foreach (MediaItem item in mItemList) {
                 if (item.Type == FilterType) {
-                    if (theTransitionType == MediaItem.TransitionType.None) {
+                    if (!seenTransition) {
                         theTransitionType = item.Transition;
+                        seenTransition = true;
                     }
-
-                    if (theTransitionType != item.Transition) {
+                    else if (theTransitionType != item.Transition) {
                         theTransitionType = MediaItem.TransitionType.None;
                         break;
                     }
@@ -860,6 +861,10 @@ namespace FenraRia.UI.ProgramSchedule
             }
         #endregion
             } while (false);
+
+            if (defaultDurErr || defaultUrlErr || defaultWidgetDurErr || defaultWidgetArguErr) {
+                ShowFunctionBlock();
+            }
 
             if (defaultDurErr) {
                 // This text quotes only the media limits. Widget durations have their own message
