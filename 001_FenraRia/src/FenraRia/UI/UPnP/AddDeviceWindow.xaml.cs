@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
 using System.Threading;
+using System.Windows.Threading;
 
 using ZennoLix.Utilities;
 using ZennoLix.FenraRia.DeviceControlDriver;
@@ -85,12 +86,13 @@ namespace FenraRia.UI.UPnP
                 _msg.Owner = CommonInfo.AM;
                 _msg.ShowInTaskbar = false;
                 _msg.Show();
+                btn_AddDev.IsEnabled = false;
                 Thread thread = new Thread(new ThreadStart(lookingDevices));
                 thread.Priority = ThreadPriority.Highest;
                 thread.Start();
-                // Join keeps this handler waiting until every lookup has finished, so _notFound
-                // and each TYPE are complete before they are read below.
-                thread.Join();
+                // This handler waits, while still processing window messages, until every lookup
+                // has finished, so _notFound and each TYPE are complete before they are read below.
+                WaitForLookup(thread);
                 thread.Abort();
                 foreach (Device _d in addDeviceList)
                 {
@@ -159,6 +161,15 @@ namespace FenraRia.UI.UPnP
                     _d.DevCtrl = _deviceCtrl;
                     _d.TYPE = _deviceCtrl.Information.Type;
                 }
+            }
+        }
+        private static void WaitForLookup(Thread thread)
+        {
+            while (!thread.Join(50))
+            {
+                DispatcherFrame frame = new DispatcherFrame();
+                Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, new Action(delegate { frame.Continue = false; }));
+                Dispatcher.PushFrame(frame);
             }
         }
         #region 輸入處理
