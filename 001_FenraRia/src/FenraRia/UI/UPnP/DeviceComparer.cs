@@ -55,7 +55,7 @@ namespace FenraRia.UI.UPnP
         private static int DeviceName_Compare(Device x, Device y)
         {
 
-                return x.DeviceName.CompareTo(y.DeviceName);
+                return string.Compare(x.DeviceName, y.DeviceName);
         }
         private static int FIRMWARE_Compare(Device x, Device y)
         {
