@@ -315,8 +315,8 @@ namespace FenraRia.UI
         }
 
         /// <summary>
-        /// With more than one item, this waits one second on the UI thread and then plays the item
-        /// already queued as next. A single item leaves a black panel, but its list is kept.
+        /// With more than one item, this waits one second, without blocking the UI thread, and then
+        /// plays the item already queued as next. A single item leaves a black panel, but its list is kept.
         /// </summary>
         private void media_preview_MediaFailed(object sender, ExceptionRoutedEventArgs e)
         {
@@ -325,8 +325,18 @@ namespace FenraRia.UI
 
             if (MediaPreviewList.Count > 1)
             {
-                Thread.Sleep(1000);
-                PreviewNext();
+                MediaClock failedClock = media_preview.Clock;
+                DispatcherTimer retryTimer = new DispatcherTimer();
+                retryTimer.Interval = TimeSpan.FromSeconds(1);
+                retryTimer.Tick += (s, args) =>
+                {
+                    retryTimer.Stop();
+                    if (MediaPreviewList.Count > 1 && media_preview.Clock == failedClock)
+                    {
+                        PreviewNext();
+                    }
+                };
+                retryTimer.Start();
             }
             else
             {
@@ -336,6 +346,11 @@ namespace FenraRia.UI
 
         private void media_preview_MediaEnded(object sender, RoutedEventArgs e)
         {
+            // The clock's Completed event advances clock-driven playback.
+            if (media_preview.Clock != null && MediaPreviewList.Count >= 1)
+            {
+                return;
+            }
             if (MediaPreviewList.Count >= 1)
             {
                 PreviewNext();
@@ -410,8 +425,8 @@ namespace FenraRia.UI
 
 
         /// <summary>
-        /// Sources are read in the same order as in Drop. Only a null file result leads to the
-        /// DoDragDrop call.
+        /// Sources are read in the same order as in Drop. Only a null file result rejects the
+        /// drag.
         /// </summary>
         private void media_preview_panel_DragOver(object sender, DragEventArgs e)
         {
@@ -431,7 +446,8 @@ namespace FenraRia.UI
 
             if (items == null)
             {
-                DragDrop.DoDragDrop(media_preview, null, DragDropEffects.None);
+                e.Effects = DragDropEffects.None;
+                e.Handled = true;
             }
         }
 
