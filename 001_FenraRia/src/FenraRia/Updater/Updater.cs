@@ -211,12 +211,16 @@ namespace FenraRia.Updater
 
         private void _download_completed(object sender,AsyncCompletedEventArgs e)
         {
-            if(!e.Cancelled)
+            if(!e.Cancelled && e.Error == null)
             {
                 Process.Start(this.m_LocalMsi.FullName);
 
                 m_DownloadDialog.Close();
                 m_Owner.Close();
+            }
+            else if(e.Error != null)
+            {
+                m_DownloadDialog.Close();
             }
         }
 
