@@ -408,6 +408,7 @@ namespace FenraRia
                             // overwrites these controls, so the last text item in the list decides
                             // what is shown.
                             cbx_TxtEffect.SelectedIndex = 0;
+                         if (CbxTxtSpeed != null)
                          switch(m.TxtSpeed)
                             {
                                 case MediaItem.TextSpeed.Fast: CbxTxtSpeed.SelectedIndex = 0;
@@ -421,11 +422,13 @@ namespace FenraRia
 
                         case MediaItem.TextEffectType.ScrollUp:
                             cbx_TxtEffect.SelectedIndex = 1;
+                            if (TxtBx_TxtDuration != null)
                             TxtBx_TxtDuration.Text = m.Duration;
                             break;
 
                         case MediaItem.TextEffectType.NoneEffect:
                             cbx_TxtEffect.SelectedIndex = 2;
+                            if (TxtBx_TxtDuration != null)
                             TxtBx_TxtDuration.Text = m.Duration;
                             break;
                     }
