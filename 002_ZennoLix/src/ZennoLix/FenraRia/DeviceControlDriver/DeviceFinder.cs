@@ -121,6 +121,8 @@ namespace ZennoLix.FenraRia.DeviceControlDriver {
 					//so do not sleep within the last loop.
 					if (retryCount < 3 - 1)
 						System.Threading.Thread.Sleep(2000);
+					request = WebRequest.Create(DescUri);
+					request.Timeout = 1000;
 					continue;
 				}
 				return true;
