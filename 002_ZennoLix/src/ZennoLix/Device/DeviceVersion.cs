@@ -90,6 +90,10 @@ namespace ZennoLix.Device
             {
                 if (v1.m_RevisionQuality == v2.m_RevisionQuality) return true;
             }
+            if (v1.m_SubRevision != 0 && v2.m_SubRevision == 0)
+            {
+                if (v1.m_RevisionQuality == v2.m_RevisionQuality) return false;
+            }
             if (v1.m_SubRevision > v2.m_SubRevision) return true;
             if (v1.m_SubRevision < v2.m_SubRevision) return false;
 
