@@ -210,6 +210,12 @@ namespace FenraRia.Tests
             Assert.True(manager.NewJobConfigure(player.Uuid, new Dictionary<string, string> { { "nickname", "Again" } }));
             Assert.Equal(JobState.Completed, WaitForJob(status, 30));
             Assert.Equal("Again", player.Settings["nickname"]);
+
+            // Storage without a media folder is formatted, and the export goes on.
+            Directory.Delete(Path.Combine(player.FilesFolder, "media"), true);
+            Assert.True(manager.NewJobExport(player.Uuid, new Dictionary<string, DeviceFile> { { LocalFile("a.jpg", "jpeg"), new DeviceFile("/media", "a.jpg") } }));
+            Assert.Equal(JobState.Completed, WaitForJob(status, 60));
+            Assert.Contains("media/a.jpg", player.ListFiles());
         }
     }
 

@@ -100,7 +100,7 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
                 {
                     if (m_Information.Type == DeviceType.NMP)
                     {
-                        if (_action_format_nmp())
+                        if (!_action_format_nmp())
                         {
                             throw new Exception();
                         }
@@ -123,7 +123,7 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
                         {
                             if (m.Groups[1].Value != "conductor")
                             {
-                                return false;
+                                throw new Exception();
                             }
                         }
                     }
@@ -132,7 +132,7 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
                 {
                     if (m_Configuration.GetCustom("mode") != "conductor")
                     {
-                        return false;
+                        throw new Exception();
                     }
                 }
 
@@ -919,6 +919,10 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
                             throw new Exception();
                         }
                     }
+                    else
+                    {
+                        throw new Exception();
+                    }
 
                     return true;
                 }
@@ -1188,8 +1192,8 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
             return statusCode == HttpStatusCode.OK;
         }
 
-        private bool m_flgWritingTimeout = false;
-        private bool m_flgWritingCompleted = false;
+        private volatile bool m_flgWritingTimeout = false;
+        private volatile bool m_flgWritingCompleted = false;
 
         private void _stream_write_ontimer_event(Object source, ElapsedEventArgs e)
         {
@@ -1222,6 +1226,8 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
                     {
                         break;
                     }
+
+                    iar.AsyncWaitHandle.WaitOne(1);
                 }
                 while (true);
 
@@ -1487,7 +1493,7 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
 
             for (int i = 0; i < retryTimes; ++i)
             {
-                if (Ping())
+                if (!Ping())
                 {
                     return false;
                 }
