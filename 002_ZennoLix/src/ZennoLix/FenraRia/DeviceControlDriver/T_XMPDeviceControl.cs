@@ -34,8 +34,8 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
         private const int m_iWritePacketTimeOut = 5000;                 // Wait for writing a packet
 
         // For upload, the stream API would block the thread, so writing is observed by a timer.
-        private Boolean m_flgWritingCompleted = false;
-        private Boolean m_flgWritingTimeout = false;
+        private volatile Boolean m_flgWritingCompleted = false;
+        private volatile Boolean m_flgWritingTimeout = false;
 
         #endregion
 
@@ -413,6 +413,8 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
                     {
                         if (pos < topPos)
                             Thread.Sleep(2000);
+                        req = WebRequest.Create(req.RequestUri);
+                        req.Timeout = 2000;
                     }
                 }
                 return false;
@@ -443,7 +445,7 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
             catch (Exception e)
             {
                 Utilities.Debug.Output("XMPAPI :: CONNECT :: " + e.ToString() + Environment.NewLine);
-                return true;
+                return false;
             }
         }
 
@@ -833,13 +835,13 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
         {
             this.m_flgWritingCompleted = false;
             this.m_flgWritingTimeout = false;
-            stream.BeginWrite(buffer, offset, count, _stream_write_completed_callback, stream);
+            IAsyncResult iar = stream.BeginWrite(buffer, offset, count, _stream_write_completed_callback, stream);
             using(System.Timers.Timer observer = new System.Timers.Timer(m_iConnectionTimeOut))
             {
                 observer.Elapsed += new System.Timers.ElapsedEventHandler(this._stream_write_ontimer_event);
                 observer.Start();
                 // thread lock until get field,completed/timeout
-                while (this.m_flgWritingTimeout == false && this.m_flgWritingCompleted == false) ;
+                while (this.m_flgWritingTimeout == false && this.m_flgWritingCompleted == false) iar.AsyncWaitHandle.WaitOne(1);
                 observer.Stop();
             }
 
