@@ -19,14 +19,15 @@ namespace ZennoLix.Utilities
         private Thread m_Thread;
         private HttpWebRequest m_HttpRequest;
         private System.IO.FileInfo m_File;
+        private CookieContainer m_CookieContainer;
         #endregion
         #region Extend Member Variables
         private int m_WritingTimeout = c_DefaultWritingTimeout;
         private int m_BufferSize = c_DefaultBufferSize;
         #endregion
         #region Private Member Variables
-        private bool m_flgWritingTimeout;
-        private bool m_flgWritingCompleted;
+        private volatile bool m_flgWritingTimeout;
+        private volatile bool m_flgWritingCompleted;
         private HttpStatusCode m_ResponseStatusCode = HttpStatusCode.BadRequest;
         private string m_Method = String.Empty;
         private string m_TargetPath = String.Empty;
@@ -40,11 +41,11 @@ namespace ZennoLix.Utilities
         {
             get
             {
-                return m_HttpRequest.CookieContainer;
+                return m_CookieContainer;
             }
             set
             {
-                m_HttpRequest.CookieContainer = value;
+                m_CookieContainer = value;
             }
         }
 
@@ -69,7 +70,7 @@ namespace ZennoLix.Utilities
         {
             get
             {
-                return m_Thread.IsAlive;
+                return m_Thread != null && m_Thread.IsAlive;
             }
         }
 
@@ -112,6 +113,7 @@ namespace ZennoLix.Utilities
             //Create HTTP request
             m_HttpRequest = (HttpWebRequest)HttpWebRequest.Create(address);
             m_HttpRequest.Proxy = null;
+            m_HttpRequest.CookieContainer = m_CookieContainer;
             // 1000*60*60*24 = 86,400,000 ms, a whole day, so the request as a whole practically
             // never times out; stalls are bounded per write instead.
             m_HttpRequest.Timeout = 1000 * 60 * 60 * 24;
@@ -128,8 +130,8 @@ namespace ZennoLix.Utilities
             m_Method = method;
             m_Thread = new Thread(_upload_async);
             m_Thread.Start();
-            // Waits until the worker is running, so IsBusy is true as soon as this returns.
-            while (m_Thread.IsAlive == false) { }
+            // Waits until the worker has started.
+            while (m_Thread.ThreadState == ThreadState.Unstarted) { }
         }
 
         /// \brief upload resource to server addres sasynchronously
@@ -199,13 +201,14 @@ namespace ZennoLix.Utilities
             // Reset before BeginWrite because the callback may run before BeginWrite returns.
             m_flgWritingCompleted = false;
             m_flgWritingTimeout = false;
-            stream.BeginWrite(buffer, offset, count, _stream_write_completed_callback, stream);
+            IAsyncResult iar = stream.BeginWrite(buffer, offset, count, _stream_write_completed_callback, stream);
             //Set Timer
             using (System.Timers.Timer timer = new System.Timers.Timer(m_WritingTimeout)) {
                 timer.Elapsed += new System.Timers.ElapsedEventHandler(_stream_write_ontimer_event);
                 timer.Start();
                 //
                 do {
+                    iar.AsyncWaitHandle.WaitOne(1);
                 } while (m_flgWritingTimeout == false && m_flgWritingCompleted == false);
                 timer.Stop();
             }
