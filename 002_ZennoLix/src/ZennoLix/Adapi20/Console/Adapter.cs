@@ -155,9 +155,8 @@ namespace ZennoLix.Adapi20.Console
             // "a/b.mp4".
             string downloadPath = Path.Combine(g_ContentUriBase, target.RelativePath);
             string mimeType = string.Empty;
-            // Throws when the name has no extension, because Substring(1) is then applied to an
-            // empty string.
-            string ext = Path.GetExtension(target.Name).ToLower().Substring(1);
+            // A name with no extension gives an empty extension.
+            string ext = Path.GetExtension(target.Name).ToLower().TrimStart('.');
             // An unlisted extension sends an empty mime type.
             switch(ext)
             {
@@ -517,7 +516,7 @@ namespace ZennoLix.Adapi20.Console
          string post = @"packageName=com.zennolix.player" +
                        @"&className=com.zennolix.player.SmilActivity" +
                        @"&action=android.intent.action.VIEW" +
-                       @"&uri=" + play_item +
+                       @"&uri=" + Uri.EscapeDataString(play_item ?? string.Empty) +
                        @"&type=";
          string body = null;
 
