@@ -203,7 +203,7 @@ namespace ZennoLix.Net
 
                     for (int i = 0; contentDisposition.Length >= i + 2; i += 2)
                     {
-                        _fileHeaderFmt += "Content-Disposition: form-data; name=\"" + contentDisposition[i] + "\"\r\n" + "\r\n" + contentDisposition[i + 1] + "\r\n--" + boundary + "\r\n";
+                        _fileHeaderFmt += "Content-Disposition: form-data; name=\"" + contentDisposition[i].Replace("{", "{{").Replace("}", "}}") + "\"\r\n" + "\r\n" + contentDisposition[i + 1].Replace("{", "{{").Replace("}", "}}") + "\r\n--" + boundary + "\r\n";
                     }
                     _fileHeaderFmt += "Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: application/octet-stream\r\n\r\n";
 
@@ -225,7 +225,7 @@ namespace ZennoLix.Net
                     client_request.ReadWriteTimeout = g_BufferWriteTimeout;
                     client_request.Method = "PUT";
                     client_request.ContentType = string.Empty;
-                    client_request.ContentLength = upstream.Length;
+                    client_request.ContentLength = remain_length;
                     client_request.CookieContainer = cookie;
                 }
                 else
