@@ -54,7 +54,11 @@ namespace ZennoLix.Net
             {
                 // Copies the current values, so callers get a snapshot that later discovery
                 // changes do not alter.
-                List<UpnpDeviceDescription> list = new List<UpnpDeviceDescription>(m_DeviceMap.Values);
+                List<UpnpDeviceDescription> list;
+                lock (m_Lock)
+                {
+                    list = new List<UpnpDeviceDescription>(m_DeviceMap.Values);
+                }
                 return new ReadOnlyCollection<UpnpDeviceDescription>(list);
             }
         }
@@ -164,9 +168,9 @@ namespace ZennoLix.Net
             {
                 m_AsyncDiscoverThread = new Thread(this._discover);
                 m_AsyncDiscoverThread.Start(period);
-                // Spins until the thread is alive so that IsAsyncDiscoverExecuting is already true
-                // once the lock is released.
-                do { } while (!m_AsyncDiscoverThread.IsAlive);
+                // Spins until the thread has started, so IsAsyncDiscoverExecuting is already true
+                // once the lock is released, unless the discovery has already ended.
+                do { } while ((m_AsyncDiscoverThread.ThreadState & ThreadState.Unstarted) != 0);
 
                 return true;
             }
@@ -187,7 +191,10 @@ namespace ZennoLix.Net
 
             // Init Data
             m_ReceiveQueue.Clear();
-            m_DeviceMap.Clear();
+            lock (m_Lock)
+            {
+                m_DeviceMap.Clear();
+            }
 
             // Start worker thread
             Thread receive_worker = new Thread(this._upnp_discover);
@@ -197,7 +204,7 @@ namespace ZennoLix.Net
             receive_worker.Start((int)period < 5 ? 5 : (int)period);
 
             // Wait alive 
-            do { } while (!receive_worker.IsAlive);
+            do { } while ((receive_worker.ThreadState & ThreadState.Unstarted) != 0);
 
             // Parse response
             while (receive_worker.IsAlive || m_ReceiveQueue.Count > 0)
@@ -262,7 +269,10 @@ namespace ZennoLix.Net
                                     }
                                     else
                                     {
-                                        m_DeviceMap.Add(desc_url, udd);
+                                        lock (m_Lock)
+                                        {
+                                            m_DeviceMap.Add(desc_url, udd);
+                                        }
                                     }
                                 }
                             }
@@ -281,7 +291,10 @@ namespace ZennoLix.Net
         public void Clear()
         {
             // Init Data
-            m_DeviceMap.Clear();
+            lock (m_Lock)
+            {
+                m_DeviceMap.Clear();
+            }
             m_ReceiveQueue.Clear();
         }
 
@@ -361,10 +374,10 @@ namespace ZennoLix.Net
                         // because header casing varies between devices.
                         if (ddtStr.ToUpperInvariant().Contains("UPNP:ROOTDEVICE"))
                         {
-                            // The pattern is case sensitive and needs an upper-case LOCATION
+                            // The pattern ignores case and needs a LOCATION
                             // header ended by CRLF; the captured value is trimmed before it is
                             // queued.
-                            Match mt = Regex.Match(ddtStr, @"LOCATION:(.*)\r\n");
+                            Match mt = Regex.Match(ddtStr, @"LOCATION:(.*)\r\n", RegexOptions.IgnoreCase);
                             if (mt.Success)
                             {
                                 enqueue(mt.Groups[1].Value.Trim());
