@@ -95,12 +95,12 @@ namespace ZennoLix.Panda.Task
 			set
 			{
 				// Setting content removes the previous content from the content store before
-				// linking the new one, including when the same content is set again.
+				// linking the new one, unless the same content is set again.
 				Content old_content = this.Content;
 
 				m_ContentUUID = Guid.Empty;
 
-				if(old_content != null)
+				if(old_content != null && (value == null || old_content.UUID != value.UUID))
 					this.Owner.Owner.Owner.ContentInfo.RemoveContent(old_content);
 
 				if(value != null)
