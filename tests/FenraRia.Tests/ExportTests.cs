@@ -145,6 +145,26 @@ namespace FenraRia.Tests
         }
 
         [Fact]
+        public void TextInOtherColoursKeepsItsOwnPages()
+        {
+            Schedule s = new Schedule();
+            s.SetMetaValue("_shceduleMode", "looping");
+            TimeSlot loop = s.TimeslotPool.NewTimeslot();
+            loop.Layout.Size = new Size(1280, 720);
+            TimeslotChild ticker = loop.NewChild(0, 600, 1280, 120);
+            AddText(ticker, TextEffect.Crawl);
+            AddText(ticker, TextEffect.Crawl).Foreground = Color.Red;
+
+            Schedule trans = new TranslatorManager().Translate(s, DeviceHardwareFamily.SMP862X, "*.jpg;*.jpeg", m_Widgets, TextConvent.Image, Dir.LeftToRight, Clock.Hour24);
+            ScheduleTranslator st = new ScheduleTranslator(trans);
+            st.initilize_translator();
+            st.GeneratePlaylist("HMP");
+            string[] pages = ExportPlaylist(st, 0).Where(l => l.StartsWith("<news")).ToArray();
+            Assert.True(pages.Length >= 4);
+            Assert.Equal(pages.Length, pages.Distinct().Count());
+        }
+
+        [Fact]
         public void WeeklyScheduleGivesNmpFeatureCheckAndPlaylist()
         {
             Schedule s = new Schedule();

@@ -192,12 +192,13 @@ namespace ZennoLix.Panda.Translator
             #endregion
             #region image (a) <key to determine which is a different image>
             // Items that share content, font, colours, region size and effect reuse the same
-            // rendered frames instead of rendering them again.
+            // rendered frames instead of rendering them again. Every render after the first puts
+            // its number in the file names, so the same file in other fonts or colours keeps its own.
             var key = data.UUID.ToString() + pi.FontFamily.ToString() + pi.Foreground.ToArgb() +
               pi.Background.ToArgb() + region.Size.Width.ToString() + region.Size.Height.ToString() + pi.Effect;
             if (!kvt.ContainsKey(key))
                 kvt.Add(key, _strings_to_image(lines, pi.FontFamily, pi.Foreground, pi.Background, new Rectangle(Point.Empty, region.Size), pi.Effect, family, 
-                  System.IO.Path.Combine(temp.FullName, data.FileName + "." + region.Size.Width.ToString() + "x" + region.Size.Height.ToString() + "." + _get_effect_abbr(pi.Effect) + ".")));
+                  System.IO.Path.Combine(temp.FullName, data.FileName + "." + region.Size.Width.ToString() + "x" + region.Size.Height.ToString() + "." + _get_effect_abbr(pi.Effect) + "." + (kvt.Count > 0 ? kvt.Count.ToString() + "." : ""))));
             var files = new List<string>(kvt[key]);
             #endregion
             if (family == DeviceHardwareFamily.SMP862X)
@@ -480,7 +481,9 @@ namespace ZennoLix.Panda.Translator
                   if (p == 0)
                     throw new Exception();
                   if (p < text.Length)
-                    if (text[p] != ' ')
+                    if (text[p] == ' ')
+                      text = text.Substring(0, p);
+                    else
                     {
                       text = text.Substring(0, p);
                       // The cut is moved back to the last space only when the fitted text ends in
