@@ -41,6 +41,15 @@ namespace FenraRia.Tests
             Assert.Equal("1234", ManagerService.Recent.GetDeviceFileUUID("/media/a.jpg"));
             Assert.Equal("fr-FR", ManagerService.Settings.LastUserLanguage);
             Assert.Equal(AMSettings.LastUserTaskFromType.Recent, ManagerService.Settings.LastUserTaskFrom);
+
+            // Settings that cannot be written do not keep the recent files from being saved.
+            string file = Path.Combine(ManagerService.Settings.DataDir, "settings");
+            File.Delete(file);
+            Directory.CreateDirectory(file);
+            ManagerService.Recent.AddTaskFile("/shows/hall.tsk");
+            ManagerService.Stop();
+            ManagerService.Start();
+            Assert.Equal("/shows/hall.tsk", ManagerService.Recent.GetTaskFiles()[0]);
         }
     }
 }

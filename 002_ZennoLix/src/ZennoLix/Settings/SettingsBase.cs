@@ -137,6 +137,10 @@ namespace ZennoLix.Settings
                     {
                         return;
                     }
+                    catch (UnauthorizedAccessException)
+                    {
+                        return;
+                    }
                     x.Formatting = Formatting.Indented;
                     x.Indentation = 2;
                     x.WriteStartDocument();
