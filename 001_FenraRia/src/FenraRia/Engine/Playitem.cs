@@ -63,8 +63,8 @@ namespace FenraRia.Engine {
 
     /// <summary>
     /// Resolved on every read through the owner chain to ContentInfo, so the full chain must be
-    /// set. Assigning removes the previous content from ContentInfo before linking the new one;
-    /// assigning null only unlinks and removes.
+    /// set. Assigning removes the previous content from ContentInfo before linking the new one,
+    /// unless the same content is set again; assigning null only unlinks and removes.
     /// </summary>
     public Content Content {
       get {
@@ -73,7 +73,7 @@ namespace FenraRia.Engine {
       set {
         Content orgContent = this.Content;
         this.m_ContentUUID = System.Guid.Empty;
-        if (orgContent != null) {
+        if (orgContent != null && (value == null || orgContent.UUID != value.UUID)) {
           this.Owner.Owner.Owner.ContentInfo.RemoveContent(orgContent);
         }
         if (value != null) {
