@@ -253,7 +253,9 @@ namespace FenraRia.Translator
 						size = Size.Ceiling(gpc.MeasureString(output, font, rec.Size, format, out _charactersFitted, out _linesFilled));
 						if (_charactersFitted == 0)
 							throw new Exception();	// give up
-						if (_charactersFitted < output.Length && output[_charactersFitted] != ' ')
+						if (_charactersFitted < output.Length && output[_charactersFitted] == ' ')
+							output = output.Substring(0, _charactersFitted);
+						else if (_charactersFitted < output.Length)
 						{
 							// break one word
 							output = output.Substring(0, _charactersFitted);
