@@ -21,8 +21,8 @@ namespace ZennoLix.FenraRia.DeviceControlDriver {
 			string sFriendlyName = "";
 			string ModelName = "";
 			Guid sUUID = Guid.Empty;
-			string nmp_UUID_KEY = "EF8BDBCD-5FD2-457B-02";
-			string hmp_UUID_KEY = "EF8BDBCD-5FD2-457B-01";
+			string hmp_UUID_KEY = "EF8BDBCD-5FD2-457B-02";
+			string nmp_UUID_KEY = "EF8BDBCD-5FD2-457B-01";
 			string xmp_UUID_KEY = "F1835D9F-BE8F-4054-9E6C"; //"F1835D9F-BE8F-4054-9E6C-643B4E484310"
 			try {
 				string UDN = "";
@@ -36,9 +36,9 @@ namespace ZennoLix.FenraRia.DeviceControlDriver {
 				// Unknown.
 				UDN = Xml.SelectSingleNode("//urn:device/urn:UDN", xsm).InnerText;
 				
-				if (UDN.ToUpperInvariant().Contains(hmp_UUID_KEY)) {
+				if (UDN.ToUpperInvariant().Contains(nmp_UUID_KEY)) {
 					DevType = DeviceType.NMP;
-				} else if (UDN.ToUpperInvariant().Contains(nmp_UUID_KEY)) {
+				} else if (UDN.ToUpperInvariant().Contains(hmp_UUID_KEY)) {
 					DevType = DeviceType.HMP;
 				} else if (UDN.ToUpperInvariant().Contains(xmp_UUID_KEY)) {
 					DevType = DeviceType.XMP;
