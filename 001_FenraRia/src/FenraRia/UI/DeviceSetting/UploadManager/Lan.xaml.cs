@@ -134,9 +134,9 @@ namespace FenraRia.UI.DeviceSetting.UploadManager
 
                 UpdateProgress(100);
             }
-            catch (Exception v5)
+            catch (Exception ex)
             {
-                UpdateMessage(v5.Message);
+                UpdateMessage(ex.Message);
                 // -1 marks failure: UpdateProgress enables Abort and Retry instead of reporting
                 // completion.
                 UpdateProgress(-1);

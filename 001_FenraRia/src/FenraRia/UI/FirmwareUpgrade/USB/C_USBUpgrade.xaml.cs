@@ -149,7 +149,7 @@ namespace FenraRia.UI.FirmwareUpgrade.USB
             {
                 DeviceFirmware _df = null;
                 DeviceVersion _dv = new DeviceVersion("");
-                ZennoLix.FenraRia.DeviceControlDriver.LocalExport _1le = null;
+                ZennoLix.FenraRia.DeviceControlDriver.LocalExport _le = null;
 
                 Dictionary<string, string> _dictCopyList = new Dictionary<string, string>();
                 Dictionary<string, FileType> _dictDeleteList = new Dictionary<string, FileType>();
@@ -177,24 +177,24 @@ namespace FenraRia.UI.FirmwareUpgrade.USB
 
                 if (iSelectedModel == DeviceType.HMP)
                 {
-                    _1le = new NMP_LocalExport();
-                    _1le.Device = DeviceType.HMP;
-                    _1le.MediaType = ZennoLix.FenraRia.DeviceControlDriver.ExportMedia.USB;
-                    _1le.MediaRoot = _path.Text;
+                    _le = new NMP_LocalExport();
+                    _le.Device = DeviceType.HMP;
+                    _le.MediaType = ZennoLix.FenraRia.DeviceControlDriver.ExportMedia.USB;
+                    _le.MediaRoot = _path.Text;
                     // Only HMP uses the password box. XMP_LocalExport discards Password and
                     // NullPassword, so they are not set for it.
-                    _1le.NullPassword = false;
-                    _1le.Password = _password.Password;
-                    _1le.TemporaryFolder = System.IO.Path.Combine(Global.Settings.DataDir, "Tmp");
+                    _le.NullPassword = false;
+                    _le.Password = _password.Password;
+                    _le.TemporaryFolder = System.IO.Path.Combine(Global.Settings.DataDir, "Tmp");
                 }
                 else if (iSelectedModel == DeviceType.XMP)
                 {
-                    _1le = new XMP_LocalExport();
-                    _1le.Device = DeviceType.XMP;
-                    _1le.MediaType = ZennoLix.FenraRia.DeviceControlDriver.ExportMedia.USB;
-                    _1le.MediaRoot = _path.Text;
-                    _1le.NullPassword = true;
-                    _1le.TemporaryFolder = System.IO.Path.Combine(Global.Settings.DataDir, "Tmp");
+                    _le = new XMP_LocalExport();
+                    _le.Device = DeviceType.XMP;
+                    _le.MediaType = ZennoLix.FenraRia.DeviceControlDriver.ExportMedia.USB;
+                    _le.MediaRoot = _path.Text;
+                    _le.NullPassword = true;
+                    _le.TemporaryFolder = System.IO.Path.Combine(Global.Settings.DataDir, "Tmp");
                 }
 
                 else
@@ -205,11 +205,11 @@ namespace FenraRia.UI.FirmwareUpgrade.USB
 
                 // The return value is not checked. The XMP implementation empties the list on
                 // failure, so in that case nothing is asked or deleted.
-                _1le.GetDeleteList(_dictDeleteList);
+                _le.GetDeleteList(_dictDeleteList);
                 if (_dictDeleteList.Count > 0)
                 {
                     if (MessageBox.Show("Media directory or configuration file already exists." +
-                        "\r\nAll existing files in: " + System.IO.Path.Combine(_path.Text, System.IO.Path.GetFileName(_1le.MediaPath))
+                        "\r\nAll existing files in: " + System.IO.Path.Combine(_path.Text, System.IO.Path.GetFileName(_le.MediaPath))
                         + " will be removed!\r\nProceed?",
                         "Warning",
                         MessageBoxButton.OKCancel,
@@ -261,12 +261,12 @@ namespace FenraRia.UI.FirmwareUpgrade.USB
                 // The application folder is searched first, and the dialog appears only if nothing
                 // is found there. A found firmware leaves the "Available firmware" label
                 // unchanged.
-                _df = DeviceFirmware.Find(AppDomain.CurrentDomain.BaseDirectory, _1le.Device, ZennoLix.FenraRia.DeviceControlDriver.ExportMedia.USB);
+                _df = DeviceFirmware.Find(AppDomain.CurrentDomain.BaseDirectory, _le.Device, ZennoLix.FenraRia.DeviceControlDriver.ExportMedia.USB);
                 if (_df == null)
                 {
                     System.Windows.Forms.OpenFileDialog ofd = new System.Windows.Forms.OpenFileDialog();
                     ofd.Title = "Select firmware";
-                    ofd.Filter = DeviceFirmware.GetExtensionFilter(_1le.Device, ZennoLix.FenraRia.DeviceControlDriver.ExportMedia.USB);
+                    ofd.Filter = DeviceFirmware.GetExtensionFilter(_le.Device, ZennoLix.FenraRia.DeviceControlDriver.ExportMedia.USB);
                     if (ofd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                     {
                         _df = new DeviceFirmware();
@@ -278,7 +278,7 @@ namespace FenraRia.UI.FirmwareUpgrade.USB
                 }
                 // For XMP this yields a single entry: the firmware file copied to the drive root
                 // under its own name.
-                if (!_1le.GetExportFirmwareList(_df.File.FullName, _dictCopyList))
+                if (!_le.GetExportFirmwareList(_df.File.FullName, _dictCopyList))
                     throw new Exception("");
 
                 UploadManager.Local _cl = new UploadManager.Local(_dictCopyList, "USB export");
