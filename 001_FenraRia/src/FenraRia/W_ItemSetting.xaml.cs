@@ -602,7 +602,7 @@ namespace FenraRia
                     }
                     else
                     {
-                        TextParam.duration = -2;
+                        TextParam.duration = IllegalDuration;
                         TextParam.mTextSpeed = MediaItem.TextSpeed.None;
                     }
                     break;
@@ -645,7 +645,7 @@ namespace FenraRia
             }
             else
             {
-                PPT_Param.duration = -2;
+                PPT_Param.duration = IllegalDuration;
             }
             PPT_Param.mFittingType = GetFittingType(CbxPPTFitting.SelectedIndex);
             return PPT_Param;
@@ -693,7 +693,7 @@ namespace FenraRia
             }
             else
             {
-                Image_Param.duration = -2;
+                Image_Param.duration = IllegalDuration;
             }
 
             Image_Param.mFittingType = GetFittingType(CbxImgFitting.SelectedIndex);

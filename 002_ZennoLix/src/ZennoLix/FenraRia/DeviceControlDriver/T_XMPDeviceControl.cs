@@ -756,7 +756,7 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
                 // KeepAlive must set false due to Hexa's LightHttp not support persisten-session, 
                 // if set true, upload request would be hang on...
                 putRequest.Timeout = 24 * 60 * 60 * 1000; // 24 hrs per webrequest before open, resoonsible by const
-                putRequest.ReadWriteTimeout = 5000; // 5 sec per buffer, responsible by customstream
+                putRequest.ReadWriteTimeout = m_iWritePacketTimeOut; // 5 sec per buffer, responsible by customstream
                 putRequest.AllowWriteStreamBuffering = false; // do not write data to .Net buffer, custom API would do that.
                 putRequest.KeepAlive = false; // NEED WORK PROPERLY!!!!
                 putRequest.ProtocolVersion = HttpVersion.Version10; // NEED WORK PROPERLY!!!!
