@@ -351,7 +351,7 @@ namespace ZennoLix.Net
                 }
 
                 int maxSeconds = (int)seconds;
-                DateTime now = DateTime.Now, later = now + new TimeSpan(0, 0, (int)maxSeconds);
+                DateTime now = DateTime.Now, later = now + new TimeSpan(0, 0, maxSeconds);
                 // Keeps reading past the deadline while datagrams are still pending, so replies
                 // that arrive just before the deadline are not lost.
                 while ((s.Available > 0 || now < later) && !m_IsAbort)

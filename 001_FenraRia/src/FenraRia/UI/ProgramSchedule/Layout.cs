@@ -759,8 +759,8 @@ namespace FenraRia.UI.ProgramSchedule
         /// </summary>
         public int Compare(Region a, Region b)
         {
-            double viewA = ((double)a.HeightRatio * (double)a.WidthRatio);
-            double viewB = (double)b.HeightRatio * (double)b.WidthRatio;
+            double viewA = a.HeightRatio * a.WidthRatio;
+            double viewB = b.HeightRatio * b.WidthRatio;
 
             if (viewA > viewB)
             {

@@ -238,7 +238,7 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
                             // Only the first layout is examined: exactly 4:3, e.g. 800x600 or
                             // 1024x768, gives '4 3'; anything else, e.g. 1920x1080, gives '16 9'.
                             // With no layouts the aspect_ratio line is omitted.
-                            if ((double)layout.Size.Width / layout.Size.Height == (double)4.0/3.0) {
+                            if ((double)layout.Size.Width / layout.Size.Height == 4.0/3.0) {
                                 parms = parms + "aspect_ratio='4 3'\r\n";
                                 break;
                             }
