@@ -994,8 +994,7 @@ namespace FenraRia.UI.ProgramSchedule
         {
             var _on = new TimeSpan(System.Int32.Parse(cbxVideoOnHour.Text), System.Int32.Parse(cbxVideoOnMinute.Text), 0);
             var _off = new TimeSpan(System.Int32.Parse(cbxVideoOffHour.Text), System.Int32.Parse(cbxVideoOffMinute.Text), 0);
-            var vooto = new VideoOnOffTime(_on, _off);
-            return vooto;
+            return new VideoOnOffTime(_on, _off);
         }
 
         #region Convert methods

@@ -724,8 +724,7 @@ namespace FenraRia.UI.ProgramSchedule
 
         private string TimeSpan2String(TimeSpan time)
         {
-            string TimeString = time.ToString();
-            return TimeString;
+            return time.ToString();
         }
 
         private void MoveDrawingTimeSlot(UI_TimeSlot dts, Point from, Point to)

@@ -1409,8 +1409,7 @@ namespace ZennoLix.FenraRia.DeviceControlDriver
         {
             try
             {
-                bool result = _action_upload(local_file, _uri("upload", "dir=" + device_file.Directory), device_file.FileName);
-                return result;
+                return _action_upload(local_file, _uri("upload", "dir=" + device_file.Directory), device_file.FileName);
             }
             catch (Exception ex)
             {

@@ -105,8 +105,7 @@ namespace ZennoLix.Panda.Translator
 
         private string generate_eventparam()
         {
-            string param = "";
-            return param;
+            return "";
         }
 
         /// <summary>

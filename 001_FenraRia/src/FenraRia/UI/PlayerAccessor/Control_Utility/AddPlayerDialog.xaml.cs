@@ -60,8 +60,7 @@ namespace FenraRia.UI.PlayerAccessor.Control_Utility
             // Needs at least four dot-separated parts; it is only called after IsIPString accepts
             // the text.
             var subIPStrings = (IP.Split('.'));
-            var prefix = IP.Substring(0,(IP.Length - subIPStrings[3].Length));
-            return prefix;
+            return IP.Substring(0,(IP.Length - subIPStrings[3].Length));
         }
 
         private void btn_Cancel_Click(object sender, RoutedEventArgs e)

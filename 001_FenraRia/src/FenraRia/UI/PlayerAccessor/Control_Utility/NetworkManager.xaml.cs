@@ -620,8 +620,7 @@ namespace FenraRia.UI.PlayerAccessor.Control_Utility
         private static Device GetDevice(object sender)
         {
             FrameworkElement element = sender as FrameworkElement;
-            Device result = element.DataContext as Device;
-            return result;
+            return element.DataContext as Device;
         }
 
         private void ShowLog(Device device)
