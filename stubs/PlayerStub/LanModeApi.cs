@@ -1,5 +1,5 @@
 // Stand-in player (stubs/PlayerStub): the LAN mode API of an NMP or HMP, as LanModeAPI speaks it
-// (002_ZennoLix/src/ZennoLix/FenraRia/DeviceControlDriver/LanModeAPI.cs): GET /login.html and
+// (ZennoLix/src/ZennoLix/FenraRia/DeviceControlDriver/LanModeAPI.cs): GET /login.html and
 // /device.html, and POST /action/<name> for login, logout, ping, backup, setting, locale, passwd,
 // mount, umount, umount2, format, filelist, upload, upload2, filedel, reload, upgrade and reboot.
 // Every action but login and ping needs the session_id that login gives, and login gives one only

@@ -13,11 +13,11 @@ namespace FenraRia.Tests
         {
             for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
             {
-                string lang = Path.Combine(dir.FullName, "001_FenraRia", "src", "FenraRia", "AppData", "lang");
+                string lang = Path.Combine(dir.FullName, "FenraRia", "src", "FenraRia", "AppData", "lang");
                 if (Directory.Exists(lang))
                     return lang;
             }
-            throw new DirectoryNotFoundException("001_FenraRia/src/FenraRia/AppData/lang");
+            throw new DirectoryNotFoundException("FenraRia/src/FenraRia/AppData/lang");
         }
 
         static string[] Keys(string culture)
