@@ -16,7 +16,7 @@ namespace FenraRia.UI.UPnP
                     case "IP": return IP_Compare(x, y);
                     case "MAC": return MAC_Compare(x, y);
                     case "STATUS": return STATUS_Compare(x, y);
-                    case "MODEL": return MAC_Compare(x, y);
+                    case "MODEL": return string.Compare(x.MODEL, y.MODEL);
                     case "DeviceName": return DeviceName_Compare(x, y);
                     case "FIRMWARE": return FIRMWARE_Compare(x, y);
                     default: return IP_Compare(x, y);
