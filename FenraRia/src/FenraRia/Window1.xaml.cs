@@ -140,9 +140,9 @@ using System.Linq;
             if (bgw_export.CancellationPending)
                 return;
 
-            // An empty export list after transcoding is the only failure reported to the user
-            // here.
-            if (!SchedulePreProcessing.IsExportListEmpty())
+            // A worker that threw, or an empty export list after transcoding, is reported to the
+            // user here as a transcoding error.
+            if (e.Error == null && !SchedulePreProcessing.IsExportListEmpty())
             {
                 Schedule originalSchedule = SchedulePreProcessing.OriginalSchedule;
                 
@@ -959,9 +959,9 @@ using System.Linq;
         /// <summary>
         /// A null file asks for a path. The start folder is the last open or save folder, else the
         /// folder of the most recent task if it still exists, else Documents. Cancelling the dialog
-        /// returns before anything is saved.
+        /// returns false before anything is saved.
         /// </summary>
-        void _save_task(string file)
+        bool _save_task(string file)
         {
             Schedule taskfile = this.mProgramSchedule.GetSchedule();
 
@@ -991,7 +991,7 @@ using System.Linq;
                 dlg.InitialDirectory = initialDir;
                 dlg.CheckFileExists = false;
                 bool? retVal = dlg.ShowDialog();
-                if (retVal == false || retVal == null) return;
+                if (retVal == false || retVal == null) return false;
                 file = dlg.FileName;
             }
             
@@ -1000,6 +1000,7 @@ using System.Linq;
             this._update_recent_task(file);
             this._update_title(file);
             m_OpenSaveDirectory = System.IO.Path.GetDirectoryName(file);
+            return true;
         }
 
         #endregion
@@ -1196,7 +1197,7 @@ using System.Linq;
 
         private void mnuSave_Click(object sender, RoutedEventArgs e)
         {
-            this._save_task(null);
+            if (!this._save_task(null)) return;
             ManagerService.Settings.LastUserTaskFrom = AMSettings.LastUserTaskFromType.Recent;
             ManagerService.Settings.UnsavedTask.Delete();
         }
