@@ -165,6 +165,21 @@ namespace FenraRia.Tests
         }
 
         [Fact]
+        public void TextInAPlaylistThatNoZonePlaysLeavesTheExport()
+        {
+            Schedule s = new Schedule();
+            s.SetMetaValue("_shceduleMode", "looping");
+            TimeSlot loop = s.TimeslotPool.NewTimeslot();
+            loop.Layout.Size = new Size(1280, 720);
+            AddText(loop.NewChild(0, 600, 1280, 120), TextEffect.None);
+            s.PlaylistPool.NewPlaylist().AddPlayitem(Write("old.txt", "kept in the task file"));
+
+            Schedule trans = new TranslatorManager().Translate(s, DeviceHardwareFamily.SMP862X, "*.jpg;*.jpeg", m_Widgets, TextConvent.Image, Dir.LeftToRight, Clock.Hour24);
+            Assert.NotNull(trans);
+            Assert.All(trans.PlaylistPool.PlaylistsCopy.SelectMany(pl => pl.PlayitemsCopy), pi => Assert.NotEqual(PlayitemType.Text, pi.Type));
+        }
+
+        [Fact]
         public void WeeklyScheduleGivesNmpFeatureCheckAndPlaylist()
         {
             Schedule s = new Schedule();

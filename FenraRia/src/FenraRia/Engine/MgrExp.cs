@@ -102,7 +102,7 @@ namespace FenraRia.Translator
 									}
 
 							Engine.TextPlayitem textplayitem = (Engine.TextPlayitem)playitem;
-							if (textplayitem.Content == null)
+							if (textplayitem.Content == null || text_height_region == null)
 								continue;
 							List<List<string>> image_pathes = new List<List<string>>();
 							string[] input = _text_pre_proess(textplayitem.Content.FilePath, textplayitem.Effect == Engine.TextEffect.Crawl);

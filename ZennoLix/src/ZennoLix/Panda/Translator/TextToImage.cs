@@ -126,7 +126,8 @@ namespace ZennoLix.Panda.Translator
             #endregion
             var pi = (TextPlayitem)pi0;
             var data = pi.Content;
-            if (data == null)
+            // A playlist that no region plays has no size to render at, and its text is dropped.
+            if (data == null || region == null)
               continue;
             // For crawl, all file lines are joined into a single entry, so lines[0] holds the
             // whole text.
