@@ -257,8 +257,9 @@ namespace FenraRia.UI
             cf.Height = topSpace;
             // Subtracts the fixed rows around the list box: 200 for the mode panel, 35 for the
             // combo row, 35 for the label, 25 and 25 for the count rows, 10 for the list box's 5+5
-            // margin and 35 for the button, 365 in all. A control 600 high leaves the list 235.
-            _exportFiles.Height = e.NewSize.Height - 200 - 35 - 35 - 25 - 25 - 10 - 35;
+            // margin and 35 for the button, 365 in all. A control 600 high leaves the list 235,
+            // and one less than 365 high leaves it 0.
+            _exportFiles.Height = Math.Max(0, e.NewSize.Height - 200 - 35 - 35 - 25 - 25 - 10 - 35);
         }
 
         private void Cb_ExportMode_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -866,7 +866,7 @@ namespace FenraRia.UI.ProgramSchedule
         {
             //assume that no panel is displayed.
             _view.Width = e.NewSize.Width;
-            _view.Height = e.NewSize.Height - 40;
+            _view.Height = Math.Max(0, e.NewSize.Height - 40);
             // Eight columns are the hour header plus seven days; 15 pixels are held back, so a
             // width of 815 gives cells of 100.
             cellWidth = (int)((_view.Width - 15) / 8);

@@ -215,7 +215,7 @@ namespace FenraRia.UI.FirmwareUpgrade.CF
         {
             // _display takes what remains after the fixed offsets. For example, a 400×300 control
             // gives 155 high and 390 wide.
-            _display.Height = e.NewSize.Height - 35 - 110;
+            _display.Height = Math.Max(0, e.NewSize.Height - 35 - 110);
             _display.Width = e.NewSize.Width - 10;
         }
 

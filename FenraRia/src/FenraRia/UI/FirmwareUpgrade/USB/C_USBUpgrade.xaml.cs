@@ -121,7 +121,7 @@ namespace FenraRia.UI.FirmwareUpgrade.USB
         {
             // 35 and 140 are the fixed heights of the two top grids in the XAML, so they must
             // change together. Example: a 600 px tall control leaves 425 px for the instructions.
-            _display.Height = e.NewSize.Height - 35 - 140;
+            _display.Height = Math.Max(0, e.NewSize.Height - 35 - 140);
             // The 10 matches the 5 px left and right margins of each instruction border.
             _display.Width = e.NewSize.Width - 10;
         }
