@@ -165,7 +165,7 @@ namespace FenraRia.Tests
         }
 
         [Fact]
-        public void TextInAPlaylistThatNoZonePlaysLeavesTheExport()
+        public void TextInAPlaylistThatNoZonePlaysDoesNotFailTheTranslation()
         {
             Schedule s = new Schedule();
             s.SetMetaValue("_shceduleMode", "looping");
